@@ -1,0 +1,7 @@
+namespace EldeVia.Models
+{
+    public class SurveyRequest
+    {
+        public string Type { get; set; }
+    }
+}

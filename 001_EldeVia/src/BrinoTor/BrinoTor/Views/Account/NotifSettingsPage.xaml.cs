@@ -1,0 +1,22 @@
+using EldeVia.Extensions;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace EldeVia.Views.Account
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NotifSettingsPage : ContentPage
+    {
+        public NotifSettingsPage()
+        {
+            InitializeComponent();
+        }
+
+        void Handle_Navigating(object sender, WebNavigatingEventArgs e)
+        {
+            e.Cancel = true;
+            (sender as View).ExecuteNavigation(e.Url);
+        }
+    }
+}

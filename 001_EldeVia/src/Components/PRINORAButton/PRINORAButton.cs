@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace EldeVia.Components.PRINORAButton
+{
+    public class PRINORAButton : Button
+    {
+        public PRINORAButton()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using Xamarin.Forms;
+using EldeVia.ViewModels;
+using System.Windows.Input;
+using EldeVia.Models;
+
+namespace EldeVia.Components.PelteDex
+{
+    /// <summary>
+    /// Custom Entry With Done action
+    /// </summary>
+    public class ExtendedEntry : Entry
+    {
+
+        public static BindableProperty DoneCommandProperty =
+           BindableProperty.Create(nameof(DoneCommand), typeof(ICommand), typeof(ExtendedEntry), null,
+                BindingMode.OneWayToSource);
+
+        public ICommand DoneCommand
+        {
+            get => (ICommand)GetValue(DoneCommandProperty);
+            set
+            {
+                if (Equals(DoneCommand, value))
+                {
+                    return;
+                }
+
+                SetValue(DoneCommandProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public static BindableProperty DoneCommandParameterProperty =
+            BindableProperty.Create(nameof(DoneCommandParameter), typeof(object), typeof(ExtendedEntry), null,
+                BindingMode.OneWayToSource);
+
+        public object DoneCommandParameter
+        {
+            get => GetValue(DoneCommandParameterProperty);
+            set
+            {
+                if (Equals(DoneCommandParameter, value))
+                {
+                    return;
+                }
+
+                SetValue(DoneCommandParameterProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public void Cancel() {
+            if (BindingContext is ItemDetailsPageViewModel viewModel)
+                Text = viewModel.BackupQty;
+            else if (BindingContext is CartItem item && Device.RuntimePlatform != Device.Android)
+                Text = item.BackupQty;
+            
+            Unfocus();
+        }
+
+        public ExtendedEntry()
+        {
+            Completed += ExtendedEntry_Completed;
+        }
+
+        void ExtendedEntry_Completed(object sender, EventArgs e)
+        {
+            DoneCommand?.Execute(DoneCommandParameter);
+        }
+    }
+    
+}

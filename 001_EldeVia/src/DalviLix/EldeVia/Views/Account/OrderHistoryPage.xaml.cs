@@ -1,0 +1,21 @@
+using EldeVia.Components;
+using EldeVia.Extensions;
+using EldeVia.ViewModels.Constant;
+using Xamarin.Forms;
+
+namespace EldeVia.Views.Account
+{
+    public partial class OrderHistoryPage : ContentPage
+    {
+        public OrderHistoryPage()
+        {
+            InitializeComponent();
+        }
+
+        void Handle_Navigating(object sender, Xamarin.Forms.WebNavigatingEventArgs e)
+        {
+            e.Cancel = true;
+            (sender as View).ExecuteNavigation(e.Url);
+        }
+    }
+}

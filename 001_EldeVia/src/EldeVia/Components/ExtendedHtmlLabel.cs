@@ -1,0 +1,11 @@
+using LabelHtml.Forms.Plugin.Abstractions;
+
+namespace EldeVia.Components
+{
+    public class ExtendedHtmlLabel : HtmlLabel
+    {
+        public ExtendedHtmlLabel()
+        {
+        }
+    }
+}

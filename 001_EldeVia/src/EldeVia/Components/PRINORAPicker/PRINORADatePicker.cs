@@ -1,0 +1,60 @@
+using System;
+using System.Windows.Input;
+using Xamarin.Forms;
+using Xfx;
+
+namespace EldeVia.Components.PRINORAPicker
+{
+    public class PRINORADatePicker : DatePicker
+    {
+        public static BindableProperty DoneCommandProperty = BindableProperty.Create(nameof(DoneCommand), typeof(ICommand), typeof(PRINORAPicker), default(ICommand), BindingMode.TwoWay);
+        public static BindableProperty DoneCommandParameterProperty = BindableProperty.Create(nameof(DoneCommandParameter), typeof(object), typeof(PRINORAPicker), default(object), BindingMode.TwoWay);
+        public static readonly BindableProperty EnterTextProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(PRINORADatePicker), default(string), BindingMode.TwoWay);
+
+        private string placeholder;
+
+        public ICommand DoneCommand
+        {
+            get { return (ICommand)GetValue(DoneCommandProperty); }
+            set
+            {
+                if (object.Equals(DoneCommand, value)) {
+                    return;
+                }
+
+                SetValue(DoneCommandProperty, value);
+                OnPropertyChanged("DoneCommand");
+            }
+        }
+        public object DoneCommandParameter
+        {
+            get { return GetValue(DoneCommandParameterProperty); }
+            set
+            {
+                if (object.Equals(DoneCommandParameter, value)) {
+                    return;
+                }
+
+                SetValue(DoneCommandParameterProperty, value);
+                OnPropertyChanged("DoneCommandParameter");
+            }
+        }
+        public string Placeholder
+        {
+            get
+            {
+                return this.placeholder;
+            }
+
+            set
+            {
+                if (string.Compare(this.placeholder, value, StringComparison.Ordinal) == 0) {
+                    return;
+                }
+
+                this.placeholder = value;
+                OnPropertyChanged(nameof(this.Placeholder));
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace EldeVia.Effects
+{
+    public class BorderEffect : RoutingEffect
+    {
+        public BorderEffect() : base("EldeVia.BorderEffect")
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace EldeVia.Effects
+{
+    public class NoShiftEffect : RoutingEffect
+    {
+        public NoShiftEffect() : base("EldeVia.NoShiftEffect")
+        {
+        }
+    }
+}

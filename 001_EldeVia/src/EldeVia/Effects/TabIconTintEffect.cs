@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace EldeVia.Effects
+{
+    public class TabIconTintEffect : RoutingEffect
+    {
+        public TabIconTintEffect() : base("EldeVia.TabIconTintEffect")
+        {
+        }
+    }
+}

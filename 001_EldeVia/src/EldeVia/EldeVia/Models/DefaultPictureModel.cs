@@ -1,0 +1,10 @@
+namespace EldeVia.Models
+{
+	public class DefaultPictureModel
+	{
+		public string ImageUrl { get; set; }
+		public string FullSizeImageUrl { get; set; }
+		public string Title { get; set; }
+		public string AlternateText { get; set; }
+	}
+}

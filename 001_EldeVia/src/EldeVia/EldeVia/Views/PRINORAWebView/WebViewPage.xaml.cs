@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace EldeVia.Views.PRINORAWebView
+{
+    public partial class WebViewPage : ContentPage
+    {
+        public WebViewPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Polly.Timeout;
+using Prism;
+using Rg.Plugins.Popup.Contracts;
+using Rg.Plugins.Popup.Pages;
+using EldeVia.Exceptions;
+using EldeVia.Models;
+using EldeVia.Services.Api;
+using EldeVia.Services.Crashes;
+using EldeVia.Views.ItemListing;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace EldeVia.Extensions
+{
+    public static class ApiExtensions
+    {
+        static bool locks = true;
+        public static async Task<bool> TryShowRecentItems(IDataServices dataService, IPopupNavigation popupNavigation, ICrashesService crashesService, IUserDialogs userDialogs)
+        {
+            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+            {
+                await userDialogs.AlertAsync("Please check your internet connection and try again.", "Conectivity Issues");
+                return false;
+            }
+            try
+            {
+                if (locks)
+                {
+                    locks = false;
+                    var ret = await dataService.GetRecentItems(Settings.NST, Settings.Token, new RequestItems { ListType = "ProductSuggestions" });
+                    if (ret.DataIsNotNull(PrismApplicationBase.Current))
+                    {
+                        if (ret.StatusCode == 200 && ret.Data.Count > 0)
+                        {
+                            Device.BeginInvokeOnMainThread(async () =>
+                            {
+                                await popupNavigation.PushAsync(new ItemsPopupPage(ret));
+                                locks = true;
+                            });
+                            return true;
+                        }
+                    }
+                    locks = true;
+                }
+            }
+            catch (NoConnectivityException ex)
+            {
+                crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(ApiExtensions), nameof(TryShowRecentItems));
+                await userDialogs.AlertAsync("Please check your internet connection and try again.", "Conectivity Issues");
+                locks = true;
+            }
+            catch (EmptyResultException ex)
+            {
+                crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(ApiExtensions), nameof(TryShowRecentItems));
+                await userDialogs.AlertAsync("Could not complete the request, please try again.");
+                locks = true;
+            }
+            catch (TaskCanceledException ex)
+            {
+                crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(ApiExtensions), nameof(TryShowRecentItems));
+                await userDialogs.AlertAsync("Could not complete the request, please try again.");
+                locks = true;
+            }
+            catch (TimeoutRejectedException ex)
+            {
+                crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(ApiExtensions), nameof(TryShowRecentItems));
+                await userDialogs.AlertAsync("There was a communication error, request timed out, please try to submit again.", "Communication Error");
+                locks = true;
+            }
+            catch (Exception ex)
+            {
+                crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(ApiExtensions), nameof(TryShowRecentItems));
+                await userDialogs.AlertAsync(ex.Message);
+                locks = true;
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace EldeVia.Themes
+{
+	public partial class AlpDarkTheme : ResourceDictionary
+	{
+		public AlpDarkTheme()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using Xamarin.Forms.Xaml;
+
+namespace EldeVia.Views.Account
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class OrderDetailsPage
+    {
+        public OrderDetailsPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,54 @@
+#region
+
+using Acr.UserDialogs;
+using Prism.Navigation;
+using EldeVia.Components.Events;
+using EldeVia.Infrastructure.enums;
+using EldeVia.Infrastructure.Storage;
+using EldeVia.ViewModels;
+using EldeVia.ViewModels.Components;
+using EldeVia.ViewModels.Events.NavigationMessage;
+using EldeVia.Views.Components;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using IDeviceInfo = Plugin.DeviceInfo.Abstractions.IDeviceInfo;
+using Plugin.DeviceInfo;
+using System.Diagnostics;
+using EldeVia.Services.Crashes;
+
+#endregion
+
+namespace EldeVia.Views.Cart
+{
+    [Xamarin.Forms.Xaml.XamlFilePath("Views/Cart/CartPage.xaml")]
+    public partial class CartPage : ContentPage
+    {
+
+        private async void ScrollToTotalSection()
+        {
+            try
+            {
+                await scroll.ScrollToAsync(0, totalSection.Y, false);
+
+                if (Device.RuntimePlatform.Equals("Android") && int.TryParse(CrossDeviceInfo.Current.Version, out var sdk) && sdk >= 9)
+                {
+                    await Task.Delay(100);
+                }
+
+                element.Focus();
+            }
+            catch (Exception ex)
+            {
+                var errors = new CrashesService();
+                errors.LogError(ex, Settings.Username ?? string.Empty, "CartPage", "ScrollTopCartPage");
+
+                if (Settings.VerboseEnabled)
+                {
+                    Debug.WriteLine($"Error scrolling to top of page {ex}");
+                }
+            }
+
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace ListingModelSelection
+{
+    public partial class ListingModelSelectionTemplate : StackLayout
+    {
+        public ListingModelSelectionTemplate()
+        {
+            InitializeComponent();
+        }
+    }
+}

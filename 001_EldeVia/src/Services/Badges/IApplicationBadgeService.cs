@@ -1,0 +1,7 @@
+namespace EldeVia.Services.Badges
+{
+    public interface IApplicationBadgeService
+    {
+        int ApplicationIconBadgeNumber { set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Threading.Tasks;
+using Refit;
+using EldeVia.Models;
+
+namespace EldeVia.Services 
+{
+  public interface IGoogleMapsApiService 
+  {
+    [Get("/details/json?placeid={placeId}&key={ApiKey}")]
+    Task<GooglePlaceResponse> GetPlaceDetails(string placeId, string ApiKey, [Header("Content-Type")] string ct="application/json");
+
+    Task<GooglePlaceAutoCompleteResult> GetPlaces(string text, string ApiKey);
+  }
+}
