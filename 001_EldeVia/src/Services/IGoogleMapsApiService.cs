@@ -10,6 +10,7 @@ namespace EldeVia.Services
     [Get("/details/json?placeid={placeId}&key={ApiKey}")]
     Task<GooglePlaceResponse> GetPlaceDetails(string placeId, string ApiKey, [Header("Content-Type")] string ct="application/json");
 
+    [Get("/autocomplete/json?input={text}&key={ApiKey}")]
     Task<GooglePlaceAutoCompleteResult> GetPlaces(string text, string ApiKey);
   }
 }

@@ -6,7 +6,6 @@ using Prism;
 using Prism.Navigation;
 using Prism.Services;
 using Rg.Plugins.Popup.Contracts;
-using EldeVia.Constants;
 using EldeVia.Exceptions;
 using EldeVia.Extensions;
 using EldeVia.Models;

@@ -6,7 +6,6 @@ using Prism.Navigation;
 using Rg.Plugins.Popup.Contracts;
 using EldeVia.Exceptions;
 using EldeVia.Extensions;
-using EldeVia.Helpers;
 using EldeVia.Models;
 using EldeVia.Services;
 using EldeVia.Services.Analytics;

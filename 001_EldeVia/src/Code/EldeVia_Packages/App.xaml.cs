@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using EldeVia.Extensions;
-using EldeVia.Interfaces;
 using EldeVia.Models;
 using EldeVia.Views;
 using System;

@@ -18,7 +18,7 @@ namespace EldeVia.Extensions
     public static class ApiExtensions
     {
         static bool locks = true;
-        public static async Task<bool> TryShowRecentItems(IDataServices dataService, IPopupNavigation popupNavigation, ICrashesService crashesService, IUserDialogs userDialogs)
+        public static async Task<bool> TryShowRecentItems(this IDataServices dataService, IPopupNavigation popupNavigation, ICrashesService crashesService, IUserDialogs userDialogs)
         {
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
@@ -31,7 +31,7 @@ namespace EldeVia.Extensions
                 {
                     locks = false;
                     var ret = await dataService.GetRecentItems(Settings.NST, Settings.Token, new RequestItems { ListType = "ProductSuggestions" });
-                    if (ret.DataIsNotNull(PrismApplicationBase.Current))
+                    if (PrismApplicationBase.Current.DataIsNotNull(ret))
                     {
                         if (ret.StatusCode == 200 && ret.Data.Count > 0)
                         {

@@ -8,7 +8,7 @@ namespace EldeVia.Extensions
 {
     public static class AppExtensions
     {
-        public static void UpdateCartBadge(this PrismApplicationBase app, string badge, bool _isGuest)
+        public static void UpdateCartBadge(this Application app, string badge, bool _isGuest)
         {
             try
             {
@@ -21,7 +21,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void UpdateAlertBadge(this PrismApplicationBase app, string badge, bool _isGuest)
+        public static void UpdateAlertBadge(this Application app, string badge, bool _isGuest)
         {
             try
             {

@@ -11,7 +11,7 @@ namespace EldeVia.Extensions
 {
     public static class CustomerStatusExtensions
     {
-        public static async Task<bool> CheckCustomerStatus(string status)
+        public static async Task<bool> CheckCustomerStatus(this string status)
         {
             if (!(PrismApplicationBase.Current.MainPage is PRINORATabbedPage))
                 return true;
@@ -75,7 +75,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static bool CustomerStatusIsGood(string status)
+        public static bool CustomerStatusIsGood(this string status)
         {
             if (string.IsNullOrWhiteSpace(status))
                 return false;

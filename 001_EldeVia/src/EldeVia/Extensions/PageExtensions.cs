@@ -42,7 +42,7 @@ namespace EldeVia.Extensions
             return null;
         }
 
-        public static NavigationPage GetNavigationPage(this Page page, PRINORATabs tab)
+        public static NavigationPage GetNavigationPage(this Page page, PRINORATabs tab = PRINORATabs.CurrentTab)
         {
             try
             {
@@ -80,7 +80,7 @@ namespace EldeVia.Extensions
             return null;
         }
 
-        public static void ExecuteNavigation(Element v, string url)
+        public static void ExecuteNavigation(this Element v, string url)
         {
             try
             {
@@ -177,7 +177,7 @@ namespace EldeVia.Extensions
 
     public static class RefreshPageExtensions
     {
-        public static void RefreshCurrentPage(PRINORATabs prinoraTab)
+        public static void RefreshCurrentPage(PRINORATabs prinoraTab = PRINORATabs.CurrentTab)
         {
             var navPage = Prism.PrismApplicationBase.Current?.MainPage?.GetNavigationPage(prinoraTab);
             var pageVM = (navPage?.CurrentPage)?.BindingContext as BaseConnectedVM;
@@ -201,7 +201,7 @@ namespace EldeVia.Extensions
 
     public static class ResponseExtensions
     {
-        public static bool DataIsNotNull<T>(this Prism.PrismApplicationBase app, ReturnItem<T> Response)
+        public static bool DataIsNotNull<T>(this Application app, ReturnItem<T> Response)
         {
             try
             {
@@ -281,7 +281,7 @@ namespace EldeVia.Extensions
         /// <summary>
         /// Sends the app id, device info and notification token of the customer; generates a new app id if none is set;
         /// </summary>
-        public static async Task UpdateCustomerDevice(IDataServices _listingService, bool prod)
+        public static async Task UpdateCustomerDevice(IDataServices _listingService = null, bool prod = false)
         {
             if (!Settings.IsGuest)
             {
@@ -336,7 +336,7 @@ namespace EldeVia.Extensions
         /// <summary>
         /// Sends device info and checks the response for an app lock, a forced update or an optional update, showing the lock page when needed;
         /// </summary>
-        public static async Task ChkForUpdates(IDataServices _listingService, bool prod)
+        public static async Task ChkForUpdates(IDataServices _listingService = null, bool prod = false)
         {
             try
             {

@@ -1,10 +1,9 @@
 using Acr.UserDialogs;
 using Prism.Navigation;
 using Rg.Plugins.Popup.Contracts;
-using EldeVia.Components.Backports;
 using EldeVia.Exceptions;
 using EldeVia.Models;
-using EldeVia.Models.ItemDetails;
+using static EldeVia.Models.ItemDetails;
 using EldeVia.Services.Analytics;
 using EldeVia.Services.Api;
 using EldeVia.Services.Crashes;

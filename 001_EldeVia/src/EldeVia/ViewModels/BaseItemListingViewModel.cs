@@ -13,8 +13,6 @@ namespace EldeVia.ViewModels
     using Prism.Navigation;
     using Prism.Services;
     using ImageCircle.Forms.Plugin.Abstractions;
-    using EldeVia.Controls;
-    using EldeVia.Controls.Buttons;
     using EldeVia.Extensions;
     using EldeVia.Models;
     using EldeVia.Services.Api;
@@ -22,7 +20,6 @@ namespace EldeVia.ViewModels
     using EldeVia.Services.Analytics;
     using EldeVia.Services.Dialogs;
     using EldeVia.Views;
-    using EldeVia.Resources.Strings;
     using Stormlion.PhotoBrowser;
     using Acr.UserDialogs;
     using Polly.Timeout;
@@ -350,14 +347,14 @@ namespace EldeVia.ViewModels
             var morePage = PrismApplicationBase.Current.MainPage.GetNavigationPage(PRINORATabs.MoreTab);
             if (morePage != null)
             {
-                if (morePage.CurrentPage is Account.ManageSkipsPage)
+                if (morePage.CurrentPage is Views.Account.ManageSkipsPage)
                     return;
 
                 var basePageViewModel = morePage.Navigation?.NavigationStack?[0]?.BindingContext as MyPageViewModel;
 
                 await morePage.Navigation?.PopToRootAsync(false).ContinueWith((t) =>
                 {
-                    Device.BeginInvokeOnMainThread(async () => await basePageViewModel?._navigationService?.NavigateAsync(nameof(Account.ManageSkipsPage)));
+                    Device.BeginInvokeOnMainThread(async () => await basePageViewModel?._navigationService?.NavigateAsync(nameof(Views.Account.ManageSkipsPage)));
                 });
             }
         }

@@ -14,7 +14,6 @@ using Prism.Services;
 using Rg.Plugins.Popup.Contracts;
 using EldeVia.Exceptions;
 using EldeVia.Extensions;
-using EldeVia.Helpers;
 using EldeVia.Models;
 using EldeVia.Services.Analytics;
 using EldeVia.Services.Api;
@@ -1223,7 +1222,7 @@ namespace EldeVia.ViewModels
         {
             if (!Settings.IsGuest)
             {
-                await _navigationService.NavigateAsync(nameof(Views.AddReviewPage), new NavigationParameters
+                await _navigationService.NavigateAsync(nameof(Views.Reviews.AddReviewPage), new NavigationParameters
                 {
                     { ScreensNavigationParameters.SelectedItem, _item },
                     { "Reviews", Reviews }

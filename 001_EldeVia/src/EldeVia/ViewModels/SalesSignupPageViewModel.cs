@@ -18,7 +18,6 @@ using EldeVia.Extensions;
 using Prism;
 using PrismApplicationBase = Prism.PrismApplicationBase;
 using EldeVia.Utils;
-using EldeVia.Models.UI;
 
 namespace EldeVia.ViewModels
 {

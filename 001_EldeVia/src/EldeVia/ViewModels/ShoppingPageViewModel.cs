@@ -6,6 +6,7 @@ using Prism.Navigation;
 using Rg.Plugins.Popup.Contracts;
 using EldeVia.Extensions;
 using EldeVia.Models;
+using EldeVia.Exceptions;
 using EldeVia.Services.Analytics;
 using EldeVia.Services.Api;
 using EldeVia.Services.Crashes;

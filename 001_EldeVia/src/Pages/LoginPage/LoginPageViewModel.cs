@@ -16,6 +16,7 @@ namespace EldeVia.ViewModels
     using Plugin.Badge.Abstractions;
     using Plugin.FacebookClient;
     using Plugin.GoogleClient;
+    using Plugin.GoogleClient.Shared;
 
     using Prism.Commands;
     using Prism.Logging;
@@ -55,7 +56,7 @@ namespace EldeVia.ViewModels
         private bool _appleIsVisible;
         private string _userValidationLbl;
 
-        private static readonly string EmailRegularExpression = "^[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?$";
+        internal static readonly string EmailRegularExpression = "^[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?$";
 
         public ReturnItem<User> _user { get => _userItem; set => SetProperty(ref _userItem, value); }
         public string Username { get => _username; set => SetProperty(ref _username, value); }

@@ -2,12 +2,9 @@ using System;
 using System.Windows.Input;
 
 using Rg.Plugins.Popup.Contracts;
-using EldeVia.Constants;
-using EldeVia.Models.Api.DataModels.SalesRepDataModels;
 using EldeVia.Services.Analytics;
 using EldeVia.Services.Api;
 using EldeVia.Services.Crashes;
-using EldeVia.Services.SettingsExtension;
 
 
 using Xamarin.Forms;
@@ -15,14 +12,10 @@ using Xamarin.Essentials;
 using Prism;
 using Prism.Navigation;
 using Acr.UserDialogs;
-using EldeVia.Models.Api.JsonModels;
-using EldeVia.Models.Api.DataModels;
 using FFImageLoading.Forms;
-using HtmlLabel.Forms.Plugin.Abstractions;
 using System.Threading.Tasks;
 using EldeVia.Extensions;
 using System.Net.Http;
-using EldeVia.Services.Logger;
 using EldeVia.Views.TormeLio;
 
 namespace EldeVia.ViewModels

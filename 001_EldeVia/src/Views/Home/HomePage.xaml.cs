@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using EldeVia.Extensions;
-using EldeVia.Models.AboutPRINORA;
 using EldeVia.ValueConverters;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using EldeVia.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using EldeVia.Resources;
 using EldeVia.Services.Analytics;
 using EldeVia.Models;
 using System.Text.RegularExpressions;
@@ -17,7 +16,7 @@ namespace EldeVia.Extensions
         static readonly string Link = "Link";
         static readonly Regex regexWhitespace = new Regex(@"\s+");
 
-        public static void GA_SetUser(IAnalyticsService analyticsService, string customerGuid, string customerRegDate, string customerStatus)
+        public static void GA_SetUser(this IAnalyticsService analyticsService, string customerGuid, string customerRegDate, string customerStatus)
         {
             try
             {
@@ -41,7 +40,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_SetUserStatus(IAnalyticsService analyticsService, string customerStatus)
+        public static void GA_SetUserStatus(this IAnalyticsService analyticsService, string customerStatus)
         {
             try
             {
@@ -57,7 +56,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_AddToCart(IAnalyticsService analyticsService, BaseItem item)
+        public static void GA_AddToCart(this IAnalyticsService analyticsService, BaseItem item)
         {
             try
             {
@@ -80,7 +79,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_RemoveFromCart(IAnalyticsService analyticsService, BaseItem item)
+        public static void GA_RemoveFromCart(this IAnalyticsService analyticsService, BaseItem item)
         {
             try
             {
@@ -106,7 +105,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_ViewedCart(IAnalyticsService analyticsService, IList<CartItems> cartItems)
+        public static void GA_ViewedCart(this IAnalyticsService analyticsService, IList<CartItems> cartItems)
         {
             try
             {
@@ -130,7 +129,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_ViewedItemDetails(IAnalyticsService analyticsService, ItemDetails itemDetails)
+        public static void GA_ViewedItemDetails(this IAnalyticsService analyticsService, ItemDetails itemDetails)
         {
             try
             {
@@ -157,7 +156,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_SelectedFrequency(IAnalyticsService analyticsService, string frequency)
+        public static void GA_SelectedFrequency(this IAnalyticsService analyticsService, string frequency)
         {
             try
             {
@@ -178,7 +177,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_UpdateOrder(IAnalyticsService analyticsService)
+        public static void GA_UpdateOrder(this IAnalyticsService analyticsService)
         {
             try
             {
@@ -199,7 +198,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_RegisterZipcode(IAnalyticsService analyticsService, string zipcode)
+        public static void GA_RegisterZipcode(this IAnalyticsService analyticsService, string zipcode)
         {
             try
             {
@@ -219,7 +218,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_Register(IAnalyticsService analyticsService, string registerProvider)
+        public static void GA_Register(this IAnalyticsService analyticsService, string registerProvider)
         {
             try
             {
@@ -240,7 +239,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_Checkout_Started(IAnalyticsService analyticsService, IList<CartItems> cartItems)
+        public static void GA_Checkout_Started(this IAnalyticsService analyticsService, IList<CartItems> cartItems)
         {
             try
             {
@@ -264,7 +263,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_Checkout_Shipping_Completed(IAnalyticsService analyticsService, IList<CartItems> cartItems)
+        public static void GA_Checkout_Shipping_Completed(this IAnalyticsService analyticsService, IList<CartItems> cartItems)
         {
             try
             {
@@ -288,7 +287,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_Checkout_Payment_Completed(IAnalyticsService analyticsService, IList<CartItems> cartItems, string cardType)
+        public static void GA_Checkout_Payment_Completed(this IAnalyticsService analyticsService, IList<CartItems> cartItems, string cardType)
         {
             try
             {
@@ -313,7 +312,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_Checkout_Completed(IAnalyticsService analyticsService, IList<CartItems> cartItems, string guid)
+        public static void GA_Checkout_Completed(this IAnalyticsService analyticsService, IList<CartItems> cartItems, string guid)
         {
             try
             {
@@ -339,7 +338,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_LoginType(IAnalyticsService analyticsService, string loginProvider)
+        public static void GA_LoginType(this IAnalyticsService analyticsService, string loginProvider)
         {
             try
             {
@@ -355,7 +354,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_TabNavigation(IAnalyticsService analyticsService, string tabName, string pageName)
+        public static void GA_TabNavigation(this IAnalyticsService analyticsService, string tabName, string pageName)
         {
             try
             {
@@ -377,7 +376,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_MenuNavigation(IAnalyticsService analyticsService, string pageName, string className)
+        public static void GA_MenuNavigation(this IAnalyticsService analyticsService, string pageName, string className)
         {
             try
             {
@@ -399,7 +398,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_ContinueShopping(IAnalyticsService analyticsService)
+        public static void GA_ContinueShopping(this IAnalyticsService analyticsService)
         {
             try
             {
@@ -419,7 +418,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_ReviewOrder(IAnalyticsService analyticsService)
+        public static void GA_ReviewOrder(this IAnalyticsService analyticsService)
         {
             try
             {
@@ -439,7 +438,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_RelatedProduct(IAnalyticsService analyticsService, string productName, string productLocation)
+        public static void GA_RelatedProduct(this IAnalyticsService analyticsService, string productName, string productLocation)
         {
             try
             {
@@ -461,7 +460,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_SelectedFilter(IAnalyticsService analyticsService, string filter)
+        public static void GA_SelectedFilter(this IAnalyticsService analyticsService, string filter)
         {
             try
             {
@@ -482,7 +481,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_DeselectedFilter(IAnalyticsService analyticsService, string filter)
+        public static void GA_DeselectedFilter(this IAnalyticsService analyticsService, string filter)
         {
             try
             {
@@ -503,7 +502,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static void GA_SelectedCategory(IAnalyticsService analyticsService, string path)
+        public static void GA_SelectedCategory(this IAnalyticsService analyticsService, string path)
         {
             try
             {

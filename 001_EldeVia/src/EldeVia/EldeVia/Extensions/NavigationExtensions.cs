@@ -9,7 +9,6 @@ using EldeVia.Services.Crashes;
 using Prism;
 using System.Net;
 using System.Collections.Generic;
-using EldeVia.Views.Main;
 using EldeVia.Views.TormeLio;
 using EldeVia.Exceptions;
 using EldeVia.Services;
@@ -20,19 +19,16 @@ using Xamarin.Essentials;
 using System.Linq;
 using Rg.Plugins.Popup.Extensions;
 using EldeVia.Views.Shopping;
-using EldeVia.Resx;
 using EldeVia.Views.Cart;
 using EldeVia.Views.Home;
-using EldeVia.Views.Shopping.Filter;
 using EldeVia.Views.Alerts;
 using Prism.Common;
-using EldeVia.Views.WebView;
 
 namespace EldeVia.Extensions
 {
     public static class NavigationExtensions
     {
-        public static async Task CheckNavigation(string Url, IDataServices dataServices = null, INavigationService navigationService = null, bool external = true)
+        public static async Task CheckNavigation(this string Url, IDataServices dataServices = null, INavigationService navigationService = null, bool external = true)
         {
             if (!string.IsNullOrWhiteSpace(Url) && !Url.Contains("about:blank"))
             {
@@ -76,7 +72,7 @@ namespace EldeVia.Extensions
         }
 
         #region navigate
-        public static async Task Navigate(NavigationParam n, bool external = true, string status = "", INavigationService navigationService = null)
+        public static async Task Navigate(this NavigationParam n, bool external = true, string status = "", INavigationService navigationService = null)
         {
             var page = n?.Page;
             var _id = n?.Ref;

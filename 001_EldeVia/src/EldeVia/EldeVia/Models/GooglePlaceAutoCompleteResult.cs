@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using System.Drawing;
+using Xamarin.Forms;
 using System.Windows.Input;
 
 namespace EldeVia.Models

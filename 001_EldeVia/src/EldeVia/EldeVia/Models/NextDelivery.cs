@@ -3,7 +3,6 @@
 
 using Prism.Events;
 
-using EldeVia.Helpers;
 using EldeVia.ViewModels;
 
 #endregion namespace EldeVia.Models

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
@@ -10,6 +11,15 @@ namespace EldeVia.Models
         protected void OnPropertyChanged([CallerMemberName] string memberName = "")
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(memberName));
+        }
+
+        protected bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string memberName = "")
+        {
+            if (EqualityComparer<T>.Default.Equals(storage, value))
+                return false;
+            storage = value;
+            OnPropertyChanged(memberName);
+            return true;
         }
     }
 }

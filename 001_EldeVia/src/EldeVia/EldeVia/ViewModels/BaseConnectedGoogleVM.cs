@@ -8,7 +8,6 @@ using Xamarin.Essentials;
 using FFImageLoading.Helpers;
 using Xamarin.Forms;
 
-using EldeVia.ViewModels.Base;
 using EldeVia.Services.Api;
 using EldeVia.Services.Analytics;
 using EldeVia.Services.Crashes;
@@ -17,8 +16,6 @@ using ImageCircle.Forms.Plugin.Abstractions;
 using Prism.Navigation;
 using EldeVia.Services;
 using Acr.UserDialogs;
-using static EldeVia.Constants;
-using EldeVia.Core;
 using Rg.Plugins.Popup.Contracts;
 using EldeVia.Models;
 using Polly.Timeout;

@@ -14,7 +14,6 @@ using EldeVia.Services.Analytics;
 using EldeVia.Services.Api;
 using EldeVia.Services.Crashes;
 using EldeVia.Services.Dialogs;
-using EldeVia.Services.Navigation;
 using EldeVia.Views.ItemListing;
 using UserDialogs_iOS = Acr.UserDialogs;
 using Prism.Services;

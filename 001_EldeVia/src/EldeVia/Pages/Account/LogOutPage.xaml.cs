@@ -1,4 +1,3 @@
-using EldeVia.ViewModels.Account;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,13 +2,7 @@
 
 using Acr.UserDialogs;
 using Prism.Navigation;
-using EldeVia.Components.Events;
-using EldeVia.Infrastructure.enums;
-using EldeVia.Infrastructure.Storage;
 using EldeVia.ViewModels;
-using EldeVia.ViewModels.Components;
-using EldeVia.ViewModels.Events.NavigationMessage;
-using EldeVia.Views.Components;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Expandable;
 using Plugin.DeviceInfo;
-using EldeVia.Controllers;
-using EldeVia.Controllers.BravabexApiController;
 using EldeVia.Extensions;
 using EldeVia.Models;
 using EldeVia.Services.Crashes;

@@ -1,5 +1,4 @@
 using Prism;
-using EldeVia.Components.Controls.BaseComponents;
 using EldeVia.Components.PelteDex;
 using EldeVia.Extensions;
 using EldeVia.ViewModels;

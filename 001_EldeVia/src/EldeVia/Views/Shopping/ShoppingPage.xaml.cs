@@ -1,5 +1,4 @@
 using System;
-using EldeVia.ViewModels.ShoppingButtons;
 using EldeVia.Services.Crashes;
 using EldeVia.Extensions;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using EldeVia.Components;
 using EldeVia.Extensions;
-using EldeVia.ViewModels.Constant;
 using Xamarin.Forms;
 
 namespace EldeVia.Views.Account

@@ -1,4 +1,3 @@
-using EldeVia.Resx;
 
 namespace EldeVia.Models
 {

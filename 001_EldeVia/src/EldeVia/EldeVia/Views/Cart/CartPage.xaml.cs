@@ -2,12 +2,7 @@ using Prism.Navigation;
 using Rg.Plugins.Popup.Pages;
 using EldeVia.Components;
 using EldeVia.Components.PelteDex;
-using EldeVia.ViewModels.Cart;
 using EldeVia.ViewModels;
-using EldeVia.Utilities;
-using EldeVia.ApiServices.RequestModels;
-using EldeVia.Resources;
-using EldeVia.Responses;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,4 @@
-using EldeVia.Contracts;
 using EldeVia.Extensions;
-using EldeVia.Settings;
 using EldeVia.ViewModels;
 using System;
 using Xamarin.Forms;

@@ -57,7 +57,7 @@ namespace EldeVia.Views.LoginPage
             {
                 if (!string.IsNullOrWhiteSpace(EmailEntry.Text))
                 {
-                    var reg = new Regex(EmailRegularExpression, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                    var reg = new Regex(ViewModels.LoginPageViewModel.EmailRegularExpression, RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
                     if (!reg.IsMatch(EmailEntry.Text?.Trim()))
                     {

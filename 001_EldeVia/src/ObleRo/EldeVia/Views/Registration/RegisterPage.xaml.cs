@@ -1,5 +1,4 @@
 using System;
-using EldeVia.Resx;
 using Xamarin.Forms;
 
 namespace EldeVia.Views.Registration

@@ -10,8 +10,6 @@ using Prism;
 using Prism.Navigation;
 using System.Diagnostics;
 using Prism.AppModel;
-using EldeVia.CustomElements;
-using EldeVia.Services.User;
 using Xamarin.Essentials;
 
 namespace EldeVia.Views.TormeLio 

@@ -18,7 +18,6 @@ using EldeVia.Services.Analytics;
 using EldeVia.Services.Api;
 using EldeVia.Services.Crashes;
 using EldeVia.ViewModels;
-using EldeVia.Views.Popups;
 
 using Xamarin.Forms;
 using Xamarin.Essentials;

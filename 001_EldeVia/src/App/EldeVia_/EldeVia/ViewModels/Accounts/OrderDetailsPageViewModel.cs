@@ -10,7 +10,6 @@ using EldeVia.Models;
 using EldeVia.Services.Analytics;
 using EldeVia.Services.Api;
 using EldeVia.Services.Crashes;
-using EldeVia.Views.Popups;
 
 using Prism;
 using Prism.Navigation;

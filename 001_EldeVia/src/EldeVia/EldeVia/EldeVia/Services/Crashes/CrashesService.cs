@@ -10,15 +10,15 @@ namespace EldeVia.Services.Crashes
             LogError(ex, null);
         }
 
-        public void LogError(Exception ex, string user, string view, string method)
+        public void LogError(Exception ex, string user, string className, string methodName)
         {
             var parameters = new Dictionary<string, string>
             {
                 { "User", user},
                 { "Date", DateTime.Now.ToString("MM/dd/yyyy HH:mm tt")},
                 { "AppID", Settings.AppId },
-                { "View", view },
-                { "Method", method }
+                { "View", className },
+                { "Method", methodName }
             };
             LogError(ex, parameters);
         }

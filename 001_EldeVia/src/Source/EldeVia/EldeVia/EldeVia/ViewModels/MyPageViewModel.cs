@@ -629,13 +629,13 @@ namespace EldeVia.ViewModels
                     {
                         try
                         {
-                            if (Application.Current.MainPage is TormeLio.SRTabbedPage)
+                            if (Application.Current.MainPage is Views.TormeLio.SRTabbedPage)
                             {
-                                (Application.Current.MainPage as TormeLio.SRTabbedPage)?.SetSelectedTab(2);
+                                (Application.Current.MainPage as Views.TormeLio.SRTabbedPage)?.SetSelectedTab(2);
                             }
-                            else if (Application.Current.MainPage is TormeLio.PRINORATabbedPage)
+                            else if (Application.Current.MainPage is Views.TormeLio.PRINORATabbedPage)
                             {
-                                (Application.Current.MainPage as TormeLio.PRINORATabbedPage)?.SetSelectedTab(2);
+                                (Application.Current.MainPage as Views.TormeLio.PRINORATabbedPage)?.SetSelectedTab(2);
                             }
                         }
                         catch (Exception) { }
