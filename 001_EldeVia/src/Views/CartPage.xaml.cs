@@ -13,6 +13,8 @@ namespace EldeVia.Views.Cart {
     public partial class CartPage : ContentPage {
         
         private sealed partial class br {
+            internal CartPage root;
+
             internal object LoadDataTemplate() {
                 StackLayout rowLayout = new StackLayout();
                 Grid grid = new Grid();

@@ -38,7 +38,6 @@ using EldeVia.Views.Checkout;
 using EldeVia.Views.About;
 using EldeVia.Views.Lock;
 using EldeVia.Exceptions;
-using EldeVia.Views.PRINORATabbedPage;
 using EldeVia.ViewModels;
 using EldeVia;
 
@@ -115,8 +114,8 @@ namespace EldeVia.Droid
             LoadApplication(new App(new AndroidInitializer()));
 
             var droidThemeService = new DroidThemeService();
-            ThemeManager.LoadTheme(EldeVia.Services.Themes.Theme.White);
-            droidThemeService.ForceTheme(EldeVia.Services.Themes.Theme.White);
+            ThemeManager.LoadTheme(EldeVia.Services.Themes.Theme.Light);
+            droidThemeService.ForceTheme(EldeVia.Services.Themes.Theme.Light);
             Settings.Model = GetDroidModel.DeviceHardware.GetModel("Unknown");
 
             Xamarin.Forms.PlatformConfiguration.AndroidSpecific.Application.UseWindowSoftInputModeAdjust(
@@ -279,10 +278,10 @@ namespace EldeVia.Droid
                             Url = notificationUrl
                         };
 
-                        var mainPage = App.Current.MainPage?.GetNavigationPage();
+                        var mainPage = App.Current?.MainPage?.GetNavigationPage();
                         if (mainPage != null)
                         {
-                            EldeVia.Extensions.RefreshPageExtensions.RefreshRootPage(PRINORATabs.MorePage);
+                            EldeVia.Extensions.RefreshPageExtensions.RefreshRootPage(PRINORATabs.MoreTab);
                             await notificationUrl.CheckNavigation();
                         }
                         else

@@ -2,6 +2,7 @@ using Acr.UserDialogs;
 using EldeVia.Extensions;
 using EldeVia.Models;
 using EldeVia.Views;
+using Prism.Ioc;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -24,6 +25,59 @@ namespace EldeVia
 
             await NavigationService.NavigateAsync("SplashPage");
 
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterSingleton<Services.Api.IDataServices, Services.MockDataStore>();
+            containerRegistry.RegisterSingleton<Services.Crashes.ICrashesService, Services.Crashes.CrashesService>();
+            containerRegistry.RegisterSingleton<Services.IGoogleMapsApiService, Services.GoogleMapsApiService>();
+            containerRegistry.RegisterInstance<IUserDialogs>(UserDialogs.Instance);
+            containerRegistry.RegisterInstance<Rg.Plugins.Popup.Contracts.IPopupNavigation>(Rg.Plugins.Popup.Services.PopupNavigation.Instance);
+
+            containerRegistry.RegisterForNavigation<Views.TormeLio.TormeLio>();
+            containerRegistry.RegisterForNavigation<Views.TormeLio.PRINORATabbedPage>();
+            containerRegistry.RegisterForNavigation<Views.TormeLio.SRTabbedPage>();
+            containerRegistry.RegisterForNavigation<Views.SplashPage, ViewModels.SplashPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Home.HomePage, ViewModels.HomePageViewmodel>();
+            containerRegistry.RegisterForNavigation<Views.Shopping.ShoppingPage, ViewModels.ShoppingPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Alerts.AlertsPage, ViewModels.AlertsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Alerts.AlertsDetailsPage, ViewModels.AlertsDetailsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Cart.CartPage, ViewModels.CartPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.MyPage, ViewModels.MyPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.LoginPage.LoginPage, ViewModels.LoginPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.LoginPage.ForgotPasswordPage, ViewModels.ForgotPasswordPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.LoginPage.ResetPasswordPage, ViewModels.ResetPasswordPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Registration.ZipcodePage, ViewModels.ZipcodePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Registration.RegisterPage, ViewModels.RegisterPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Registration.SRRegisterPage, ViewModels.SRRegisterPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.LoginOptionsPage, ViewModels.LoginOptionsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.LogOutPage, ViewModels.LogOutViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Lock.LockPage, ViewModels.LockPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.ItemListing.CategoryItemListing, ViewModels.CategoryItemListingViewModel>();
+            containerRegistry.RegisterForNavigation<Views.ItemDetailsPage, ViewModels.ItemDetailsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.ConfirmationPage.ConfirmationPage, ViewModels.ConfirmationPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Reviews.AddReviewPage, ViewModels.AddReviewPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Checkout.DeliveryInfoPage, ViewModels.DeliveryInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Checkout.PaymentPage, ViewModels.PaymentPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Checkout.ConfirmOrderPage, ViewModels.ConfirmOrderPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Checkout.WelcomePage, ViewModels.WelcomePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.OrderHistoryPage, ViewModels.OrderHistoryPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.OrderDetailsPage, ViewModels.OrderDetailsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.ManageSkipsPage, ViewModels.ManageSkipsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.CustomerInfoPage, ViewModels.CustomerInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.NotifSettingsPage, ViewModels.NotificationSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.ThemeSettingsPage, ViewModels.ThemeSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.RAFPage, ViewModels.RAFPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.About.ContactUsPage, ViewModels.ContactUsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.About.ContactUsModal, ViewModels.ContactUsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.PRINORAWebView.WebViewPage, ViewModels.WebViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Survey.SurveyPg, ViewModels.SurveyVM>();
+            containerRegistry.RegisterForNavigation<Views.SalesRep.SalesSignupPage, ViewModels.SalesSignupPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.SalesRep.SalesSignupEditPage, ViewModels.SalesSignupEditPageViewModel>();
+            Prism.Mvvm.ViewModelLocationProvider.Register<Views.ItemListing.ItemsPopupPage, ViewModels.ItemsPopupViewModel>();
+            Prism.Mvvm.ViewModelLocationProvider.Register<Views.ItemListing.CategoriesView, ViewModels.CategoriesViewModel>();
+            Prism.Mvvm.ViewModelLocationProvider.Register<Views.ItemListing.FilterView, ViewModels.FilterViewModel>();
         }
 
         protected override void OnStart()

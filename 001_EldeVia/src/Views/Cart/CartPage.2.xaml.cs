@@ -12,6 +12,8 @@ namespace EldeVia.Views.Cart
     {
         private sealed partial class CartItemTemplate
         {
+            internal CartPage root;
+
             internal object LoadDataTemplate()
             {
                 var itemRoot = new StackLayout();

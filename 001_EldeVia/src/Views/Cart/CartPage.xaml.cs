@@ -11,6 +11,8 @@ namespace EldeVia.Views.Cart
 	{
 		private sealed partial class bt
 		{
+			internal CartPage root;
+
 			internal object LoadDataTemplate()
 			{
 				var layout = new StackLayout();

@@ -15,7 +15,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void ake(object sender, FocusEventArgs e) => ZipEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
+        private void Entry_Focused(object sender, FocusEventArgs e) => (sender == MonthEntry ? akk : sender == YearEntry ? akm : sender == CVVEntry ? akp : sender == StateEntry ? akr : (EventHandler<FocusEventArgs>)aku)(sender, e);
 
         /// <summary>
         /// Returns the next.
@@ -36,7 +36,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akh(object sender, FocusEventArgs e)
+        private void Name_Focused_OutsideFocus(object sender, FocusEventArgs e)
         {
             if (string.IsNullOrWhiteSpace(NameEntry.Text))
             {
@@ -53,8 +53,9 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void aki(object sender, TextChangedEventArgs e)
+        private void CardNoEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
+            ako(sender, e);
             if (string.IsNullOrWhiteSpace(CCEntry.Text))
             {
                 CTypeEntry.Source = "blankcc";
@@ -91,7 +92,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akj(object sender, FocusEventArgs e)
+        private void CardNoEntry_Unfocused(object sender, FocusEventArgs e)
         {
             if (CCEntry.Text?.Length < 13)
             {
@@ -115,7 +116,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akl(object sender, FocusEventArgs e)
+        private void Month_Unfocused_OutsideFocus(object sender, FocusEventArgs e)
         {
             if (MonthEntry.SelectedIndex < 1)
             {
@@ -139,7 +140,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akn(object sender, FocusEventArgs e)
+        private void Year_Unfocused_OutsideFocus(object sender, FocusEventArgs e)
         {
             if (YearEntry.SelectedIndex < 1)
             {
@@ -184,7 +185,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akq(object sender, FocusEventArgs e)
+        private void CardVVEntry_Unfocused(object sender, FocusEventArgs e)
         {
             if (CVVEntry.Text?.Length < 3)
             {
@@ -208,7 +209,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void aks(object sender, FocusEventArgs e)
+        private void Entry_Unfocused(object sender, FocusEventArgs e)
         {
             if (string.IsNullOrWhiteSpace(CityEntry.Text))
             {
@@ -225,7 +226,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akt(object sender, FocusEventArgs e)
+        private void State_Unfocused_OutsideFocus(object sender, FocusEventArgs e)
         {
             if (StateEntry.SelectedIndex < 1)
             {
@@ -249,7 +250,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akv(object sender, FocusEventArgs e)
+        private void Zip_Unfocused_OutsideFocus(object sender, FocusEventArgs e)
         {
             if (ZipEntry.Text?.Length < 5)
             {

@@ -22,6 +22,9 @@ namespace EldeVia.Views
         public ItemDetailsPage()
         {
             InitializeComponent();
+            images.ItemTemplate = new DataTemplate(LoadImageTemplate);
+            BindableLayout.SetItemTemplate(relatedProd, new DataTemplate(LoadRelatedItemTemplate));
+            BindableLayout.SetItemTemplate(footer, new DataTemplate(new ReviewItemTemplate().LoadDataTemplate));
 
 			qty.Unfocused += Qty_Unfocused;
 			qty.Focused += Qty_Focused;

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Android.Content;
 using Android.Graphics;
 using LabelHtml.Forms.Plugin.Droid;
+using EldeVia.Components;
 using EldeVia.Droid.Renderers;
 using EldeVia.Renderers;
 using EldeVia.Services.Crashes;

@@ -16,6 +16,7 @@ using FFImageLoading;
 using EldeVia.Extensions;
 using EldeVia.ViewModels;
 using EldeVia.Components.PRINORAPicker;
+using EldeVia.Renderers;
 
 namespace EldeVia.Droid.Renderers
 {

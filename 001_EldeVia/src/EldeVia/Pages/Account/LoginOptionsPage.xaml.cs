@@ -7,6 +7,8 @@ namespace EldeVia.Views.Account
 {
     public partial class LoginOptionsPage : ContentPage
     {
+        private void InitializeComponent() => __InitComponentRuntime();
+
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute ("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private void __InitComponentRuntime ()
         {

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace EldeVia.Views.Checkout
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfirmOrderPage : ContentPage
     {
         private object LoadCouponTemplate()

@@ -23,6 +23,8 @@ namespace EldeVia.Views.Checkout
         public ConfirmOrderPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(orderList, new DataTemplate(CreateOrderItemView));
+            exp.SecondaryViewTemplate = new DataTemplate(LoadCouponTemplate);
             exp.ChildAdded += Exp_ChildAdded;
             exp.Tapped += Exp_Tapped;
             exp.PropertyChanging += Exp_PropertyChanging;

@@ -13,6 +13,7 @@ namespace EldeVia.Views.Checkout
         public DeliveryInfoPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(list, CreateAddressSuggestionTemplate());
 
             ZipEntry.Focused += (s, e) =>
             {

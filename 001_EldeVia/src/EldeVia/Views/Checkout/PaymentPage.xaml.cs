@@ -7,6 +7,7 @@ namespace EldeVia.Views.Checkout
     {
         private sealed partial class bk
         {
+            internal object[] parentValues;
             internal object LoadDataTemplate()
             {
                 var rootLayout = new StackLayout

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace EldeVia.Views.Checkout
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfirmOrderPage : ContentPage
     {
         private View CreateOrderItemView()
@@ -149,13 +148,6 @@ namespace EldeVia.Views.Checkout
 
             root.Children.Add(grid);
             return root;
-        }
-
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
         }
     }
 }

@@ -6,11 +6,6 @@ namespace EldeVia.Views.Account
 {
     public partial class OrderHistoryPage : ContentPage
     {
-        public OrderHistoryPage()
-        {
-            InitializeComponent();
-        }
-
         void Handle_Navigating(object sender, Xamarin.Forms.WebNavigatingEventArgs e)
         {
             e.Cancel = true;

@@ -6,6 +6,8 @@ namespace EldeVia.Views.Account
     {
         private sealed partial class ci
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 Grid grid = new Grid

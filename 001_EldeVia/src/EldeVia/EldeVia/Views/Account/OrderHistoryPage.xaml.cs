@@ -16,6 +16,10 @@ namespace EldeVia.Views.Account
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderHistoryPage : ContentPage
     {
+        ExtendedHtmlLabel htmlLabel;
+
+        object LoadOrderTemplate() => new ci { parentValues = new object[] { this } }.LoadDataTemplate();
+
         public OrderHistoryPage()
         {
             InitializeComponent();

@@ -12,6 +12,7 @@ namespace EldeVia.Views.Checkout
         public PaymentPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(list, new DataTemplate(new bk { parentValues = new object[] { this } }.LoadDataTemplate));
 
               ZipEntry.Focused += Entry_Focused;
 
@@ -35,7 +36,6 @@ namespace EldeVia.Views.Checkout
             MonthEntry.Unfocused += Month_Unfocused_OutsideFocus;
             YearEntry.Focused += Entry_Focused;
             YearEntry.Unfocused += Year_Unfocused_OutsideFocus;
-            CVVEntry.TextChanged += CardVVEntry_TextChanged;
             CVVEntry.Focused += Entry_Focused;
             CVVEntry.Unfocused   += CardVVEntry_Unfocused;
 
@@ -120,8 +120,8 @@ namespace EldeVia.Views.Checkout
             catch (Exception ex)
             {
                 var crashSvc = new Services.Crashes.CrashesService();
-                crashSvc.LogError(ex, Username: Settings.Username ?? string.Empty,
-                                  PageName: nameof(DeliveryInfoPage), EventName: "ScrollTopAddressPage");
+                crashSvc.LogError(ex, user: Settings.Username ?? string.Empty,
+                                  className: nameof(DeliveryInfoPage), methodName: "ScrollTopAddressPage");
             }
         });
     }

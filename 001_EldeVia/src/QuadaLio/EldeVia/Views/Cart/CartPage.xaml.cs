@@ -19,6 +19,10 @@ namespace EldeVia.Views.Cart
         public CartPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(nextDeliveryList, new DataTemplate(() => new br { root = this }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(standingOrderList, new DataTemplate(() => new bt { root = this }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(PreOrderList, new DataTemplate(() => new CartItemTemplate { root = this }.LoadDataTemplate()));
+            exp.SecondaryViewTemplate = CreateCouponTemplate();
 
                 exp.ChildAdded += Exp_ChildAdded;
                 exp.Tapped += Exp_Tapped;

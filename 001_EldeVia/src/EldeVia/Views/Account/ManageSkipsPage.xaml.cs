@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace EldeVia.Views.Account
+{
+    public partial class ManageSkipsPage : ContentPage
+    {
+        public ManageSkipsPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
