@@ -31,6 +31,7 @@ namespace Prism
             ContainerExtension = CreateContainerExtension();
             ContainerExtension.RegisterInstance(typeof(Application), this);
             ConfigureViewModelLocator();
+            Xamarin.Forms.Internals.DependencyResolver.ResolveUsing(t => { try { return Container.Resolve(t); } catch { return null; } });
             RegisterRequiredTypes(ContainerExtension);
             _platformInitializer?.RegisterTypes(ContainerExtension);
             RegisterTypes(ContainerExtension);
