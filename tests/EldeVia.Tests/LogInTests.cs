@@ -1,0 +1,44 @@
+using EldeVia.Device;
+using EldeVia.Server;
+using Xunit;
+
+namespace EldeVia.Tests
+{
+    // Job 2: a guest opens More, logs in with email and password, and reaches the account menu.
+    public class LogInTests
+    {
+        [Fact]
+        public void Customer_logs_in_with_email_and_password_and_sees_the_account_menu()
+        {
+            using var server = ShopServer.Start(port: 0);
+            Plugin.Settings.CrossSettings.Current.Clear();
+            var device = DeviceHost.Launch(server.BaseUrl);
+
+            device.Tap("More");
+            device.Type("EmailEntry", "jane.doe@example.com");
+            device.Type("PasswordEntry", "Fresh#Milk1");
+            device.Tap("LOG IN");
+
+            var screen = device.Screen();
+            Assert.Contains("page: MyPage", screen);
+            Assert.Contains("label Hi Jane", screen);
+            Assert.False(Settings.IsGuest);
+            Assert.Equal("jane.doe@example.com", server.State.Sessions[Settings.Token].Account.Email);
+        }
+
+        [Fact]
+        public void Log_in_without_an_email_asks_for_it()
+        {
+            using var server = ShopServer.Start(port: 0);
+            Plugin.Settings.CrossSettings.Current.Clear();
+            var device = DeviceHost.Launch(server.BaseUrl);
+
+            device.Tap("More");
+            device.Type("PasswordEntry", "Fresh#Milk1");
+            device.Tap("LOG IN");
+
+            Assert.Contains("Please provide your email.", device.Screen());
+            Xamarin.Forms.Internals.DialogHost.CloseAll();
+        }
+    }
+}
