@@ -47,7 +47,6 @@ namespace Xamarin.Forms
     {
         static Application _current;
         Page _mainPage;
-        ResourceDictionary _resources;
         readonly List<Page> _modal = new List<Page>();
         List<Page> _visible = new List<Page>();
 
@@ -75,23 +74,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public ResourceDictionary Resources
-        {
-            get
-            {
-                if (_resources == null) { _resources = new ResourceDictionary(); _resources.ValuesChanged += OnResourcesChanged; }
-                return _resources;
-            }
-            set
-            {
-                if (_resources != null) _resources.ValuesChanged -= OnResourcesChanged;
-                _resources = value;
-                if (_resources != null) _resources.ValuesChanged += OnResourcesChanged;
-                OnResourcesChanged(this, EventArgs.Empty);
-            }
-        }
-        internal ResourceDictionary ResourcesIfCreated => _resources;
-        void OnResourcesChanged(object s, EventArgs e) => RefreshResourcesDeep();
+        public ResourceDictionary Resources { get => OwnResources; set => OwnResources = value; }
 
         // ---- modal stack -----------------------------------------------------------------------------------------
         public IReadOnlyList<Page> ModalStack => _modal.ToList();

@@ -60,6 +60,26 @@ namespace Xamarin.Forms
 
         protected virtual void OnParentSet() { RefreshResourcesDeep(); }
 
+        /// <summary>The Resources of VisualElement and Application: a change re-resolves the dynamic resources below.</summary>
+        internal ResourceDictionary OwnResources
+        {
+            get
+            {
+                if (_resources == null) { _resources = new ResourceDictionary(); _resources.ValuesChanged += OnResourcesChanged; }
+                return _resources;
+            }
+            set
+            {
+                if (_resources != null) _resources.ValuesChanged -= OnResourcesChanged;
+                _resources = value;
+                if (_resources != null) _resources.ValuesChanged += OnResourcesChanged;
+                OnResourcesChanged(this, EventArgs.Empty);
+            }
+        }
+        internal ResourceDictionary ResourcesIfCreated => _resources;
+        ResourceDictionary _resources;
+        void OnResourcesChanged(object sender, EventArgs e) => RefreshResourcesDeep();
+
         /// <summary>Re-resolves dynamic resources and implicit styles of this element and all below it.</summary>
         internal void RefreshResourcesDeep()
         {
@@ -170,7 +190,6 @@ namespace Xamarin.Forms
     public class VisualElement : NavigableElement
     {
         static VisualElement _focusedElement;
-        ResourceDictionary _resources;
         IList<TriggerBase> _triggers;
         IList<Behavior> _behaviors;
 
@@ -246,23 +265,7 @@ namespace Xamarin.Forms
             Unfocused?.Invoke(this, new FocusEventArgs(this, false));
         }
 
-        public ResourceDictionary Resources
-        {
-            get
-            {
-                if (_resources == null) { _resources = new ResourceDictionary(); _resources.ValuesChanged += OnResourcesChanged; }
-                return _resources;
-            }
-            set
-            {
-                if (_resources != null) _resources.ValuesChanged -= OnResourcesChanged;
-                _resources = value;
-                if (_resources != null) _resources.ValuesChanged += OnResourcesChanged;
-                OnResourcesChanged(this, EventArgs.Empty);
-            }
-        }
-        internal ResourceDictionary ResourcesIfCreated => _resources;
-        void OnResourcesChanged(object sender, EventArgs e) => RefreshResourcesDeep();
+        public ResourceDictionary Resources { get => OwnResources; set => OwnResources = value; }
 
         public IList<TriggerBase> Triggers => _triggers ??= new OwnedList<TriggerBase>(t => t.AttachTo(this), t => t.DetachFrom(this));
         public IList<Behavior> Behaviors => _behaviors ??= new OwnedList<Behavior>(b => b.AttachTo(this), b => b.DetachFrom(this));

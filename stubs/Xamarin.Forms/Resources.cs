@@ -133,7 +133,7 @@ namespace Xamarin.Forms.Internals
         {
             for (var e = element; e != null; e = e.Parent)
             {
-                var rd = e is VisualElement ve ? ve.ResourcesIfCreated : e is Application app ? app.ResourcesIfCreated : null;
+                var rd = e.ResourcesIfCreated;
                 if (rd != null && rd.TryGetValue(key, out value)) return true;
                 if (e is Application) { value = null; return false; }
             }

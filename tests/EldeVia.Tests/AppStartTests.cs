@@ -1,7 +1,5 @@
 using System;
-using System.Linq;
 using EldeVia.Device;
-using EldeVia.Server;
 using Xunit;
 
 namespace EldeVia.Tests
@@ -12,18 +10,15 @@ namespace EldeVia.Tests
         [Fact]
         public void Guest_start_reaches_the_tabbed_page_with_its_five_tabs()
         {
-            using var server = ShopServer.Start(port: 0);
-            Plugin.Settings.CrossSettings.Current.Clear();
+            using var app = AppRun.Start();
 
-            var device = DeviceHost.Launch(server.BaseUrl);
-
-            var screen = device.Screen();
+            var screen = app.Device.Screen();
             Assert.Contains("page: HomePage", screen);
             Assert.Contains("tabs: *Home | Shop | Alerts | Cart | More", screen);
             Assert.Contains("Top Picks", screen);
             Assert.True(Settings.IsGuest);
-            Assert.Contains(server.State.RequestLog, l => l.StartsWith("/login guest@farmshop.example"));
-            Assert.Contains(Settings.Token, server.State.Sessions.Keys);
+            Assert.Contains(app.Server.State.RequestLog, l => l.StartsWith("/login guest@farmshop.example"));
+            Assert.Contains(Settings.Token, app.Server.State.Sessions.Keys);
         }
 
         [Fact]

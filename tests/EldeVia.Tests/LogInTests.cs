@@ -1,5 +1,3 @@
-using EldeVia.Device;
-using EldeVia.Server;
 using Xunit;
 
 namespace EldeVia.Tests
@@ -10,9 +8,8 @@ namespace EldeVia.Tests
         [Fact]
         public void Customer_logs_in_with_email_and_password_and_sees_the_account_menu()
         {
-            using var server = ShopServer.Start(port: 0);
-            Plugin.Settings.CrossSettings.Current.Clear();
-            var device = DeviceHost.Launch(server.BaseUrl);
+            using var app = AppRun.Start();
+            var device = app.Device;
 
             device.Tap("More");
             device.Type("EmailEntry", "jane.doe@example.com");
@@ -23,22 +20,20 @@ namespace EldeVia.Tests
             Assert.Contains("page: MyPage", screen);
             Assert.Contains("label Hi Jane", screen);
             Assert.False(Settings.IsGuest);
-            Assert.Equal("jane.doe@example.com", server.State.Sessions[Settings.Token].Account.Email);
+            Assert.Equal("jane.doe@example.com", app.Server.State.Sessions[Settings.Token].Account.Email);
         }
 
         [Fact]
         public void Log_in_without_an_email_asks_for_it()
         {
-            using var server = ShopServer.Start(port: 0);
-            Plugin.Settings.CrossSettings.Current.Clear();
-            var device = DeviceHost.Launch(server.BaseUrl);
+            using var app = AppRun.Start();
+            var device = app.Device;
 
             device.Tap("More");
             device.Type("PasswordEntry", "Fresh#Milk1");
             device.Tap("LOG IN");
 
             Assert.Contains("Please provide your email.", device.Screen());
-            Xamarin.Forms.Internals.DialogHost.CloseAll();
         }
     }
 }
