@@ -49,6 +49,21 @@ namespace Xamarin.Forms.Platform.Android
         {
             _application = application ?? throw new ArgumentNullException(nameof(application));
             if (Application.Current != application) Application.Current = application;
+            CheckForAppLink(Intent);
+        }
+
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            CheckForAppLink(intent);
+        }
+
+        /// <summary>An ActionView intent's data is an app link: the application gets it in OnAppLinkRequestReceived.</summary>
+        void CheckForAppLink(Intent intent)
+        {
+            var link = intent?.Data?.ToString();
+            if (intent?.Action != Intent.ActionView || string.IsNullOrWhiteSpace(link)) return;
+            _application?.SendOnAppLinkRequestReceived(new Uri(link));
         }
 
         protected override void OnCreate(Bundle savedInstanceState) => base.OnCreate(savedInstanceState);

@@ -72,7 +72,7 @@ namespace Xamarin.Essentials
     public static class AppInfo
     {
         public static string Name => "EldeVia";
-        public static string VersionString => "1.0";
+        public static string VersionString => "4.7.0";
         public static string BuildString => "1";
     }
 

@@ -96,7 +96,9 @@ namespace Prism.Ioc
             Type impl;
             lock (_gate) impl = _transientTypes.TryGetValue(type, out var t) ? t : (IsRegistered(type) ? null : type);
             if (impl == null || !CanConstruct(impl)) return Resolve(type);
-            return Create(impl, parameters.Select(p => p.Instance).ToArray());
+            // as DryIoc, an argument no constructor takes is left unused
+            var args = parameters.Where(p => impl.GetConstructors().Any(c => c.GetParameters().Any(cp => cp.ParameterType.IsAssignableFrom(p.Type)))).Select(p => p.Instance).ToArray();
+            return Create(impl, args);
         }
     }
 

@@ -271,7 +271,10 @@ namespace Prism.Navigation
                     if (page is NavigationPage || host == null || useModal == true)
                         await PageUtilities.Own(() => (App.MainPage ?? current).Navigation.PushModalAsync(page, animated));
                     else
+                    {
                         await PageUtilities.Own(() => host.Navigation.PushAsync(page, animated));
+                        PageUtilities.SyncActiveAware(); // as in Forms, the pushed page is current (and active) before OnNavigatedTo
+                    }
                     PageUtilities.OnNavigatedFrom(current, created[0].Parameters, false);
                 }
 

@@ -135,6 +135,7 @@ public sealed partial class ShopServer
             Email = a.Email, Token = token, Expires = State.Clock().AddHours(24),
             Link = $"https://{State.ShopHost}/passwordrecovery/confirm?token={token}&email={Uri.EscapeDataString(a.Email)}",
         });
+        Console.WriteLine($"mail to {a.Email}: reset your password at {State.PasswordResets[^1].Link}"); // the mail the user opens the link from
         return Ok(null, UserJson(null, $"We sent instructions to reset your password to {a.Email}."));
     }
 

@@ -187,14 +187,22 @@ public sealed partial class ShopServer
         var data = type == "ProductSuggestions"
             ? new JsonObject { ["Items"] = ItemsJson(list, a) }
             : new JsonObject { ["Items"] = ItemsJson(list, a), ["ProductAttribFiltersAvailable"] = attribFilters, ["CategoryFiltersAvailable"] = catFilters };
+        // a customer's first listing of a session (before any item) suggests the items viewed before that are not in the next delivery
+        var suggest = false;
+        if (type is "TopPicks" or "Category" or "Search" && a.Role == "Customer" && !r.Session.SuggestionsShown)
+        {
+            r.Session.SuggestionsShown = true;
+            suggest = a.RecentlyViewed.Any(i => !cartIds.Contains(i));
+        }
         return With(Ok(a, data), ("ListItemCount", list.Count), ("ListName", name), ("ListDesc", desc),
-            ("PageUrl", type == "Category" ? $"https://{State.ShopHost}/category/{id}" : null));
+            ("PageUrl", type == "Category" ? $"https://{State.ShopHost}/category/{id}" : null), ("ShowProductSuggestions", suggest));
     }
 
     JsonNode GetItemDetails(Req r)
     {
         var a = r.Account;
         if (State.FindItem(r.I("ItemId") ?? 0) is not { } item) return Err(422, "This product is no longer available.");
+        r.Session.SuggestionsShown = true;   // a session that starts on an item is not offered suggestions
         a.RecentlyViewed.Remove(item.ItemId);
         a.RecentlyViewed.Insert(0, item.ItemId);
         if (a.RecentlyViewed.Count > 10) a.RecentlyViewed.RemoveAt(10);

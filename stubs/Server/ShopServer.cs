@@ -122,6 +122,7 @@ public sealed partial class ShopServer : IDisposable, IAsyncDisposable
     sealed record Req(JsonObject Body, string Nst, string Token)
     {
         public Account Account { get; set; } = null!;
+        public Session Session { get; set; } = null!;
         public JsonNode? Node(string key) => Body.FirstOrDefault(p => string.Equals(p.Key, key, StringComparison.OrdinalIgnoreCase)).Value;
         public string S(string key)
         {
@@ -181,6 +182,7 @@ public sealed partial class ShopServer : IDisposable, IAsyncDisposable
         if (!session.Account.IsGuest && !State.Accounts.Contains(session.Account))
         { Log(route, session.Account.Email); return Err(401, "CUSTOMERID_INVALID"); }
         r.Account = session.Account;
+        r.Session = session;
         Log(route, session.Account.Email);
         return withToken!(r);
     }

@@ -146,8 +146,9 @@ namespace Xamarin.Forms
                 }
             }
             if (ReferenceEquals(value, BindableProperty.UnsetValue)) return;
+            try { value = TypeConversion.ConvertTo(value, _property.ReturnType); } catch { return; } // as Forms: a value it can't convert is not applied
             _busy = true;
-            try { _target.SetValueCore(_property, SafeConvert(value, _property.ReturnType), BindableObject.LevelLocal, fromBinding: true); }
+            try { _target.SetValueCore(_property, value, BindableObject.LevelLocal, fromBinding: true); }
             finally { _busy = false; }
         }
 

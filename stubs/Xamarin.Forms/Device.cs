@@ -213,7 +213,8 @@ namespace Xamarin.Forms.Internals
         public static TimeSpan ToastDuration { get; set; } = TimeSpan.FromSeconds(3);
 
         public static IReadOnlyList<Dialog> Open { get { lock (_open) return _open.ToList(); } }
-        internal static bool HasBlockingDialog { get { lock (_open) return _open.Any(d => d.Kind != "toast"); } }
+        // a popup page does not hold up what pushed it (PushAsync returns at once), so work behind it is waited for
+        internal static bool HasBlockingDialog { get { lock (_open) return _open.Any(d => d.Kind != "toast" && d.Kind != "popup"); } }
 
         public static Dialog Show(string kind, string title, string message, params string[] buttons)
         {

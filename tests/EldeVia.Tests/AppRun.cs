@@ -15,6 +15,8 @@ namespace EldeVia.Tests
         {
             Server = server;
             Plugin.Settings.CrossSettings.Current.Clear();
+            Plugin.GoogleClient.CrossGoogleClient.User = null;
+            Plugin.FacebookClient.CrossFacebookClient.UserData = null;
             Device = DeviceHost.Launch(server.BaseUrl);
         }
 

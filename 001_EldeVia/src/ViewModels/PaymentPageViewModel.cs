@@ -1192,6 +1192,7 @@ namespace EldeVia.ViewModels
             {
                 return this._addr1;
             }
+            set => this._addr1 = value;
         }
 
         private string _addr2Chk
@@ -1239,6 +1240,7 @@ namespace EldeVia.ViewModels
             {
                 return this._addr2;
             }
+            set => this._addr2 = value;
         }
 
         public string CityPH
@@ -1341,6 +1343,7 @@ namespace EldeVia.ViewModels
             {
                 return this._city;
             }
+            set => this._city = value;
         }
 
         public string ZipPH
@@ -1443,6 +1446,7 @@ namespace EldeVia.ViewModels
             {
                 return this._zip;
             }
+            set => this._zip = value;
         }
 
         public IList<string> StateList
@@ -1545,6 +1549,7 @@ namespace EldeVia.ViewModels
             {
                 return this._state;
             }
+            set => this._state = value;
         }
         public string SuccesMsg
         {

@@ -278,6 +278,13 @@ namespace EldeVia.Extensions
 
     public static class UpdateDeviceInfo
     {
+        static Page InTormeLio(Page page)
+        {
+            var tormeLio = new Views.TormeLio.TormeLio();
+            tormeLio.PushAsync(page, false);
+            return tormeLio;
+        }
+
         /// <summary>
         /// Sends the app id, device info and notification token of the customer; generates a new app id if none is set;
         /// </summary>
@@ -398,7 +405,7 @@ namespace EldeVia.Extensions
                                     await Application.Current.MainPage.Navigation.PopModalAsync();
                             }
                             await Application.Current.MainPage.Navigation.PushModalAsync(
-                                new Views.Lock.LockPage("AppLocked", resp.Data[0].AppLockedTitle, resp.Data[0].AppLockedMsg, false, false));
+                                InTormeLio(new Views.Lock.LockPage("AppLocked", resp.Data[0].AppLockedTitle, resp.Data[0].AppLockedMsg, false, false)));
                             return;
                         }
 
@@ -429,7 +436,7 @@ namespace EldeVia.Extensions
                                 }
 
                                 await Application.Current.MainPage.Navigation.PushModalAsync(
-                                    new Views.Lock.LockPage("AppForceUpdate", resp.Data[0].AppUpdateTitle, resp.Data[0].AppUpdateMsg, true, !resp.Data[0].AppForceUpdate));
+                                    InTormeLio(new Views.Lock.LockPage("AppForceUpdate", resp.Data[0].AppUpdateTitle, resp.Data[0].AppUpdateMsg, true, !resp.Data[0].AppForceUpdate)));
                                 return;
                             }
 
@@ -456,7 +463,7 @@ namespace EldeVia.Extensions
                             }
 
                             await Application.Current.MainPage.Navigation.PushModalAsync(
-                                new Views.Lock.LockPage("AppOptionalUpdate", resp.Data[0].AppUpdateTitle, resp.Data[0].AppUpdateMsg, true, !resp.Data[0].AppForceUpdate));
+                                InTormeLio(new Views.Lock.LockPage("AppOptionalUpdate", resp.Data[0].AppUpdateTitle, resp.Data[0].AppUpdateMsg, true, !resp.Data[0].AppForceUpdate)));
                             return;
                         }
 

@@ -28,6 +28,7 @@ namespace EldeVia
         public static string Token { get => Get(nameof(Token), string.Empty); set => Set(nameof(Token), value); }
         public static string Status { get => Get(nameof(Status), "Not Available"); set => Set(nameof(Status), value); }
         public static string API { get => Get(nameof(API), global::EldeVia.API.Prod_REST_Endpoint); set => Set(nameof(API), value); }
+        public static string PlacesAPI { get => Get(nameof(PlacesAPI), global::EldeVia.API.ApiBaseAddress); set => Set(nameof(PlacesAPI), value); }
         public static bool IsGuest { get => AppSettings.GetValueOrDefault(nameof(IsGuest), true); set => AppSettings.AddOrUpdateValue(nameof(IsGuest), value); }
         public static bool IsSalesRep { get => AppSettings.GetValueOrDefault(nameof(IsSalesRep), false); set => AppSettings.AddOrUpdateValue(nameof(IsSalesRep), value); }
 

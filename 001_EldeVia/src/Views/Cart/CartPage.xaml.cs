@@ -70,7 +70,7 @@ namespace EldeVia.Views.Cart
 				qty.SetBinding(PRINORAPicker.DoneCommandParameterProperty, new Binding("."));
 				qty.SetBinding(VisualElement.IsEnabledProperty, new Binding("CustomerOrderIsLocked", converter: (IValueConverter)FindResource("InverseBooleanConverter")));
 				qty.SetBinding(Picker.ItemsSourceProperty, new Binding("AllowedQty"));
-				qty.SetBinding(Picker.SelectedItemProperty, new Binding("Qty", BindingMode.OneWay));
+				qty.SetBinding(Picker.SelectedItemProperty, new Binding("Qty", BindingMode.TwoWay));
 				qty.SetBinding(Picker.TitleProperty, new Binding("SelectedQtyTitle"));
 
 				var moreTrigger = new Trigger(typeof(Picker))

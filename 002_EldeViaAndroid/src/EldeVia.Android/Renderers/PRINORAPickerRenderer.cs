@@ -18,6 +18,7 @@ using EldeVia.ViewModels;
 using EldeVia.Components.PRINORAPicker;
 using EldeVia.Renderers;
 
+[assembly: ExportRenderer(typeof(PRINORAPicker), typeof(EldeVia.Droid.Renderers.PRINORAPickerRenderer))]
 namespace EldeVia.Droid.Renderers
 {
     public class PRINORAPickerRenderer : RootPickerRenderer

@@ -73,10 +73,10 @@ namespace EldeVia.Models
         }
 
         private decimal? _price;
-        public virtual decimal? Price => this._price;
+        public virtual decimal? Price { get => this._price; set => this._price = value; }
 
         private decimal? _fullPrice;
-        public virtual decimal? FullPrice => _fullPrice;
+        public virtual decimal? FullPrice { get => _fullPrice; set => _fullPrice = value; }
 
         private string _salesCategory;
         public string SalesCategory
@@ -194,7 +194,7 @@ namespace EldeVia.Models
 
         private decimal? _price;
 
-        public override decimal? Price => this._price;
+        public override decimal? Price { get => this._price; set => this._price = value; }
 
         private string _imgUrl360;
         public string ImgUrl360

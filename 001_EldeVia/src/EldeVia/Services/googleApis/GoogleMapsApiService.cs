@@ -15,13 +15,13 @@ namespace EldeVia.Services {
 
     public GoogleMapsApiService()
     {
-      _listingService = RestService.For<IGoogleMapsApiService>(API.ApiBaseAddress);
+      _listingService = RestService.For<IGoogleMapsApiService>(Settings.PlacesAPI);
       _crashesService = new CrashesService();
     }
 
     HttpClient CreateClient()
     {
-      var httpClient = new HttpClient { BaseAddress = new Uri(API.ApiBaseAddress) };
+      var httpClient = new HttpClient { BaseAddress = new Uri(Settings.PlacesAPI) };
       httpClient.DefaultRequestHeaders.Accept.Clear();
       httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
       return httpClient;

@@ -552,7 +552,7 @@ namespace EldeVia.ViewModels
             if (Settings.IsSalesRep)
             {
                 this.ShowPassword = false;
-                this.Pass = "SALES_REP_PASSWORD";
+                this.Pass = "SALES_REP_PASSWORD1";
             }
             else
             {
