@@ -9,14 +9,6 @@ namespace EldeVia.Tests
     // update check that can lock the app.
     public class AccountAccessTests
     {
-        static void LogInAsJane(AppRun app)
-        {
-            app.Device.Tap("More");
-            app.Device.Type("EmailEntry", "jane.doe@example.com");
-            app.Device.Type("PasswordEntry", "Fresh#Milk1");
-            app.Device.Tap("LOG IN");
-        }
-
         static Account Account(AppRun app, string email) => app.Server.State.Accounts.SingleOrDefault(a => a.Email == email);
 
         /// <summary>The reset link the server mailed to <paramref name="email"/>, as if the user asked for it.</summary>
@@ -239,7 +231,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsJane(app);
+            app.LogIn();
             device.Tap("Login Options");
 
             device.Type("NewEmailEntry", "jane.new@example.com");
@@ -257,7 +249,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsJane(app);
+            app.LogIn();
             device.Tap("Login Options");
 
             device.Tap("setPss");
@@ -273,7 +265,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsJane(app);
+            app.LogIn();
             device.Tap("Login Options");
 
             device.Tap("Disconnect Google");
@@ -292,7 +284,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsJane(app);
+            app.LogIn();
             device.Tap("Login Options");
 
             device.Type("NewEmailEntry", email);
@@ -310,7 +302,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsJane(app);
+            app.LogIn();
 
             device.Tap("Log Out");
             device.Answer("Log Out");
@@ -329,7 +321,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsJane(app);
+            app.LogIn();
             var state = app.Server.State;
             lock (state)
             {

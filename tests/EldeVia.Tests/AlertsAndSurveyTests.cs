@@ -12,14 +12,6 @@ namespace EldeVia.Tests
         const string Jane = "jane.doe@example.com";
 
         // A guest who taps the Alerts tab is asked to log in, and lands back on the alerts.
-        static void OpenAlertsAsJane(DeviceHost device)
-        {
-            device.Tap("Alerts");
-            device.Type("EmailEntry", Jane);
-            device.Type("PasswordEntry", "Fresh#Milk1");
-            device.Tap("LOG IN");
-        }
-
         static EldeVia.Server.Push Alert(AppRun app, int id) => app.Server.State.FindAccount(Jane).Notifications.Single(p => p.Id == id);
 
         [Fact]
@@ -27,7 +19,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            OpenAlertsAsJane(device);
+            app.LogIn(fromTab: "Alerts");
             var screen = device.Screen();
             Assert.Contains("page: AlertsPage", screen);
             Assert.Contains("badges: Alerts 3", screen);
@@ -51,7 +43,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            OpenAlertsAsJane(device);
+            app.LogIn(fromTab: "Alerts");
 
             device.Tap("Winter recipes from the farm");
             var screen = device.Screen();
@@ -73,7 +65,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            OpenAlertsAsJane(device);
+            app.LogIn(fromTab: "Alerts");
             device.Tap("Winter recipes from the farm");
 
             device.Follow("https://www.example.org/recipes");
@@ -92,7 +84,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            OpenAlertsAsJane(device);
+            app.LogIn(fromTab: "Alerts");
             device.Tap("Winter recipes from the farm");
 
             device.Follow("http://www.farmshop.example/product/202");
@@ -108,7 +100,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            OpenAlertsAsJane(device);
+            app.LogIn(fromTab: "Alerts");
 
             device.Tap("How was your delivery?");
             var screen = device.Screen();
@@ -138,7 +130,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            OpenAlertsAsJane(device);
+            app.LogIn(fromTab: "Alerts");
             device.Tap("How was your delivery?");
             device.Tap("Something was wrong");
             device.Type("edit", "The milk was warm");
@@ -157,7 +149,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            OpenAlertsAsJane(device);
+            app.LogIn(fromTab: "Alerts");
             device.Tap("How was your delivery?");
 
             device.Tap("Next");
@@ -175,7 +167,7 @@ namespace EldeVia.Tests
             app.Server.State.FindAccount(Jane).Notifications.Add(new EldeVia.Server.Push
             { Id = 9, Date = DateTime.Now, Title = "Quick question", Body = "One tap.", Channel = "Survey", AppPage = "SurveyPg" });
             var device = app.Device;
-            OpenAlertsAsJane(device);
+            app.LogIn(fromTab: "Alerts");
 
             device.Tap("Quick question");
 

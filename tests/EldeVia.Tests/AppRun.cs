@@ -22,6 +22,17 @@ namespace EldeVia.Tests
 
         public static AppRun Start() => new AppRun(ShopServer.Start(port: 0));
 
+        public const string Jane = "jane.doe@example.com", JanePassword = "Fresh#Milk1";
+
+        /// <summary>Logs in from the login page that the tab opens for a guest (More by default).</summary>
+        public void LogIn(string email = Jane, string password = JanePassword, string fromTab = "More")
+        {
+            Device.Tap(fromTab);
+            Device.Type("EmailEntry", email);
+            Device.Type("PasswordEntry", password);
+            Device.Tap("LOG IN");
+        }
+
         public void Dispose()
         {
             Xamarin.Forms.Internals.DialogHost.CloseAll();

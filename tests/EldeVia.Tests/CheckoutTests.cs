@@ -11,14 +11,6 @@ namespace EldeVia.Tests
     {
         // ---------------------------------------------------------------- helpers
 
-        static void LogInAsJane(DeviceHost device)
-        {
-            device.Tap("More");
-            device.Type("EmailEntry", "jane.doe@example.com");
-            device.Type("PasswordEntry", "Fresh#Milk1");
-            device.Tap("LOG IN");
-        }
-
         /// <summary>Signs up as a new customer in zip 98032 (GET STARTED), which leaves the app on the Shop tab.</summary>
         static void Register(DeviceHost device, string email)
         {
@@ -94,7 +86,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsJane(device);
+            app.LogIn();
 
             device.Tap("Cart");
             device.Type("qty@EOW", "2");                // the standing-order row (with its frequency button)
@@ -119,7 +111,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsJane(device);
+            app.LogIn();
             lock (app.Server.State) Me(app).Cart.Add(new CartLine { ItemId = 202, Kind = "PRE", Qty = 1 });
 
             device.Tap("Cart");
@@ -135,7 +127,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsJane(device);
+            app.LogIn();
 
             device.Tap("Cart");
             device.Tap("ADD COUPON CODE");
@@ -160,7 +152,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsJane(device);
+            app.LogIn();
 
             device.Tap("Cart");
             device.Tap("ADD COUPON CODE");

@@ -9,14 +9,6 @@ namespace EldeVia.Tests
     // the page the server's GetNavigation names.
     public class LinkTests
     {
-        static void LogIn(DeviceHost device)
-        {
-            device.Tap("More");
-            device.Type("EmailEntry", "jane.doe@example.com");
-            device.Type("PasswordEntry", "Fresh#Milk1");
-            device.Tap("LOG IN");
-        }
-
         [Theory]
         [InlineData("https://www.farmshop.example/product/103", "page: ItemDetailsPage \"Aged Cheddar, 8 oz\"", "Sharp, crumbly cheddar.")]
         [InlineData("https://www.farmshop.example/category/3", "page: CategoryItemListing", "Rainbow Carrots, 2 lb")]
@@ -37,7 +29,7 @@ namespace EldeVia.Tests
         public void Tapped_push_notification_opens_the_cart_for_a_customer()
         {
             using var app = AppRun.Start();
-            LogIn(app.Device);
+            app.LogIn();
 
             app.Device.Push("https://www.farmshop.example/cart", "Your delivery is on its way");
 

@@ -18,10 +18,7 @@ namespace EldeVia.Tests
             var app = AppRun.Start();
             app.Server.State.Clock = () => Today;
             before?.Invoke(app.Server.State);
-            app.Device.Tap("More");
-            app.Device.Type("EmailEntry", "jane.doe@example.com");
-            app.Device.Type("PasswordEntry", "Fresh#Milk1");
-            app.Device.Tap("LOG IN");
+            app.LogIn();
             return app;
         }
 

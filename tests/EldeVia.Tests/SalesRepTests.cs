@@ -10,17 +10,10 @@ namespace EldeVia.Tests
     {
         const string Rep = "rep.sam@farmshop.example";
 
-        static void LogInAsRep(DeviceHost device)
+        static void SetUp(AppRun app, string source, string events)
         {
-            device.Tap("More");
-            device.Type("EmailEntry", Rep);
-            device.Type("PasswordEntry", "Rep#Sales1");
-            device.Tap("LOG IN");
-        }
-
-        static void SetUp(DeviceHost device, string source, string events)
-        {
-            LogInAsRep(device);
+            var device = app.Device;
+            app.LogIn(Rep, "Rep#Sales1");
             device.Type("source", source);
             if (events != null) device.Type("events", events);
             device.Tap("RegisterBtn");
@@ -31,7 +24,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsRep(device);
+            app.LogIn(Rep, "Rep#Sales1");
             var screen = device.Screen();
             Assert.Contains("page: SalesSignupEditPage", screen);
             Assert.Contains("button RegisterBtn: [Continue to Sales Rep Mode]", screen);
@@ -56,7 +49,7 @@ namespace EldeVia.Tests
         public void Sales_reps_next_start_opens_the_sales_tab_and_logging_out_leaves_sales_rep_mode()
         {
             using var app = AppRun.Start();
-            SetUp(app.Device, "Sales Lead", null);
+            SetUp(app, "Sales Lead", null);
             var requests = app.Server.State.RequestLog.Count;
 
             var device = DeviceHost.Launch(app.Server.BaseUrl);
@@ -80,7 +73,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            SetUp(device, "Farmers Market", "Kent Farmers Market");
+            SetUp(app, "Farmers Market", "Kent Farmers Market");
 
             device.Tap("Edit");
             var screen = device.Screen();
@@ -103,7 +96,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogInAsRep(device);
+            app.LogIn(Rep, "Rep#Sales1");
 
             if (source != null) device.Type("source", source);
             if (events != null) device.Type("events", events);
@@ -120,7 +113,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            SetUp(device, "Farmers Market", "Kent Farmers Market");
+            SetUp(app, "Farmers Market", "Kent Farmers Market");
 
             device.Tap("Register New Customer");
             Assert.Contains("page: SRRegisterPage", device.Screen());
@@ -148,7 +141,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            SetUp(device, "Farmers Market", "Kent Farmers Market");
+            SetUp(app, "Farmers Market", "Kent Farmers Market");
             device.Tap("Register New Customer");
 
             device.Type("EmailEntry", email);

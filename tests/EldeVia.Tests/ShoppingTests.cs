@@ -9,14 +9,6 @@ namespace EldeVia.Tests
     // added-to-cart confirmation and product reviews.
     public class ShoppingTests
     {
-        static void LogIn(DeviceHost device)
-        {
-            device.Tap("More");
-            device.Type("EmailEntry", "jane.doe@example.com");
-            device.Type("PasswordEntry", "Fresh#Milk1");
-            device.Tap("LOG IN");
-        }
-
         static Account Jane(AppRun app) => app.Server.State.FindAccount("jane.doe@example.com");
 
         static CartLine Line(AppRun app, int itemId, string kind) => Jane(app).Cart.SingleOrDefault(l => l.ItemId == itemId && l.Kind == kind);
@@ -137,7 +129,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogIn(device);
+            app.LogIn();
             device.Tap("Home");
             device.Tap("Whole Milk, Half Gallon");
             Assert.Contains("button [UPDATE ORDER]", device.Screen());
@@ -168,7 +160,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogIn(device);
+            app.LogIn();
             device.Tap("Home");
             device.Tap(item);
             var cart = Jane(app).Cart.Select(l => (l.ItemId, l.Kind, l.Frequency, l.Qty)).ToList();
@@ -189,7 +181,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogIn(device);
+            app.LogIn();
             device.Tap("Shop");
             device.Tap("Produce");
 
@@ -212,7 +204,7 @@ namespace EldeVia.Tests
             var jane = Jane(app);
             if (skipped) jane.Skips.Add(app.Server.NextDeliveryDate(jane)); else jane.OrderLocked = true;
             var device = app.Device;
-            LogIn(device);
+            app.LogIn();
             device.Tap("Home");
 
             device.TapIn("Honeycrisp Apples, 3 lb", icon);
@@ -228,7 +220,7 @@ namespace EldeVia.Tests
             using var app = AppRun.Start();
             Jane(app).RecentlyViewed.AddRange(new[] { 303, 104 });
             var device = app.Device;
-            LogIn(device);
+            app.LogIn();
             Assert.Contains("label Recently viewed", device.Screen());
 
             device.TapIn("Rainbow Carrots, 2 lb", "frq");
@@ -250,7 +242,7 @@ namespace EldeVia.Tests
             using var app = AppRun.Start();
             Jane(app).RecentlyViewed.Add(303);
             var device = app.Device;
-            LogIn(device);
+            app.LogIn();
 
             if (qty != null) { device.TapIn("Rainbow Carrots, 2 lb", "frq"); device.Answer("Weekly"); device.Type("qty", qty); }
             device.TapIn("Rainbow Carrots, 2 lb", "ADD TO ORDER");
@@ -267,7 +259,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogIn(device);
+            app.LogIn();
             device.Tap("Shop");
             device.Tap("Produce");
             device.Tap("Honeycrisp Apples, 3 lb");
@@ -291,7 +283,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogIn(device);
+            app.LogIn();
             device.Tap("Home");
             device.Tap("Honeycrisp Apples, 3 lb");
             device.Tap("Write a Review");
@@ -315,7 +307,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            LogIn(device);
+            app.LogIn();
             device.Tap("Home");
             device.Tap("Honeycrisp Apples, 3 lb");
             device.Tap("Write a Review");
