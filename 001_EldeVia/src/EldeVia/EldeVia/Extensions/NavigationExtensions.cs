@@ -432,6 +432,10 @@ namespace EldeVia.Extensions
                         if (string.IsNullOrWhiteSpace(paramType))
                         {
                             Device.BeginInvokeOnMainThread(async () => {
+                                // the check above ran before this posted push: another caller may have opened the modal meanwhile
+                                if (PrismApplicationBase.Current.CheckModalStak() && PrismApplicationBase.Current.MainPage.Navigation.ModalStack[0] is TormeLio shown &&
+                                    (shown.CurrentPage is PaymentPage || shown.CurrentPage is ContactUsModal || shown.CurrentPage is LockPage))
+                                    return;
                                 await basePage?._navigationService?.NavigateAsync("TormeLio/" + page, null, true, true);
                             });
                         }
