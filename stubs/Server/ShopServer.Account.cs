@@ -11,8 +11,8 @@ public sealed partial class ShopServer
     const string NeedLogin = "Please log in to continue.";
     const string LoginFailed = "Log In Failed. Please check your email/password and try again.";
 
-    static bool ValidPassword(string p) => p.Length >= 8 && p.Any(char.IsLetter) && p.Any(char.IsDigit);
-    const string PasswordRule = "Password must be at least 8 characters long and include a letter and a number.";
+    static bool ValidPassword(string p) => p.Length >= 6 && p.Any(char.IsAsciiDigit) && p.Any(char.IsAsciiLetterUpper);
+    const string PasswordRule = "Password must be at least 6 characters long and include a number and an upper case letter.";
     static string Digits(string s) => new(s.Where(char.IsDigit).ToArray());
     static string Provider(string p) =>
         p.Contains("Facebook", StringComparison.OrdinalIgnoreCase) ? "Facebook"
@@ -90,7 +90,8 @@ public sealed partial class ShopServer
         else if (State.FindAccount(email) != null) errors.Add("An account with this email already exists. Please log in.");
         if (ZipError(zip) is { } z) errors.Add(z);
         if (!ValidPassword(password)) errors.Add(PasswordRule);
-        if (errors.Count > 0) return Err(422, errors);
+        // a refused sign-up still holds the user (without a token): its callers read ErrorList only when Data is there
+        if (errors.Count > 0) return With(Err(422, errors), ("Data", new JsonArray(UserJson(null, ""))));
         var a = NewCustomer(email, zip);
         a.Password = password;
         var s = NewSession(a);
@@ -105,7 +106,7 @@ public sealed partial class ShopServer
         if (!EmailRx.IsMatch(email)) errors.Add("Your social account does not contain an email. Please sign up with your email instead.");
         else if (State.FindAccount(email) != null) errors.Add("An account with this email already exists. Please log in.");
         if (ZipError(zip) is { } z) errors.Add(z);
-        if (errors.Count > 0) return Err(422, errors);
+        if (errors.Count > 0) return With(Err(422, errors), ("Data", new JsonArray(UserJson(null, ""))));
         var a = NewCustomer(email, zip);
         a.Social[provider] = id;
         var s = NewSession(a);
@@ -227,7 +228,7 @@ public sealed partial class ShopServer
         ["Addr1"] = a.Addr1, ["Addr2"] = a.Addr2, ["City"] = a.City, ["State"] = a.State, ["Postal"] = a.Postal,
         ["Milkman"] = a.Milkman, ["RouteDay"] = a.DeliveryDay.ToString(),
         ["MilkmanRouteDayMsg"] = a.Milkman == null ? $"Your deliveries come on {a.DeliveryDay}s." : $"{a.Milkman} delivers to you on {a.DeliveryDay}s.",
-        ["MovingMsg"] = "Moving? Update your address and we'll check we deliver there.",
+        ["MovingMsg"] = $"Moving? Call us at {State.ContactUs.Phone} and we'll check we deliver there.",
         ["ResidenceTypeName"] = a.ResidenceTypeName, ["DeliveryInstructions"] = a.DeliveryInstructions, ["HowDidYouHear"] = a.HowDidYouHear,
     };
 

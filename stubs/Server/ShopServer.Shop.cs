@@ -135,7 +135,7 @@ public sealed partial class ShopServer
                 if (State.FindCategory(id) is not { } cat) return Err(422, "This category is no longer available.");
                 var ids = State.CategoryAndSubs(id);
                 items = State.Items.Where(i => ids.Contains(i.CategoryId)).ToList();
-                name = cat.Name; desc = $"{items.Count()} products";
+                name = cat.Name; desc = "{0} products";
                 break;
             case "Search":
                 var words = r.S("SearchString").Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -146,7 +146,7 @@ public sealed partial class ShopServer
                     var text = $"{i.Name} {i.BrandName} {i.ShortDesc} {c} {s}";
                     return words.All(w => text.Contains(w, StringComparison.OrdinalIgnoreCase));
                 }).ToList();
-                name = $"Results for \"{r.S("SearchString")}\""; desc = $"{items.Count()} products found";
+                name = $"Results for \"{r.S("SearchString")}\""; desc = "{0} products found";
                 break;
             case "CrossSellUpdateCart":
                 var from = State.FindItem(id != 0 ? id : a.LastUpdatedItem ?? 0);
@@ -160,7 +160,7 @@ public sealed partial class ShopServer
                 name = "Don't forget";
                 break;
             case "ProductSuggestions":
-                items = a.RecentlyViewed.Select(State.FindItem).OfType<Item>().ToList();
+                items = a.RecentlyViewed.Select(State.FindItem).OfType<Item>().Where(i => !cartIds.Contains(i.ItemId)).ToList();
                 if (!items.Any()) items = State.Items.Where(i => i.TopPick);
                 name = "Recently viewed";
                 break;
@@ -194,7 +194,7 @@ public sealed partial class ShopServer
             r.Session.SuggestionsShown = true;
             suggest = a.RecentlyViewed.Any(i => !cartIds.Contains(i));
         }
-        return With(Ok(a, data), ("ListItemCount", list.Count), ("ListName", name), ("ListDesc", desc),
+        return With(Ok(a, data), ("ListItemCount", list.Count), ("ListName", name), ("ListDesc", string.Format(Inv, desc, list.Count)),
             ("PageUrl", type == "Category" ? $"https://{State.ShopHost}/category/{id}" : null), ("ShowProductSuggestions", suggest));
     }
 

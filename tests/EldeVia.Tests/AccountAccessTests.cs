@@ -71,13 +71,13 @@ namespace EldeVia.Tests
 
             device.Link(app.Server.State.PasswordResets.Single().Link);
             Assert.Contains("page: ResetPasswordPage", device.Screen());
-            device.Type("NewPassEntry", "Fresh#Milk2");
-            device.Type("ConfPassEntry", "Fresh#Milk2");
+            device.Type("NewPassEntry", "Milk#22");
+            device.Type("ConfPassEntry", "Milk#22");
             device.Tap("CHANGE PASSWORD");
 
             Assert.Contains("tabs: *Home | Shop | Alerts | Cart | More", device.Screen());
             Assert.False(Settings.IsGuest);
-            Assert.Equal("Fresh#Milk2", Account(app, "jane.doe@example.com").Password);
+            Assert.Equal("Milk#22", Account(app, "jane.doe@example.com").Password);
             Assert.Equal("jane.doe@example.com", app.Server.State.Sessions[Settings.Token].Account.Email);
         }
 
@@ -173,7 +173,7 @@ namespace EldeVia.Tests
             GoToCreateAccount(app);
 
             device.Type("EmailEntry", "new.customer@example.com");
-            device.Type("PasswordEntry", "Green#Kale7");
+            device.Type("PasswordEntry", "Abc123x");          // the app's rule: 6 characters, a number, an upper case letter
             device.Tap("RegisterBtn");
 
             var screen = device.Screen();
@@ -181,7 +181,7 @@ namespace EldeVia.Tests
             Assert.Contains("tabs: Home | *Shop | Alerts | Cart | More", screen);
             Assert.False(Settings.IsGuest);
             var account = Account(app, "new.customer@example.com");
-            Assert.Equal(("Green#Kale7", "98032"), (account.Password, account.Postal));
+            Assert.Equal(("Abc123x", "98032"), (account.Password, account.Postal));
             Assert.Same(account, app.Server.State.Sessions[Settings.Token].Account);
         }
 
@@ -199,6 +199,20 @@ namespace EldeVia.Tests
             var account = Account(app, "gina.g@example.com");
             Assert.Equal(("google-424242", "98032"), (account.Social["Google"], account.Postal));
             Assert.Same(account, app.Server.State.Sessions[Settings.Token].Account);
+        }
+
+        [Fact]
+        public void Google_account_whose_email_is_taken_shows_the_servers_reason()
+        {
+            using var app = AppRun.Start();
+            GoToCreateAccount(app);
+            Plugin.GoogleClient.CrossGoogleClient.User = new Plugin.GoogleClient.Shared.GoogleUser { Id = "google-424242", Email = AppRun.Jane, Name = "Jane" };
+
+            app.Device.Tap("Continue with Google");
+
+            var screen = app.Device.Screen();
+            Assert.Contains("page: RegisterPage", screen);
+            Assert.Contains("label An account with this email already exists. Please log in.", screen);
         }
 
         [Theory]

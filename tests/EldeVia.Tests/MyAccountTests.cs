@@ -183,6 +183,18 @@ namespace EldeVia.Tests
             Assert.Contains("entry NameEntry: \"Jane Q. Doe\"", app.Device.Screen());
         }
 
+        [Fact]
+        public void Moving_text_dials_the_shops_phone()
+        {
+            using var app = LogIn();
+            app.Device.Tap("My Info");
+            ExternalRequests.Clear();
+
+            app.Device.Tap("Moving?");
+
+            Assert.Equal(new[] { "dial 2535550100" }, ExternalRequests.All.Select(r => r.ToString()));
+        }
+
         [Theory]
         [InlineData("EmailEntry", "jane.doe@example", null, "Please Check the Format of Your Email!")]
         [InlineData("Phone1Entry", "555-0142", "Work", "A Valid Primary Phone number is Required")]

@@ -137,6 +137,7 @@ namespace EldeVia.Tests
         [InlineData("new.neighbor@", "98032", "Please check your Email.")]
         [InlineData("new.neighbor@example.com", "", "Please provide your Postal Zip Code.")]
         [InlineData("new.neighbor@example.com", "9803", "Please check your Postal Zip Code.")]
+        [InlineData("new.neighbor@example.com", "99999", "Sorry, we don't deliver to 99999 yet.")]   // the server's refusal
         public void Sales_rep_registration_checks_the_email_and_zip(string email, string zip, string message)
         {
             using var app = AppRun.Start();
@@ -151,7 +152,7 @@ namespace EldeVia.Tests
             var screen = device.Screen();
             Assert.Contains("page: SRRegisterPage", screen);
             Assert.Contains(message, screen);
-            Assert.DoesNotContain(app.Server.State.RequestLog, l => l.StartsWith("/createcustomer"));
+            Assert.Null(app.Server.State.FindAccount("new.neighbor@example.com"));
         }
     }
 }

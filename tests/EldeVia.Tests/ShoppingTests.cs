@@ -92,6 +92,7 @@ namespace EldeVia.Tests
             device.Tap("Organic");
             screen = device.Screen();
             Assert.Contains("label (Organic)", screen);
+            Assert.Contains("label htmlLabel: 1 products", screen);     // counts what the filter leaves
             Assert.Contains("Aged Cheddar, 8 oz", screen);
             Assert.DoesNotContain("Salted Butter", screen);
         }
@@ -218,10 +219,12 @@ namespace EldeVia.Tests
         public void Recommended_items_popup_adds_an_item_with_its_frequency()
         {
             using var app = AppRun.Start();
-            Jane(app).RecentlyViewed.AddRange(new[] { 303, 104 });
+            Jane(app).RecentlyViewed.AddRange(new[] { 303, 104, 101 });
             var device = app.Device;
             app.LogIn();
-            Assert.Contains("label Recently viewed", device.Screen());
+            var screen = device.Screen();
+            Assert.Contains("label Recently viewed", screen);
+            Assert.DoesNotContain("Whole Milk", screen);            // already in her next delivery
 
             device.TapIn("Rainbow Carrots, 2 lb", "frq");
             device.Answer("Weekly");
