@@ -293,7 +293,8 @@ public sealed partial class ShopServer
                 break;
             case "EW" or "EoW":
                 a.Cart.RemoveAll(l => l.ItemId == id && l.Kind is "ND" or "SO");
-                bool? odd = freq == "EoW" ? r.B("IsOdd") ?? IsOddWeek(nd) : null;
+                // a customer getting started has no delivery yet: every other week starts with their first delivery
+                bool? odd = freq == "EoW" ? (a.Status.StartsWith("Get Started", StringComparison.Ordinal) ? null : r.B("IsOdd")) ?? IsOddWeek(nd) : null;
                 if (qty > 0) a.Cart.Add(new CartLine { ItemId = id, Kind = "SO", Frequency = freq, Qty = qty, IsOdd = odd });
                 msg = qty > 0 ? $"{qty} {(freq == "EW" ? "every week" : "every other week")}" : "Removed from your standing order";
                 break;

@@ -107,6 +107,21 @@ namespace EldeVia.Tests
         }
 
         [Fact]
+        public void New_customer_makes_an_item_every_other_week_and_it_stays_in_the_first_delivery()
+        {
+            using var app = AppRun.Start();
+            app.Server.State.Clock = () => new System.DateTime(2026, 12, 10);   // the first delivery, Dec 17, is in an odd week
+            var a = NewCustomerAt(app, "Get Started-Delivery Zip Complete");
+
+            app.Device.Tap("Cart");
+            app.Device.Tap("Weekly@Sourdough Loaf");
+            app.Device.Answer("Every Other Week");
+
+            Assert.Contains("[EOW]", app.Device.Screen());
+            Assert.Contains(app.Server.NextDelivery(a), l => l.Item.ItemId == 201 && l.Standing.Frequency == "EoW");
+        }
+
+        [Fact]
         public void Jane_changes_the_quantity_of_a_pre_order()
         {
             using var app = AppRun.Start();

@@ -1822,6 +1822,7 @@ namespace EldeVia.ViewModels
             Device.BeginInvokeOnMainThread(() => IsRefreshing = true);
 
             model.Frequency = frq;
+            if (model is NextDelivery nd) nd.SOFrequency = frq;
             model.IsOdd = w;
 
             UpdateBkColor(model);
