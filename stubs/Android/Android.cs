@@ -306,7 +306,8 @@ namespace Android.Webkit
         bool IsForMainFrame { get; }
     }
 
-    /// <summary>A web view that loads nothing: it asks its client about each URL and reports the page finished.</summary>
+    /// <summary>A web view that loads nothing: it asks its client about each link tapped in the page (not about a URL
+    /// the app loads) and reports the page finished.</summary>
     public class WebView : Views.ViewGroup
     {
         public WebView(Context context) : base(context) { }
@@ -317,9 +318,13 @@ namespace Android.Webkit
         public void EvaluateJavascript(string script, IValueCallback resultCallback) => EvaluatedScripts.Add(script);
         public void LoadUrl(string url)
         {
-            if (Url != null && WebViewClient != null && WebViewClient.ShouldOverrideUrlLoading(this, new Request(url))) return;
             Url = url;
             WebViewClient?.OnPageFinished(this, url);
+        }
+        /// <summary>A navigation the page starts (a tapped link): the client may take it over.</summary>
+        public void FollowLink(string url)
+        {
+            if (WebViewClient == null || !WebViewClient.ShouldOverrideUrlLoading(this, new Request(url))) LoadUrl(url);
         }
         sealed class Request : Java.Lang.Object, IWebResourceRequest
         {

@@ -301,6 +301,11 @@ namespace Xamarin.Forms.Platform.Android
             }
             base.OnElementChanged(e);
         }
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == "CurrentPage") BottomNavigationView.SelectedItemId = Element.Children.IndexOf(Element.CurrentPage);
+        }
     }
 }
 

@@ -39,31 +39,62 @@ namespace EldeVia.Device
             return host;
         }
 
-        /// <summary>Waits until the app has finished what it was doing (or waits on a dialog).</summary>
+        /// <summary>The messages the last command showed that are gone since (a timer cleared them): a label's text that went
+        /// back to what the label showed before the command or left with its page, a toast that is gone.</summary>
+        public List<string> Shown { get; private set; } = new List<string>();
+        Dictionary<object, string> _shows = new Dictionary<object, string>();
+
+        /// <summary>Waits until the app has finished what it was doing (or waits on a dialog), watching the messages it shows.</summary>
         public void Settle()
         {
-            MainThread.RunUntilIdle(Timeout);
-            if (MainThread.Invoke(RenderWebViews)) MainThread.RunUntilIdle(Timeout);
+            var seen = new List<KeyValuePair<object, string>>();
+            var end = DateTime.UtcNow + Timeout;
+            do
+                while (!MainThread.RunUntilIdle(TimeSpan.FromMilliseconds(20)) && DateTime.UtcNow < end) seen.AddRange(Shows());
+            while (MainThread.Invoke(Render) && DateTime.UtcNow < end);
+            var before = _shows;
+            _shows = Shows();
+            // a label back to its text from before the command, or gone with its page since
+            Shown = seen.Where(s => s.Value != "" && s.Value != before.GetValueOrDefault(s.Key, "")
+                    && (_shows.TryGetValue(s.Key, out var now) ? now == before.GetValueOrDefault(s.Key, "") : before.ContainsKey(s.Key)))
+                .Select(s => s.Value).Distinct().ToList();
         }
 
-        // As Android shows the page on top, Forms gives each web view on it a renderer (its exported one, else the
-        // stock WebViewRenderer), which loads the page; the native view then follows the links the user taps.
-        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Xamarin.Forms.Platform.Android.WebViewRenderer> WebRenderers =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<WebView, Xamarin.Forms.Platform.Android.WebViewRenderer>();
+        // what each label of the page (or popup) on top shows ("" when hidden or blank), and the toasts
+        Dictionary<object, string> Shows() => MainThread.Invoke(() =>
+        {
+            var shown = Visible(TopPage).ToList();
+            var showing = shown.ToHashSet();
+            var toasts = string.Join(" | ", DialogHost.Open.Where(d => d.Kind == "toast").Select(d => "toast: " + d.Message));
+            return All(shown.FirstOrDefault()).OfType<Label>().Select(l => (Key: (object)l, Line: showing.Contains(l) ? Describe(l) ?? "" : ""))
+                .Append(("toast", toasts)).ToDictionary(m => m.Key, m => m.Line);
+        });
 
-        bool RenderWebViews()
+        // As Android shows a page, Forms gives each element on it, and the pages holding it (the tab shell), its exported
+        // renderer, once; a web view without one gets the stock WebViewRenderer, which loads the page.
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, Xamarin.Forms.Platform.Android.IVisualElementRenderer> Renderers =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<VisualElement, Xamarin.Forms.Platform.Android.IVisualElementRenderer>();
+
+        bool Render()
         {
             var added = false;
-            foreach (var w in All(Application.Current?.TopPage == null ? null : Inner(Application.Current.TopPage)).OfType<WebView>())
+            var shells = new List<Element>();
+            for (var p = Application.Current?.TopPage; p != null; p = p is NavigationPage n ? n.CurrentPage : (p as TabbedPage)?.CurrentPage) shells.Add(p);
+            var popups = DialogHost.Open.Where(d => d.Kind == "popup").Select(d => d.Content).OfType<Element>();
+            foreach (var v in shells.Concat(All(shells.LastOrDefault()).Skip(1)).Concat(popups.SelectMany(All)).OfType<VisualElement>())
             {
-                if (WebRenderers.TryGetValue(w, out _)) continue;
-                var r = Xamarin.Forms.Platform.Android.Platform.CreateRenderer(w, Activity) as Xamarin.Forms.Platform.Android.WebViewRenderer;
-                if (r == null) { r = new Xamarin.Forms.Platform.Android.WebViewRenderer(Activity); r.SetElement(w); }
-                WebRenderers.Add(w, r);
+                if (Renderers.TryGetValue(v, out _)) continue;
+                var r = Xamarin.Forms.Platform.Android.Platform.CreateRenderer(v, Activity);
+                if (r == null && v is WebView w) { var stock = new Xamarin.Forms.Platform.Android.WebViewRenderer(Activity); stock.SetElement(w); r = stock; }
+                if (r == null) continue;
+                Renderers.Add(v, r);
                 added = true;
             }
             return added;
         }
+
+        static Xamarin.Forms.Platform.Android.WebViewRenderer WebRenderer(WebView w) =>
+            Renderers.TryGetValue(w, out var r) ? r as Xamarin.Forms.Platform.Android.WebViewRenderer : null;
 
         static IEnumerable<Element> All(Element e) =>
             e == null ? Enumerable.Empty<Element>() : new[] { e }.Concat(e.LogicalChildren.ToList().SelectMany(All));
@@ -143,13 +174,10 @@ namespace EldeVia.Device
                 case ImageButton _: return string.IsNullOrEmpty(name) ? null : $"image button {e.StyleId}";
                 case Label l: return string.IsNullOrWhiteSpace(l.DisplayText) ? null : $"label {name}{l.DisplayText.Trim()}";
                 case Cell c: return c.ContextActions.Count == 0 ? "row:" : $"row: [{string.Join(" | ", c.ContextActions.Select(m => m.Text))}]";
-                case WebView w: return $"web {name}{(WebRenderers.TryGetValue(w, out var r) ? r.Control?.Url : null) ?? (w.Source as UrlWebViewSource)?.Url}";
+                case WebView w: return $"web {name}{WebRenderer(w)?.Control?.Url ?? (w.Source as UrlWebViewSource)?.Url}";
                 default: return null;
             }
         }
-
-        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Picker, object> PickerRenderers =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<Picker, object>();
 
         /// <summary>Whether the element is <paramref name="target"/>: its name, or "name or button text@text" for the
         /// one in the list row (the element's item) that shows that text (on a label or button).</summary>
@@ -171,7 +199,8 @@ namespace EldeVia.Device
             var all = Visible(page).ToList();
             return all.FirstOrDefault(e => e.StyleId == target)
                 ?? all.FirstOrDefault(e => target.Contains('@') && InRow(e, target))
-                ?? all.FirstOrDefault(e => e is Button b && string.Equals(b.Text, target, StringComparison.OrdinalIgnoreCase))
+                ?? all.FirstOrDefault(e => e is Button b && b.Text != null && new[] { b.Text.Replace(Environment.NewLine, " "), b.Text.Split(Environment.NewLine)[0] }
+                    .Any(t => string.Equals(t, target, StringComparison.OrdinalIgnoreCase)))
                 ?? all.FirstOrDefault(e => e is Switch && e.Parent != null && e.Parent.LogicalChildren.OfType<Label>().Any(l => string.Equals(l.DisplayText?.Trim(), target, StringComparison.OrdinalIgnoreCase)))
                 ?? all.FirstOrDefault(e => e is Label l && string.Equals(l.DisplayText?.Trim(), target, StringComparison.OrdinalIgnoreCase))
                 ?? all.FirstOrDefault(e => e is InputView i && string.Equals(i.Placeholder, target, StringComparison.OrdinalIgnoreCase))
@@ -206,7 +235,14 @@ namespace EldeVia.Device
             {
                 var tabs = FindTabs(Application.Current?.TopPage);
                 var tab = tabs?.Children.FirstOrDefault(t => string.Equals(t.Title, target, StringComparison.OrdinalIgnoreCase));
-                if (tab != null) { tabs.CurrentPage = tab; return; }
+                if (tab != null)
+                {
+                    // the tab bar of the shell's renderer takes the tap (a tap on the selected tab is a reselect)
+                    if (Renderers.TryGetValue(tabs, out var r) && (r.ViewGroup.GetChildAt(0) as Android.Views.ViewGroup)?.GetChildAt(1) is Google.Android.Material.BottomNavigation.BottomNavigationView bar)
+                        bar.Select(tabs.Children.IndexOf(tab));
+                    else tabs.CurrentPage = tab;
+                    return;
+                }
                 var page = TopPage;
                 var tool = page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, target, StringComparison.OrdinalIgnoreCase));
                 if (tool != null) { tool.Activate(); return; }
@@ -235,9 +271,6 @@ namespace EldeVia.Device
                 var picker = all.OfType<Picker>().FirstOrDefault(p => InRow(p, target));
                 if (picker != null)
                 {
-                    // Android shows a picker through the renderer exported for it, which may act on the choice
-                    if (!PickerRenderers.TryGetValue(picker, out _))
-                        PickerRenderers.Add(picker, Xamarin.Forms.Platform.Android.Platform.CreateRenderer(picker, Activity) ?? new object());
                     var index = picker.Items.IndexOf(text);
                     picker.SelectedIndex = index >= 0 ? index : throw new InvalidOperationException($"\"{target}\" has no item \"{text}\"");
                     return;
@@ -288,8 +321,8 @@ namespace EldeVia.Device
             MainThread.Invoke(() =>
             {
                 var all = Visible(TopPage).ToList();
-                var r = all.OfType<WebView>().Select(w => WebRenderers.TryGetValue(w, out var x) ? x : null).FirstOrDefault(x => x != null);
-                if (r != null) { r.Control.LoadUrl(url); return; }
+                var r = all.OfType<WebView>().Select(WebRenderer).FirstOrDefault(x => x != null);
+                if (r != null) { r.Control.FollowLink(url); return; }
                 var html = all.OfType<LabelHtml.Forms.Plugin.Abstractions.HtmlLabel>().FirstOrDefault(l => l.Text?.Contains(url) == true)
                     ?? throw new InvalidOperationException($"no web view or link to \"{url}\" showing");
                 html.SendNavigating(url);

@@ -43,6 +43,8 @@ namespace EldeVia.Device
                     }
                 }
                 catch (InvalidOperationException e) { Console.WriteLine("error: " + e.Message); }
+                foreach (var m in device.Shown) Console.WriteLine("shown: " + m);   // messages a timer has cleared since
+                device.Shown.Clear();
                 var sent = Xamarin.Essentials.ExternalRequests.All;   // what left the app (mail, dialer, map, share, browser)
                 for (; seen < sent.Count; seen++) Console.WriteLine("opened: " + sent[seen]);
             }

@@ -41,6 +41,18 @@ namespace EldeVia.Tests
             Assert.Contains("GetNavigation jane.doe@example.com", app.Server.State.RequestLog);
         }
 
+        [Fact]
+        public void Push_of_a_blog_post_over_an_alerts_details_page_shows_that_post()
+        {
+            using var app = AppRun.Start();
+            app.LogIn(fromTab: "Alerts");
+            app.Device.Tap("Winter recipes from the farm");
+
+            app.Device.Push("https://www.farmshop.example/blog/spring-planting", "Spring planting");
+
+            Assert.Contains("web https://www.farmshop.example/blog/spring-planting", app.Device.Screen());
+        }
+
         // Job 10 with job 11: a link that starts the app is kept until the guest sign-in reaches Home, which then opens it.
         [Fact]
         public void App_started_by_a_link_opens_its_page_once_home_is_reached()

@@ -109,9 +109,10 @@ namespace EldeVia.Tests
             device.Tap("More");
             device.Type("EmailEntry", "jane.doe@example.com");
             device.Type("PasswordEntry", "Wrong#Pass1");
-            var screen = device.TapAndSee("LOG IN", "Log In Failed");
+            device.Tap("LOG IN");
 
-            Assert.Contains("label Log In Failed. Please check your email/password and try again.", screen);
+            // shown for four seconds: the device reports it after the tap
+            Assert.Contains("label Log In Failed. Please check your email/password and try again.", device.Shown);
             Assert.True(Settings.IsGuest);
             Assert.Contains("/login jane.doe@example.com", app.Server.State.RequestLog);
         }

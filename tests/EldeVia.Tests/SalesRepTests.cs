@@ -132,6 +132,24 @@ namespace EldeVia.Tests
             Assert.Equal("Kent Farmers Market", customer.SalesEvent);
         }
 
+        [Fact]
+        public void Sales_rep_logs_out_the_registered_customer_to_register_the_next()
+        {
+            using var app = AppRun.Start();
+            var device = app.Device;
+            SetUp(app, "Farmers Market", "Kent Farmers Market");
+            device.Tap("Register New Customer");
+            device.Type("EmailEntry", "new.neighbor@example.com");
+            device.Type("ZipCodeEntry", "98032");
+            device.Tap("CONTINUE");
+            device.Tap("Sales");
+
+            device.Tap("Register New Customer (logout current customer)");
+            device.Answer("Yes");
+
+            Assert.Contains("page: SRRegisterPage", device.Screen());
+        }
+
         [Theory]
         [InlineData("", "98032", "Please provide your email.")]
         [InlineData("new.neighbor@", "98032", "Please check your Email.")]
