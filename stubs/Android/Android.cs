@@ -394,6 +394,11 @@ namespace Android.App
 
     public class AlertDialog : Java.Lang.Object { }
 
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ServiceAttribute : Attribute { public bool Exported { get; set; } }
+
+    public class Service : Context { }
+
     /// <summary>
     /// An activity. The Perform* methods are what the system (the device stand-in) calls to run its lifecycle.
     /// </summary>

@@ -1,6 +1,7 @@
 // Stand-in for AndroidX (ContextCompat, ViewPager), Google.Android.Material (BottomNavigationView),
-// Android.Gms.Common (GoogleApiAvailability), Firebase (FirebaseApp) and Card.IO (CardIOActivity, CreditCard): plain.
+// Android.Gms.Common (GoogleApiAvailability), Firebase (FirebaseApp, FirebaseMessagingService) and Card.IO (CardIOActivity, CreditCard): plain.
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Views;
 
@@ -81,7 +82,28 @@ namespace Firebase
     public class FirebaseApp : Java.Lang.Object
     {
         public static FirebaseApp Instance { get; private set; }
-        public static FirebaseApp InitializeApp(Context context) => Instance ??= new FirebaseApp();
+        /// <summary>The push token Firebase gives this device.</summary>
+        public static string Token { get; set; } = "fcm-device-token-5554";
+
+        /// <summary>Starts Firebase; the device's token goes to the app's messaging service (the service whose intent
+        /// filter takes MESSAGING_EVENT).</summary>
+        public static FirebaseApp InitializeApp(Context context)
+        {
+            foreach (var t in context.GetType().Assembly.GetTypes())
+                if (t.IsSubclassOf(typeof(Messaging.FirebaseMessagingService)) && t.GetCustomAttributes(typeof(IntentFilterAttribute), false)
+                    .Cast<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")))
+                    ((Messaging.FirebaseMessagingService)System.Activator.CreateInstance(t)).OnNewToken(Token);
+            return Instance ??= new FirebaseApp();
+        }
+    }
+}
+
+namespace Firebase.Messaging
+{
+    /// <summary>The service Firebase hands the device's push token to.</summary>
+    public class FirebaseMessagingService : Android.App.Service
+    {
+        public virtual void OnNewToken(string token) { }
     }
 }
 

@@ -59,6 +59,23 @@ namespace EldeVia.Tests
             Assert.Contains("GetNavigation " + Jane, app.Server.State.RequestLog);
         }
 
+        [Fact]
+        public void Each_shop_link_tapped_in_an_alert_opens_its_product_and_the_alerts_tab_pops_back_to_the_alerts()
+        {
+            using var app = AppRun.Start();
+            var device = app.Device;
+            app.LogIn(fromTab: "Alerts");
+            device.Tap("Winter recipes from the farm");
+            device.Follow("https://www.farmshop.example/product/202");
+            device.Back();
+
+            device.Follow("https://www.farmshop.example/product/103");
+            Assert.Contains("page: ItemDetailsPage \"Aged Cheddar, 8 oz\"", device.Screen());
+
+            device.Tap("Alerts");
+            Assert.Contains("page: AlertsPage", device.Screen());
+        }
+
         // InterceptCommand takes over the links tapped in an alert's details; only https ones lead anywhere.
         [Fact]
         public void Https_link_off_the_shop_site_opens_the_web_view_page_and_CLOSE_closes_it()

@@ -21,6 +21,10 @@ namespace EldeVia.Tests
             Assert.Contains("label Hi Jane", screen);
             Assert.False(Settings.IsGuest);
             Assert.Equal("jane.doe@example.com", app.Server.State.Sessions[Settings.Token].Account.Email);
+            // the push token Firebase handed the device at start, with the device's model
+            var registered = app.Server.State.FindAccount("jane.doe@example.com").Device;
+            Assert.Equal("fcm-device-token-5554", registered["NotificationToken"]);
+            Assert.Equal("Google Android SDK built for x86_64", registered["Model"]);
         }
 
         [Theory]

@@ -62,10 +62,10 @@ namespace EldeVia.Droid.Renderers
                     var url = request.Url;
                     if (Element != null && Element.InterceptUrlCommand != null)
                     {
-                        Element.IsLoading = true;
                         var args = new InterceptUrlEvent() { Url = url.ToString() };
 
                         Element.InterceptUrlCommand.Execute(args);
+                        Element.IsLoading = true;
 
                         if (!args.Intercepted)
                             return false;
