@@ -21,6 +21,10 @@ namespace EldeVia.Tests
             Assert.Contains("label Hi Jane", screen);
             Assert.False(Settings.IsGuest);
             Assert.Equal("jane.doe@example.com", app.Server.State.Sessions[Settings.Token].Account.Email);
+            // the push token Firebase handed the device at start, with the device's model
+            var registered = app.Server.State.FindAccount("jane.doe@example.com").Device;
+            Assert.Equal("fcm-device-token-5554", registered["NotificationToken"]);
+            Assert.Equal("Google Android SDK built for x86_64", registered["Model"]);
         }
 
         [Theory]
@@ -109,9 +113,10 @@ namespace EldeVia.Tests
             device.Tap("More");
             device.Type("EmailEntry", "jane.doe@example.com");
             device.Type("PasswordEntry", "Wrong#Pass1");
-            var screen = device.TapAndSee("LOG IN", "Log In Failed");
+            device.Tap("LOG IN");
 
-            Assert.Contains("label Log In Failed. Please check your email/password and try again.", screen);
+            // shown for four seconds: the device reports it after the tap
+            Assert.Contains("label Log In Failed. Please check your email/password and try again.", device.Shown);
             Assert.True(Settings.IsGuest);
             Assert.Contains("/login jane.doe@example.com", app.Server.State.RequestLog);
         }
