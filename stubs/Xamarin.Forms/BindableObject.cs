@@ -164,7 +164,7 @@ namespace Xamarin.Forms
             OnPropertyChanging(p.PropertyName);
             s.Value = value; s.IsSet = true;
             AfterChange(p, old, value);
-            if (!fromBinding && s.Binding != null) s.Binding.PushToSource(value);
+            if (!fromBinding && s.Binding != null) s.Binding.PushToSource(s.Value); // the final value, should a change handler have set it again
             return true;
         }
 

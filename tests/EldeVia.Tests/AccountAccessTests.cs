@@ -134,6 +134,21 @@ namespace EldeVia.Tests
             Assert.Contains(app.Server.State.RequestLog, l => l.StartsWith("/checkzipcode"));
         }
 
+        [Fact]
+        public void Zip_code_field_keeps_five_digits_and_sends_them()
+        {
+            using var app = AppRun.Start();
+            var device = app.Device;
+
+            device.Tap("More");
+            device.Tap("GET STARTED");
+            device.Type("ZipCodeEntry", "98032-1234");
+            device.Tap("CONTINUE");
+
+            Assert.Contains("page: RegisterPage", device.Screen());
+            Assert.Equal("98032", Settings.ZipCode);
+        }
+
         [Theory]
         [InlineData("", "Please provide your Postal Zip Code.")]
         [InlineData("9803", "Please check your Postal Zip Code.")]

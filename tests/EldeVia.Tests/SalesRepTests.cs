@@ -118,14 +118,14 @@ namespace EldeVia.Tests
             device.Tap("Register New Customer");
             Assert.Contains("page: SRRegisterPage", device.Screen());
             device.Type("EmailEntry", "new.neighbor@example.com");
-            device.Type("ZipCodeEntry", "98032");
+            device.Type("ZipCodeEntry", "98032-1234");
             device.Tap("CONTINUE");
 
             var screen = device.Screen();
             Assert.Contains("page: ShoppingPage", screen);
             Assert.Contains("tabs: Home | *Shop | Sales | Cart | More", screen);
             var customer = app.Server.State.FindAccount("new.neighbor@example.com");
-            Assert.NotNull(customer);
+            Assert.Equal("98032", customer.Postal);
             Assert.Equal("SAMFRESH", customer.Coupon);
             Assert.Equal("SAMFRESH", customer.SalesRepName);
             Assert.Equal("Farmers Market", customer.SalesSource);
