@@ -41,6 +41,22 @@ namespace EldeVia.Tests
             Assert.Contains("GetNavigation jane.doe@example.com", app.Server.State.RequestLog);
         }
 
+        [Theory]
+        [InlineData("https://www.farmshop.example/orderdetails/5001", "page: OrderDetailsPage", "label Sourdough Loaf")]
+        [InlineData("https://www.farmshop.example/customer/changepassword", "page: LoginOptionsPage", "button setPss: [Change Password]")]
+        public void Customer_link_opens_its_page_in_the_More_tab(string url, string page, string shows)
+        {
+            using var app = AppRun.Start();
+            app.LogIn();
+
+            app.Device.Link(url);
+
+            var screen = app.Device.Screen();
+            Assert.Contains(page, screen);
+            Assert.Contains("tabs: Home | Shop | Alerts | Cart | *More", screen);
+            Assert.Contains(shows, screen);
+        }
+
         // Job 10 with job 11: a link that starts the app is kept until the guest sign-in reaches Home, which then opens it.
         [Fact]
         public void App_started_by_a_link_opens_its_page_once_home_is_reached()

@@ -52,6 +52,7 @@ namespace EldeVia
             containerRegistry.RegisterForNavigation<Views.Registration.RegisterPage, ViewModels.RegisterPageViewModel>();
             containerRegistry.RegisterForNavigation<Views.Registration.SRRegisterPage, ViewModels.SRRegisterPageViewModel>();
             containerRegistry.RegisterForNavigation<Views.Account.LoginOptionsPage, ViewModels.LoginOptionsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Account.LoginOptionsPage, ViewModels.LoginOptionsPageViewModel>(PageKeys.ChangeYourPasswordPage);
             containerRegistry.RegisterForNavigation<Views.Account.LogOutPage, ViewModels.LogOutViewModel>();
             containerRegistry.RegisterForNavigation<Views.Lock.LockPage, ViewModels.LockPageViewModel>();
             containerRegistry.RegisterForNavigation<Views.ItemListing.CategoryItemListing, ViewModels.CategoryItemListingViewModel>();

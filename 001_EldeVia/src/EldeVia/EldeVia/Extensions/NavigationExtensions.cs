@@ -182,7 +182,7 @@ namespace EldeVia.Extensions
                     case PageKeys.OrderDetailsPage:
                         if (Settings.IsGuest)
                             break;
-                        await NavigateViaMyTab(page);
+                        await NavigateViaMyTab(page, new NavigationParameters { { "OrderHistory", new OrderHistory { Id = _id ?? 0 } } });
                         break;
 
                     case PageKeys.RAFPage:
@@ -752,7 +752,7 @@ namespace EldeVia.Extensions
             }
         }
 
-        public static async Task NavigateViaMyTab(string Page)
+        public static async Task NavigateViaMyTab(string Page, NavigationParameters np = null)
         {
             try
             {
@@ -766,7 +766,7 @@ namespace EldeVia.Extensions
 
                         await basePage.Navigation.PopToRootAsync(false).ContinueWith(t => {
                             Device.BeginInvokeOnMainThread(async () => {
-                                await basePageViewModel?._navigationService?.NavigateAsync(Page, null, null, false);
+                                await basePageViewModel?._navigationService?.NavigateAsync(Page, np, null, false);
                             });
                         });
                     }
