@@ -262,6 +262,26 @@ namespace EldeVia.Tests
             Assert.Equal("Get Started-Payment Info Complete", a.Status);
         }
 
+        [Fact]
+        public void Card_filled_first_then_same_as_delivery_address_is_saved()
+        {
+            using var app = AppRun.Start();
+            var device = app.Device;
+            var a = NewCustomerAt(app, "Get Started-Delivery Address Complete");
+            device.Tap("Cart");
+            device.Tap("CHECKOUT");
+            device.Type("NameEntry", "Ann Lee");
+            device.Type("CCEntry", "4111111111111111");
+            device.Type("MonthEntry", "08 August");
+            device.Type("YearEntry", "2029");
+            device.Type("CVVEntry", "123");
+            device.Tap("SAME AS DELIVERY ADDRESS");
+            device.Tap("NEXT");
+
+            Assert.Contains("page: ConfirmOrderPage", device.Screen());
+            Assert.Equal(("1200 Meadow Lane", "Kent", "WA", "98032"), (a.Card.Addr1, a.Card.City, a.Card.State, a.Card.Postal));
+        }
+
         [Theory]
         [InlineData(null, "Update/Provide Required fields.")]       // nothing filled in
         [InlineData("12", "Please provide required fields.")]       // all filled in, CVV under 3 digits

@@ -201,6 +201,17 @@ namespace EldeVia.ViewModels
             }
         }
 
+        private bool RequiredFieldsFilled =>
+            !string.IsNullOrEmpty(this._customerName) &&
+            !string.IsNullOrEmpty(this.CardNumber) &&
+            !string.IsNullOrEmpty(this.SelectedMonth) &&
+            !string.IsNullOrEmpty(this.SelectedYear) &&
+            !string.IsNullOrEmpty(this.CVV) &&
+            !string.IsNullOrEmpty(this.Addr1) &&
+            !string.IsNullOrEmpty(this.City) &&
+            !string.IsNullOrEmpty(this.State) &&
+            !string.IsNullOrEmpty(this.Zip);
+
         public bool SameAsDeliveryIsVisible
         {
             get
@@ -1192,7 +1203,7 @@ namespace EldeVia.ViewModels
             {
                 return this._addr1;
             }
-            set => this._addr1 = value;
+            set { this._addr1 = value; this.BtnIsEnabled = this.RequiredFieldsFilled; }
         }
 
         private string _addr2Chk
@@ -1240,7 +1251,7 @@ namespace EldeVia.ViewModels
             {
                 return this._addr2;
             }
-            set => this._addr2 = value;
+            set { this._addr2 = value; this.BtnIsEnabled = this.RequiredFieldsFilled; }
         }
 
         public string CityPH
@@ -1343,7 +1354,7 @@ namespace EldeVia.ViewModels
             {
                 return this._city;
             }
-            set => this._city = value;
+            set { this._city = value; this.BtnIsEnabled = this.RequiredFieldsFilled; }
         }
 
         public string ZipPH
@@ -1446,7 +1457,7 @@ namespace EldeVia.ViewModels
             {
                 return this._zip;
             }
-            set => this._zip = value;
+            set { this._zip = value; this.BtnIsEnabled = this.RequiredFieldsFilled; }
         }
 
         public IList<string> StateList
@@ -1549,7 +1560,7 @@ namespace EldeVia.ViewModels
             {
                 return this._state;
             }
-            set => this._state = value;
+            set { this._state = value; this.BtnIsEnabled = this.RequiredFieldsFilled; }
         }
         public string SuccesMsg
         {
