@@ -61,7 +61,7 @@ namespace EldeVia.Tests
             device.Type("name", "Ann Lee");
             device.Type("addr1", "1200 Mea", stay: true);
             device.Tap("1200 Meadow Lane");            // the suggestion
-            device.Type("Phone1Entry", "(253) 555-0199");
+            device.Type("Phone1Entry", "2535550199");   // masked as (253) 555-0199
             device.Tap("Phone Type: *");
             device.Answer("Cell");
             device.Tap("ResidenceTypeEntry");

@@ -166,20 +166,21 @@ namespace EldeVia.Tests
         // ---------------------------------------------------------------- 27 contact info
 
         [Fact]
-        public void Customer_edits_name_and_phone_type_and_saves()
+        public void Customer_edits_name_phone_and_phone_type_and_saves()
         {
             using var app = LogIn();
             app.Device.Tap("My Info");
             Assert.Contains("entry NameEntry: \"Jane Doe\"", app.Device.Screen());
 
             app.Device.Type("NameEntry", "Jane Q. Doe");
+            app.Device.Type("Phone1Entry", "2535550142");
             app.Device.Tap("Phone1TypeEntry");
             app.Device.Answer("Home");
             var screen = app.Device.TapAndSee("SAVE", "Your contact information has been updated.");
 
             Assert.Contains("label Your contact information has been updated.", screen);
             Assert.Equal("Jane Q. Doe", Jane(app).Name);
-            Assert.Equal("Home", Jane(app).Phone1Type);
+            Assert.Equal(("(253) 555-0142", "Home"), (Jane(app).Phone1, Jane(app).Phone1Type));
             Assert.Contains("entry NameEntry: \"Jane Q. Doe\"", app.Device.Screen());
         }
 
