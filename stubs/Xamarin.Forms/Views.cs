@@ -340,14 +340,18 @@ namespace Xamarin.Forms
 
     public class DatePicker : View
     {
-        public static readonly BindableProperty DateProperty = BindableProperty.P<DatePicker, DateTime>(nameof(Date), DateTime.Today, BindingMode.TwoWay,
-            (d, o, n) => d.DateSelected?.Invoke(d, new DateChangedEventArgs(o, n)));
+        public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), DateTime.Today, BindingMode.TwoWay,
+            propertyChanged: (d, o, n) => ((DatePicker)d).DateSelected?.Invoke(d, new DateChangedEventArgs((DateTime)o, (DateTime)n)),
+            coerceValue: (d, v) => (DateTime)v < ((DatePicker)d).MinimumDate ? ((DatePicker)d).MinimumDate : v); // never before MinimumDate
+        public static readonly BindableProperty MinimumDateProperty = BindableProperty.P<DatePicker, DateTime>(nameof(MinimumDate), new DateTime(1900, 1, 1),
+            changed: (d, o, n) => { if (d.Date < n) d.Date = n; });
         public static readonly BindableProperty FormatProperty = BindableProperty.P<DatePicker, string>(nameof(Format), "d");
         public static readonly BindableProperty TextColorProperty = BindableProperty.P<DatePicker, Color>(nameof(TextColor), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.P<DatePicker, double>(nameof(FontSize), 14d);
         public static readonly BindableProperty FontAttributesProperty = BindableProperty.P<DatePicker, FontAttributes>(nameof(FontAttributes));
         public static readonly BindableProperty FontFamilyProperty = BindableProperty.P<DatePicker, string>(nameof(FontFamily));
         public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
+        public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
         public string Format { get => (string)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         [TypeConverter(typeof(FontSizeConverter))]

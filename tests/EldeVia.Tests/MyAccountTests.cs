@@ -119,7 +119,7 @@ namespace EldeVia.Tests
         {
             using var app = LogIn();
             app.Device.Tap("Manage Skips");
-            Assert.Contains("label Delivery Day is on Thursdays", app.Device.Screen());
+            Assert.Contains($"label Delivery Day is on Thursdays\ndate SkipDatePicker: {DateTime.Today:yyyy-MM-dd}", app.Device.Screen());
 
             app.Device.Type("SkipDatePicker", "2026-12-17");
             app.Device.Tap("Skip Delivery");
