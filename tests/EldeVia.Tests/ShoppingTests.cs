@@ -34,6 +34,19 @@ namespace EldeVia.Tests
             Assert.Contains("button [LOGIN / REGISTER]", screen);
         }
 
+        // Job 14: a related product opens its own details.
+        [Fact]
+        public void A_related_product_opens_its_details()
+        {
+            using var app = AppRun.Start();
+            var device = app.Device;
+
+            device.Tap("Honeycrisp Apples, 3 lb");
+            device.Tap("Organic Bananas, Bunch");
+
+            Assert.Contains("page: ItemDetailsPage \"Organic Bananas, Bunch\"", device.Screen());
+        }
+
         // Jobs 11 and 13: the search box on Home lists what matches; blank text is ignored.
         [Fact]
         public void Search_from_home_lists_the_matching_products_and_ignores_blank_text()

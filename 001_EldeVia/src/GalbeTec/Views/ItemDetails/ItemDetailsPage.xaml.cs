@@ -60,6 +60,11 @@ namespace EldeVia.Views
             Grid.SetColumn(label, 1);
             grid.Children.Add(label);
 
+            var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, "ItemSelectedCommand");
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+            grid.GestureRecognizers.Add(tap);
+
             return grid;
         }
 
