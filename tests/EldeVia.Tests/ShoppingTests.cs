@@ -34,9 +34,9 @@ namespace EldeVia.Tests
             Assert.Contains("button [LOGIN / REGISTER]", screen);
         }
 
-        // Job 14: a related product opens its own details.
+        // Job 14: a related product opens its own details, which show whether it has each feature.
         [Fact]
-        public void A_related_product_opens_its_details()
+        public void A_related_product_opens_its_details_with_each_features_value()
         {
             using var app = AppRun.Start();
             var device = app.Device;
@@ -44,7 +44,9 @@ namespace EldeVia.Tests
             device.Tap("Honeycrisp Apples, 3 lb");
             device.Tap("Organic Bananas, Bunch");
 
-            Assert.Contains("page: ItemDetailsPage \"Organic Bananas, Bunch\"", device.Screen());
+            var screen = device.Screen();
+            Assert.Contains("page: ItemDetailsPage \"Organic Bananas, Bunch\"", screen);
+            Assert.Contains("label Local\nlabel False\nlabel Organic\nlabel True", screen);
         }
 
         // Jobs 11 and 13: the search box on Home lists what matches; blank text is ignored.
