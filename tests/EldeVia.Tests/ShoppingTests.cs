@@ -168,7 +168,7 @@ namespace EldeVia.Tests
         [Theory]
         [InlineData("Honeycrisp Apples, 3 lb", null, "1", null, "Please select a delivery frequency.")]
         [InlineData("Honeycrisp Apples, 3 lb", "Weekly", "More", null, "Please type a quantity to be delivered.")]
-        [InlineData("Honeycrisp Apples, 3 lb", "Weekly", "More", "0", "Quantity cannot be zero.")]
+        [InlineData("Honeycrisp Apples, 3 lb", "Weekly", "More", "00", "Quantity cannot be zero.")]     // a lone 0 the page clears
         [InlineData("Honeycrisp Apples, 3 lb", "Weekly", "More", "abc", "Please input numbers only.")]
         [InlineData("Whole Milk, Half Gallon", "Next Delivery Only", "2", null, "Quantity did not change.")]
         public void Item_details_checks_the_frequency_and_quantity(string item, string frequency, string qty, string typed, string message)
