@@ -61,7 +61,7 @@ namespace EldeVia.Tests
             device.Type("name", "Ann Lee");
             device.Type("addr1", "1200 Mea", stay: true);
             device.Tap("1200 Meadow Lane");            // the suggestion
-            device.Type("Phone1Entry", "(253) 555-0199");
+            device.Type("Phone1Entry", "2535550199");   // masked as (253) 555-0199
             device.Tap("Phone Type: *");
             device.Answer("Cell");
             device.Tap("ResidenceTypeEntry");
@@ -275,6 +275,26 @@ namespace EldeVia.Tests
             Assert.Equal(("Ann Lee", "1111", "8", "2029"), (a.Card.NameOnCard, a.Card.Last4, a.Card.ExpMonth, a.Card.ExpYear));
             Assert.Equal(("1200 Meadow Lane", "Kent", "WA", "98032"), (a.Card.Addr1, a.Card.City, a.Card.State, a.Card.Postal));
             Assert.Equal("Get Started-Payment Info Complete", a.Status);
+        }
+
+        [Fact]
+        public void Card_filled_first_then_same_as_delivery_address_is_saved()
+        {
+            using var app = AppRun.Start();
+            var device = app.Device;
+            var a = NewCustomerAt(app, "Get Started-Delivery Address Complete");
+            device.Tap("Cart");
+            device.Tap("CHECKOUT");
+            device.Type("NameEntry", "Ann Lee");
+            device.Type("CCEntry", "4111111111111111");
+            device.Type("MonthEntry", "08 August");
+            device.Type("YearEntry", "2029");
+            device.Type("CVVEntry", "123");
+            device.Tap("SAME AS DELIVERY ADDRESS");
+            device.Tap("NEXT");
+
+            Assert.Contains("page: ConfirmOrderPage", device.Screen());
+            Assert.Equal(("1200 Meadow Lane", "Kent", "WA", "98032"), (a.Card.Addr1, a.Card.City, a.Card.State, a.Card.Postal));
         }
 
         [Theory]

@@ -34,6 +34,21 @@ namespace EldeVia.Tests
             Assert.Contains("button [LOGIN / REGISTER]", screen);
         }
 
+        // Job 14: a related product opens its own details, which show whether it has each feature.
+        [Fact]
+        public void A_related_product_opens_its_details_with_each_features_value()
+        {
+            using var app = AppRun.Start();
+            var device = app.Device;
+
+            device.Tap("Honeycrisp Apples, 3 lb");
+            device.Tap("Organic Bananas, Bunch");
+
+            var screen = device.Screen();
+            Assert.Contains("page: ItemDetailsPage \"Organic Bananas, Bunch\"", screen);
+            Assert.Contains("label Local\nlabel False\nlabel Organic\nlabel True", screen);
+        }
+
         // Jobs 11 and 13: the search box on Home lists what matches; blank text is ignored.
         [Fact]
         public void Search_from_home_lists_the_matching_products_and_ignores_blank_text()
@@ -154,7 +169,7 @@ namespace EldeVia.Tests
         [Theory]
         [InlineData("Honeycrisp Apples, 3 lb", null, "1", null, "Please select a delivery frequency.")]
         [InlineData("Honeycrisp Apples, 3 lb", "Weekly", "More", null, "Please type a quantity to be delivered.")]
-        [InlineData("Honeycrisp Apples, 3 lb", "Weekly", "More", "0", "Quantity cannot be zero.")]
+        [InlineData("Honeycrisp Apples, 3 lb", "Weekly", "More", "00", "Quantity cannot be zero.")]     // a lone 0 the page clears
         [InlineData("Honeycrisp Apples, 3 lb", "Weekly", "More", "abc", "Please input numbers only.")]
         [InlineData("Whole Milk, Half Gallon", "Next Delivery Only", "2", null, "Quantity did not change.")]
         public void Item_details_checks_the_frequency_and_quantity(string item, string frequency, string qty, string typed, string message)
