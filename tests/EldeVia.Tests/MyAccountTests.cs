@@ -22,6 +22,10 @@ namespace EldeVia.Tests
             return app;
         }
 
+        // a Thursday (Jane's delivery day) the skip picker can show: it starts on the device's real date
+        static DateTime Thursday(int weeksAhead) => DateTime.Today.AddDays(((int)DayOfWeek.Thursday - (int)DateTime.Today.DayOfWeek + 7) % 7 + 7 * weeksAhead);
+        static string Shown(DateTime d) => d.ToString("ddd, MMM d, yyyy", System.Globalization.CultureInfo.InvariantCulture);
+
         static Account Jane(AppRun app) => app.Server.State.FindAccount("jane.doe@example.com");
         static Account Jane(ShopState state) => state.FindAccount("jane.doe@example.com");
 
@@ -121,21 +125,22 @@ namespace EldeVia.Tests
             app.Device.Tap("Manage Skips");
             Assert.Contains($"label Delivery Day is on Thursdays\ndate SkipDatePicker: {DateTime.Today:yyyy-MM-dd}", app.Device.Screen());
 
-            app.Device.Type("SkipDatePicker", "2026-12-17");
+            DateTime first = Thursday(1), second = Thursday(3);
+            app.Device.Type("SkipDatePicker", $"{first:yyyy-MM-dd}");
             app.Device.Tap("Skip Delivery");
-            app.Device.Type("SkipDatePicker", "2026-12-31");
+            app.Device.Type("SkipDatePicker", $"{second:yyyy-MM-dd}");
             app.Device.Tap("Skip Delivery");
             var screen = app.Device.Screen();
             Assert.Contains("label Currently Skipping", screen);
-            Assert.Contains("label Thu, Dec 17, 2026", screen);
-            Assert.Contains("label Thu, Dec 31, 2026", screen);
-            Assert.Equal(new[] { new DateTime(2026, 12, 17), new DateTime(2026, 12, 31) }, Jane(app).Skips.OrderBy(d => d));
+            Assert.Contains("label " + Shown(first), screen);
+            Assert.Contains("label " + Shown(second), screen);
+            Assert.Equal(new[] { first, second }, Jane(app).Skips.OrderBy(d => d));
 
             app.Device.Tap("Resume");   // the first one
             screen = app.Device.Screen();
-            Assert.DoesNotContain("Dec 17, 2026", screen);
-            Assert.Contains("label Thu, Dec 31, 2026", screen);
-            Assert.Equal(new[] { new DateTime(2026, 12, 31) }, Jane(app).Skips);
+            Assert.DoesNotContain(Shown(first), screen);
+            Assert.Contains("label " + Shown(second), screen);
+            Assert.Equal(new[] { second }, Jane(app).Skips);
         }
 
         [Fact]
@@ -144,7 +149,7 @@ namespace EldeVia.Tests
             using var app = LogIn();
             app.Device.Tap("Manage Skips");
 
-            app.Device.Type("SkipDatePicker", "2026-12-15");
+            app.Device.Type("SkipDatePicker", $"{Thursday(1).AddDays(5):yyyy-MM-dd}");   // a Tuesday
             app.Device.Tap("Skip Delivery");
 
             Assert.Contains("alert: Warning | Your deliveries come on Thursdays. Please pick a Thursday. [Close]", app.Device.Screen());
