@@ -338,6 +338,24 @@ namespace EldeVia.Tests
             Assert.Equal("Active-CC Resubmit", max.Status);
         }
 
+        [Fact]
+        public void A_saved_cards_billing_address_alone_is_changed_and_the_card_is_kept()
+        {
+            using var app = AppRun.Start();
+            var device = app.Device;
+            app.LogIn();
+            device.Tap("Payment Info");
+            Assert.Contains("label Update/Provide Required fields.", device.TapAndSee("SAVE", "Update/Provide Required fields."));
+            device.Type("AddrEntry", "9 Pin", stay: true);
+            device.Tap("9 Pine Court");
+            device.Type("addr2", "Suite 2");
+            device.Tap("SAVE");
+
+            var card = app.Server.State.FindAccount(AppRun.Jane).Card;
+            Assert.Equal(("9 Pine Court", "Suite 2", "Federal Way", "98003"), (card.Addr1, card.Addr2, card.City, card.Postal));
+            Assert.Equal(("1111", "8", "2029"), (card.Last4, card.ExpMonth, card.ExpYear));
+        }
+
         // ---------------------------------------------------------------- job 22: confirm order
 
         [Fact]

@@ -212,6 +212,32 @@ namespace EldeVia.ViewModels
             !string.IsNullOrEmpty(this.State) &&
             !string.IsNullOrEmpty(this.Zip);
 
+        private void AddressFieldChanged(string value, string chk, ref bool chg)
+        {
+            if (chk != null)
+            {
+                chg = string.Equals(value?.Trim(), chk, StringComparison.Ordinal);
+            }
+
+            if (string.IsNullOrWhiteSpace(this._ccnChk) || this._paymentInfoEdit == PaymentInfoEdit.full)
+            {
+                this.BtnIsEnabled = this.RequiredFieldsFilled;
+            }
+            else if (this._nameChg && this._ccnChg && this._monthChg && this._yearChg && this._cvvChg && this._addr1Chg && this._addr2Chg && this._cityChg && this._zipChg && this._stateChg)
+            {
+                this.BtnIsEnabled = false;
+            }
+            else
+            {
+                this._paymentInfoEdit = PaymentInfoEdit.address;
+                this.BtnIsEnabled =
+                    !string.IsNullOrEmpty(this.Addr1) &&
+                    !string.IsNullOrEmpty(this.City) &&
+                    !string.IsNullOrEmpty(this.State) &&
+                    !string.IsNullOrEmpty(this.Zip);
+            }
+        }
+
         public bool SameAsDeliveryIsVisible
         {
             get
@@ -1203,7 +1229,7 @@ namespace EldeVia.ViewModels
             {
                 return this._addr1;
             }
-            set { this._addr1 = value; this.BtnIsEnabled = this.RequiredFieldsFilled; }
+            set { this._addr1 = value; this.AddressFieldChanged(value, this._addr1Chk, ref this._addr1Chg); }
         }
 
         private string _addr2Chk
@@ -1251,7 +1277,7 @@ namespace EldeVia.ViewModels
             {
                 return this._addr2;
             }
-            set { this._addr2 = value; this.BtnIsEnabled = this.RequiredFieldsFilled; }
+            set { this._addr2 = value; this.AddressFieldChanged(value, this._addr2Chk, ref this._addr2Chg); }
         }
 
         public string CityPH
@@ -1354,7 +1380,7 @@ namespace EldeVia.ViewModels
             {
                 return this._city;
             }
-            set { this._city = value; this.BtnIsEnabled = this.RequiredFieldsFilled; }
+            set { this._city = value; this.AddressFieldChanged(value, this._cityChk, ref this._cityChg); }
         }
 
         public string ZipPH
@@ -1457,7 +1483,7 @@ namespace EldeVia.ViewModels
             {
                 return this._zip;
             }
-            set { this._zip = value; this.BtnIsEnabled = this.RequiredFieldsFilled; }
+            set { this._zip = value; this.AddressFieldChanged(value, this._zipChk, ref this._zipChg); }
         }
 
         public IList<string> StateList
@@ -1560,7 +1586,7 @@ namespace EldeVia.ViewModels
             {
                 return this._state;
             }
-            set { this._state = value; this.BtnIsEnabled = this.RequiredFieldsFilled; }
+            set { this._state = value; this.AddressFieldChanged(value, this._stateChk, ref this._stateChg); }
         }
         public string SuccesMsg
         {
