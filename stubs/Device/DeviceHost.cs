@@ -39,8 +39,8 @@ namespace EldeVia.Device
             return host;
         }
 
-        /// <summary>The messages the last command showed that are gone since (a timer cleared them): a label's text that went
-        /// back to what the label showed before the command or left with its page, a toast that is gone.</summary>
+        /// <summary>The messages the last command showed that are gone since (a timer cleared them): a label's text that is
+        /// neither what the label showed before the command nor what it shows after, or left with its page, a toast that is gone.</summary>
         public List<string> Shown { get; private set; } = new List<string>();
         Dictionary<object, string> _shows = new Dictionary<object, string>();
 
@@ -54,9 +54,9 @@ namespace EldeVia.Device
             while (MainThread.Invoke(Render) && DateTime.UtcNow < end);
             var before = _shows;
             _shows = Shows();
-            // a label back to its text from before the command, or gone with its page since
+            // a label's text that is neither its text from before the command nor its text now, or gone with its page since
             Shown = seen.Where(s => s.Value != "" && s.Value != before.GetValueOrDefault(s.Key, "")
-                    && (_shows.TryGetValue(s.Key, out var now) ? now == before.GetValueOrDefault(s.Key, "") : before.ContainsKey(s.Key)))
+                    && (_shows.TryGetValue(s.Key, out var now) ? now != s.Value : before.ContainsKey(s.Key)))
                 .Select(s => s.Value).Distinct().ToList();
         }
 

@@ -125,6 +125,7 @@ public sealed partial class ShopServer
         string name = "", desc = "";
         JsonArray attribFilters = new(), catFilters = new();
         var cartIds = a.IsGuest ? new HashSet<int>() : NextDelivery(a).Select(l => l.Item.ItemId).ToHashSet();
+        var inCart = a.Cart.Select(l => l.ItemId).ToHashSet();   // standing order and pre-orders too
         switch (type)
         {
             case "TopPicks":
@@ -160,8 +161,8 @@ public sealed partial class ShopServer
                 name = "Don't forget";
                 break;
             case "ProductSuggestions":
-                items = a.RecentlyViewed.Select(State.FindItem).OfType<Item>().Where(i => !cartIds.Contains(i.ItemId)).ToList();
-                if (!items.Any()) items = State.Items.Where(i => i.TopPick);
+                items = a.RecentlyViewed.Select(State.FindItem).OfType<Item>().Where(i => !inCart.Contains(i.ItemId)).ToList();
+                if (!items.Any()) items = State.Items.Where(i => i.TopPick && !inCart.Contains(i.ItemId));
                 name = "Recently viewed";
                 break;
             default:
@@ -187,12 +188,12 @@ public sealed partial class ShopServer
         var data = type == "ProductSuggestions"
             ? new JsonObject { ["Items"] = ItemsJson(list, a) }
             : new JsonObject { ["Items"] = ItemsJson(list, a), ["ProductAttribFiltersAvailable"] = attribFilters, ["CategoryFiltersAvailable"] = catFilters };
-        // a customer's first listing of a session (before any item) suggests the items viewed before that are not in the next delivery
+        // a customer's first listing of a session (before any item) suggests the items viewed before that are not in the cart
         var suggest = false;
         if (type is "TopPicks" or "Category" or "Search" && a.Role == "Customer" && !r.Session.SuggestionsShown)
         {
             r.Session.SuggestionsShown = true;
-            suggest = a.RecentlyViewed.Any(i => !cartIds.Contains(i));
+            suggest = a.RecentlyViewed.Any(i => !inCart.Contains(i));
         }
         return With(Ok(a, data), ("ListItemCount", list.Count), ("ListName", name), ("ListDesc", string.Format(Inv, desc, list.Count)),
             ("PageUrl", type == "Category" ? $"https://{State.ShopHost}/category/{id}" : null), ("ShowProductSuggestions", suggest));
@@ -268,7 +269,7 @@ public sealed partial class ShopServer
     {
         var a = r.Account;
         if (a.IsGuest || a.Role != "Customer") return Err(422, "Please log in to add items to your cart.");
-        var type = r.S("UpdateType"); var freq = r.S("Frequency");
+        var type = r.S("UpdateType"); var freq = new[] { "NDOnly", "EW", "EoW", "PreOrder" }.FirstOrDefault(f => f.Equals(r.S("Frequency"), StringComparison.OrdinalIgnoreCase));
         if (type is not ("Quick" or "Full")) return Err(422, "Unknown update type.");
         if (State.FindItem(r.I("ItemId") ?? 0) is not { } item) return Err(422, "This product is no longer available.");
         if (r.I("Qty") is not { } qty || qty < 0) return Err(422, "Please check your quantity.");

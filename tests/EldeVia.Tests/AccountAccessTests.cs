@@ -324,6 +324,23 @@ namespace EldeVia.Tests
             Assert.NotNull(Account(app, "jane.doe@example.com"));
         }
 
+        [Fact]
+        public void A_server_error_that_replaced_the_email_check_and_is_cleared_is_reported_after_the_tap()
+        {
+            using var app = AppRun.Start();
+            var device = app.Device;
+            app.LogIn();
+            device.Tap("Login Options");
+            device.Type("NewEmailEntry", "jane.new@");
+            device.Type("ConfPassEntry", "Wrong#Pass1");
+            device.Tap("chgEmailBtn");                      // "Email is required." stays
+            device.Type("NewEmailEntry", "jane.new@example.com");
+
+            device.Tap("chgEmailBtn");
+
+            Assert.Contains("label The password is incorrect.", device.Shown);
+        }
+
         // ---------------------------------------------------------------- 8 log out
 
         [Fact]

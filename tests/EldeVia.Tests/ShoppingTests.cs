@@ -162,6 +162,32 @@ namespace EldeVia.Tests
             Assert.Equal(System.Globalization.ISOWeek.GetWeekOfYear(app.Server.NextDeliveryDate(Jane(app))) % 2 == 0, line.IsOdd);
         }
 
+        // Job 14: a new customer still getting started changes an every-other-week item (the page sends EOW).
+        [Fact]
+        public void New_customer_updates_an_every_other_week_item()
+        {
+            using var app = AppRun.Start();
+            var device = app.Device;
+            device.Tap("More");
+            device.Tap("GET STARTED");
+            device.Type("ZipCodeEntry", "98032");
+            device.Tap("CONTINUE");
+            device.Type("EmailEntry", "ann.lee@example.com");
+            device.Type("PasswordEntry", "Abcdefg1");
+            device.Tap("Continue");
+            var ann = app.Server.State.FindAccount("ann.lee@example.com");
+            ann.Cart.Add(new CartLine { ItemId = 101, Kind = "SO", Frequency = "EoW", Qty = 2 });
+            device.Tap("Home");
+            device.Tap("Whole Milk, Half Gallon");
+            Assert.Contains("label Every Other Week", device.Screen());
+
+            device.Type("qty", "3");
+            device.Tap("UPDATE ORDER");
+
+            Assert.Contains("page: ConfirmationPage", device.Screen());
+            Assert.Equal(("EoW", 3), (ann.Cart.Single().Frequency, ann.Cart.Single().Qty));
+        }
+
         static string Button(DeviceHost device, string start) =>
             device.Screen().Split('[', ']', '|', '\n').Select(b => b.Trim()).First(b => b.StartsWith(start));
 
@@ -249,6 +275,22 @@ namespace EldeVia.Tests
             Assert.Contains("entry frq: \"Weekly\"", device.Screen());
             var line = Line(app, 303, "SO");
             Assert.Equal(("EW", 2), (line.Frequency, line.Qty));
+        }
+
+        // Job 16: an item of the standing order that is not in this week's delivery is not offered again.
+        [Fact]
+        public void Recommended_items_popup_leaves_out_the_standing_order()
+        {
+            using var app = AppRun.Start();
+            var jane = Jane(app);
+            jane.Cart.Add(new CartLine { ItemId = 103, Kind = "SO", Frequency = "EoW", Qty = 3,
+                IsOdd = System.Globalization.ISOWeek.GetWeekOfYear(app.Server.NextDeliveryDate(jane)) % 2 == 0 });
+            jane.RecentlyViewed.AddRange(new[] { 103, 303 });
+            app.LogIn();
+
+            var screen = app.Device.Screen();
+            Assert.Contains("label Recently viewed", screen);
+            Assert.DoesNotContain("Aged Cheddar", screen);
         }
 
         // Job 16: the popup's checks.
