@@ -12,7 +12,7 @@ namespace EldeVia.Tests
         // ---------------------------------------------------------------- helpers
 
         /// <summary>Signs up as a new customer in zip 98032 (GET STARTED), which leaves the app on the Shop tab.</summary>
-        static void Register(DeviceHost device, string email)
+        internal static void Register(DeviceHost device, string email)
         {
             device.Tap("More");
             device.Tap("GET STARTED");

@@ -168,13 +168,7 @@ namespace EldeVia.Tests
         {
             using var app = AppRun.Start();
             var device = app.Device;
-            device.Tap("More");
-            device.Tap("GET STARTED");
-            device.Type("ZipCodeEntry", "98032");
-            device.Tap("CONTINUE");
-            device.Type("EmailEntry", "ann.lee@example.com");
-            device.Type("PasswordEntry", "Abcdefg1");
-            device.Tap("Continue");
+            CheckoutTests.Register(device, "ann.lee@example.com");
             var ann = app.Server.State.FindAccount("ann.lee@example.com");
             ann.Cart.Add(new CartLine { ItemId = 101, Kind = "SO", Frequency = "EoW", Qty = 2 });
             device.Tap("Home");

@@ -207,6 +207,9 @@ namespace EldeVia.ViewModels
             !string.IsNullOrEmpty(this.SelectedMonth) &&
             !string.IsNullOrEmpty(this.SelectedYear) &&
             !string.IsNullOrEmpty(this.CVV) &&
+            this.AddressFieldsFilled;
+
+        private bool AddressFieldsFilled =>
             !string.IsNullOrEmpty(this.Addr1) &&
             !string.IsNullOrEmpty(this.City) &&
             !string.IsNullOrEmpty(this.State) &&
@@ -230,11 +233,7 @@ namespace EldeVia.ViewModels
             else
             {
                 this._paymentInfoEdit = PaymentInfoEdit.address;
-                this.BtnIsEnabled =
-                    !string.IsNullOrEmpty(this.Addr1) &&
-                    !string.IsNullOrEmpty(this.City) &&
-                    !string.IsNullOrEmpty(this.State) &&
-                    !string.IsNullOrEmpty(this.Zip);
+                this.BtnIsEnabled = this.AddressFieldsFilled;
             }
         }
 
