@@ -24,7 +24,7 @@ namespace EldeVia.Tests
 
         // a Thursday (Jane's delivery day) the skip picker can show: it starts on the device's real date
         static DateTime Thursday(int weeksAhead) => DateTime.Today.AddDays(((int)DayOfWeek.Thursday - (int)DateTime.Today.DayOfWeek + 7) % 7 + 7 * weeksAhead);
-        static string Shown(DateTime d) => d.ToString("ddd, MMM d, yyyy", System.Globalization.CultureInfo.InvariantCulture);
+        static string Shown(DateTime d) => d.ToString("ddd, MMM dd, yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
         static Account Jane(AppRun app) => app.Server.State.FindAccount("jane.doe@example.com");
         static Account Jane(ShopState state) => state.FindAccount("jane.doe@example.com");
