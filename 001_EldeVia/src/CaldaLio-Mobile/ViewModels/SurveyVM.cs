@@ -335,6 +335,7 @@ namespace EldeVia.ViewModels
                     }
                     else
                     {
+                        SurveyResult.Questions.RemoveAll(x => x.SuveryQuestionID == _pageId);
                         SurveyResult.Questions.Add(new SurveyQuestions()
                         {
                             SuveryQuestionID = _pageId,
@@ -560,6 +561,13 @@ namespace EldeVia.ViewModels
             {
                 _crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(SurveyVM), "UpdateSurveyApi");
                 await _userDialog.AlertAsync(ex.Message);
+            }
+            finally
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    IsRefreshingListing = false;
+                });
             }
 
             return false;
