@@ -14,7 +14,7 @@ namespace EldeVia.Components.PelteDex
 
         public static BindableProperty DoneCommandProperty =
            BindableProperty.Create(nameof(DoneCommand), typeof(ICommand), typeof(ExtendedEntry), null,
-                BindingMode.OneWayToSource);
+                BindingMode.OneWay);
 
         public ICommand DoneCommand
         {
@@ -33,7 +33,7 @@ namespace EldeVia.Components.PelteDex
 
         public static BindableProperty DoneCommandParameterProperty =
             BindableProperty.Create(nameof(DoneCommandParameter), typeof(object), typeof(ExtendedEntry), null,
-                BindingMode.OneWayToSource);
+                BindingMode.OneWay);
 
         public object DoneCommandParameter
         {
