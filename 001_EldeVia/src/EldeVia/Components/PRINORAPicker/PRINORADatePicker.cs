@@ -43,16 +43,16 @@ namespace EldeVia.Components.PRINORAPicker
         {
             get
             {
-                return this.placeholder;
+                return (string)GetValue(EnterTextProperty);
             }
 
             set
             {
-                if (string.Compare(this.placeholder, value, StringComparison.Ordinal) == 0) {
+                if (string.Compare(this.Placeholder, value, StringComparison.Ordinal) == 0) {
                     return;
                 }
 
-                this.placeholder = value;
+                SetValue(EnterTextProperty, value);
                 OnPropertyChanged(nameof(this.Placeholder));
             }
         }
