@@ -49,6 +49,8 @@ namespace EldeVia.Components
 
                         Device.BeginInvokeOnMainThread(async () =>
                         {
+                            try
+                            {
 
                             // add item into quick
                             if (Convert.ToInt32(model.QtyInND) == 0)
@@ -57,6 +59,13 @@ namespace EldeVia.Components
                             }
 
                             model.ShowEditQtyOption = !model.ShowEditQtyOption;
+
+                            }
+                            catch (Exception innerEx)
+                            {
+                                var innerSbc = new CrashesService();
+                                innerSbc.LogError(innerEx, Settings.Username ?? string.Empty, "QuickAddControl", "OnQuickAddTapped");
+                            }
 
                         });
 
