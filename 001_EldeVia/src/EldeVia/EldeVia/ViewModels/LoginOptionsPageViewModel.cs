@@ -769,6 +769,24 @@ namespace EldeVia.ViewModels
                         ChgEmailSuccessMsg = string.Empty;
                         ChgEmailErrMsgIsVisible = false;
                     }
+                    else
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ChgEmailSpinnerIsRunning = false;
+                            ChgEmailErrMsg = "Could not complete the request, please try again.";
+                            ChgEmailErrMsgIsVisible = true;
+                        });
+                    }
+                }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        ChgEmailSpinnerIsRunning = false;
+                        ChgEmailErrMsg = "Could not complete the request, please try again.";
+                        ChgEmailErrMsgIsVisible = true;
+                    });
                 }
             }
             catch (NoConnectivityException ex)
