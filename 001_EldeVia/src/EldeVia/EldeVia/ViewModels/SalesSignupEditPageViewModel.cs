@@ -379,8 +379,6 @@ namespace EldeVia.ViewModels
                     SalesRep = Settings.SalesRepresentative.SalesRep
                 };
 
-                Settings.SalesRepresentative = salesRep;
-
                 #region Update Coupon Code
                 try 
                 {
@@ -437,6 +435,7 @@ namespace EldeVia.ViewModels
 
                     if (status != null && status.StatusCode == 200) //success
                     {
+                        Settings.SalesRepresentative = salesRep;
                         if (!Settings.IsSalesRep)
                         {
                             Settings.IsSalesRep = true;
@@ -463,23 +462,28 @@ namespace EldeVia.ViewModels
                 catch (NoConnectivityException ex)
                 {
                     this._crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(SalesSignupEditPageViewModel), nameof(Save));
+                    await _userDialog.AlertAsync("Please check your internet connection and try again.", "Conectivity Issues");
 
                 }
                 catch (EmptyResultException ex)
                 {
                     this._crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(SalesSignupEditPageViewModel), nameof(Save));
+                    await _userDialog.AlertAsync("Could not complete the request, please try again.", "Error");
                 }
                 catch (TaskCanceledException ex)
                 {
                     this._crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(SalesSignupEditPageViewModel), nameof(Save));
+                    await _userDialog.AlertAsync("Could not complete the request, please try again.", "Error");
                 }
                 catch (TimeoutRejectedException ex)
                 {
                     this._crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(SalesSignupEditPageViewModel), nameof(Save));
+                    await _userDialog.AlertAsync("Could not complete the request, please try again.", "Error");
                 }
                 catch (Exception ex)
                 {
                     this._crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(SalesSignupEditPageViewModel), nameof(Save));
+                    await _userDialog.AlertAsync("Could not complete the request, please try again.", "Error");
                 }
                 #endregion
 
