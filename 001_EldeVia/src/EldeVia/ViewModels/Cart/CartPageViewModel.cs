@@ -853,7 +853,7 @@ namespace EldeVia.ViewModels
                             Device.BeginInvokeOnMainThread(async () =>
                             {
                                 CouponIsBusy = false;
-                                CouponErrorText = response.ErrorList[0];
+                                CouponErrorText = response.ErrorList?.FirstOrDefault() ?? string.Empty;
                                 CuponEntryExpanded = ShowCouponError = true;
                                 await Task.Delay(TimeSpan.FromSeconds(3));
                                 CouponErrorText = string.Empty;
@@ -1052,7 +1052,7 @@ namespace EldeVia.ViewModels
                     else if (model.Frequency.Equals("PreOrder"))
                         frequency = "PreOrder";
                 }
-                else return; //No Selected
+                else { await AbortUpdateCart(); return; } //No Selected
 
                 Dictionary<string, string> requestBody = null;
 
@@ -1082,10 +1082,16 @@ namespace EldeVia.ViewModels
                 }
 
                 if (Response == null)
+                {
+                    await AbortUpdateCart();
                     return;
+                }
 
                 if (string.IsNullOrWhiteSpace(Response.CustomerStatus))
+                {
+                    await AbortUpdateCart();
                     return;
+                }
 
                 AutomationNDTotalText = string.Empty;
 
@@ -1103,10 +1109,16 @@ namespace EldeVia.ViewModels
                 }
 
                 if (Confirmation == null)
+                {
+                    await AbortUpdateCart();
                     return;
+                }
 
                 if (!Confirmation.StatusCode.HasValue)
+                {
+                    await AbortUpdateCart();
                     return;
+                }
 
                 if (Confirmation.StatusCode == 200)
                 {
@@ -1194,6 +1206,13 @@ namespace EldeVia.ViewModels
 
             Device.BeginInvokeOnMainThread(() => IsRefreshing = false);
 
+            _qtyChk = string.Empty;
+        }
+
+        private async Task AbortUpdateCart()
+        {
+            await OnRefreshItems();
+            Device.BeginInvokeOnMainThread(() => IsRefreshing = false);
             _qtyChk = string.Empty;
         }
 
