@@ -225,7 +225,10 @@ namespace EldeVia.ViewModels
                 Response = await _dataService.GetTiles(Settings.NST, Settings.Token, parameters);
 
                 if (!Xamarin.Forms.Application.Current.DataIsNotNull(Response))
+                {
+                    Device.BeginInvokeOnMainThread(() => IsRefreshing = false);
                     return;
+                }
                 else if (Response.StatusCode == (int)HttpStatusCode.OK)
                 {
                     if (string.IsNullOrWhiteSpace(Response.ListName))
