@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
@@ -140,7 +141,7 @@ namespace EldeVia.ViewModels
                 {
                     if (cartitems != null && cartitems.StatusCode == 200)
                     {
-                        if (cartitems.Data?[0]?.NextDelivery != null)
+                        if (cartitems.Data?.Any() == true && cartitems.Data[0]?.NextDelivery != null)
                         {
                             foreach (var ndItem in cartitems.Data[0].NextDelivery)
                             {
