@@ -334,7 +334,8 @@ namespace EldeVia.ViewModels
                     var index = Alerts.IndexOf(pn);
                     pn.MarkedAsRead = !pn.MarkedAsRead;
 
-                    Alerts[index] = pn;
+                    if (index > -1)
+                        Alerts[index] = pn;
 
                     NoMessages = Alerts.Count > 0 ? false : true;
                 }
