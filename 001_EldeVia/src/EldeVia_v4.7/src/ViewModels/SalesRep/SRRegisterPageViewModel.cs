@@ -232,6 +232,10 @@ namespace EldeVia.ViewModels
         {
             var isValid = true;
 
+            this.UserValidationLbl = string.Empty;
+            this.ZipValidationLbl = string.Empty;
+            this.PassValidationLbl = string.Empty;
+
             if (this.ValidateEmail() == false)
                 isValid = false;
 
