@@ -224,6 +224,10 @@ namespace EldeVia.Droid
         {
             base.OnResume();
 
+            //Connectivity Events
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+
             //Find out whether our Android device has Play Services.
             Settings.IsPlayServicesAvailable = IsPlayServicesAvailable();
 
