@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EldeVia.Tests
 {
-    // Jobs 3-9: forgot and reset password, registration (zip code, create account), login options, log out, and the
+    // Forgot and reset password, registration (zip code, create account), login options, log out, and the
     // update check that can lock the app.
     public class AccountAccessTests
     {
@@ -20,7 +20,7 @@ namespace EldeVia.Tests
             return link;
         }
 
-        // ---------------------------------------------------------------- 3 forgot password
+        // ---------------------------------------------------------------- forgot password
 
         [Fact]
         public void Forgot_password_sends_the_reset_instructions()
@@ -56,7 +56,7 @@ namespace EldeVia.Tests
             Assert.Empty(app.Server.State.PasswordResets);
         }
 
-        // ---------------------------------------------------------------- 4 reset password (deep link)
+        // ---------------------------------------------------------------- reset password (deep link)
 
         [Fact]
         public void Reset_link_from_the_mail_opens_the_reset_page_and_the_new_password_logs_in()
@@ -116,7 +116,7 @@ namespace EldeVia.Tests
             Assert.Contains("entry EmailEntry: \"jane.doe@example.com\"", screen);
         }
 
-        // ---------------------------------------------------------------- 5 register step 1: zip code
+        // ---------------------------------------------------------------- register step 1: zip code
 
         [Fact]
         public void Zip_code_in_the_service_area_leads_to_creating_the_account()
@@ -168,7 +168,7 @@ namespace EldeVia.Tests
             Assert.Contains("label ZipValidationLbl: " + expected, screen);
         }
 
-        // ---------------------------------------------------------------- 6 register step 2: create account
+        // ---------------------------------------------------------------- register step 2: create account
 
         static void GoToCreateAccount(AppRun app)
         {
@@ -253,7 +253,7 @@ namespace EldeVia.Tests
             Assert.Equal(accounts, app.Server.State.Accounts.Count);
         }
 
-        // ---------------------------------------------------------------- 7 login options
+        // ---------------------------------------------------------------- login options
 
         [Fact]
         public void Customer_changes_the_email_they_log_in_with()
@@ -341,7 +341,7 @@ namespace EldeVia.Tests
             Assert.Contains("label The password is incorrect.", device.Shown);
         }
 
-        // ---------------------------------------------------------------- 8 log out
+        // ---------------------------------------------------------------- log out
 
         [Fact]
         public void Customer_logs_out_from_the_More_tab_and_is_a_guest_again()
@@ -383,7 +383,7 @@ namespace EldeVia.Tests
             Assert.True(state.Sessions[Settings.Token].Account.IsGuest);
         }
 
-        // ---------------------------------------------------------------- 9 app update / lock
+        // ---------------------------------------------------------------- app update / lock
 
         [Fact]
         public void Locked_shop_shows_the_lock_page_on_resume_and_Back_does_not_leave_it()

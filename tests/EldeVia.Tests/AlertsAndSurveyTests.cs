@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EldeVia.Tests
 {
-    // Jobs 32-34: the Alerts tab (read, unread, delete; the tab badge), an alert's details and the web view with
+    // The Alerts tab (read, unread, delete; the tab badge), an alert's details and the web view with
     // its links, and the survey an alert opens.
     public class AlertsAndSurveyTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace EldeVia.Tests
 {
-    // Job 1: the app starts from MainActivity, signs in as a guest and shows the tabs.
+    // The app starts from MainActivity, signs in as a guest and shows the tabs.
     public class AppStartTests
     {
         [Fact]

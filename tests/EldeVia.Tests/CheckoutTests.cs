@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EldeVia.Tests
 {
-    // Jobs 19-23: the cart, delivery info (with address suggestions), payment and billing, confirm order, and the
+    // The cart, delivery info (with address suggestions), payment and billing, confirm order, and the
     // order-completed page. A new customer checks out Cart -> Delivery -> Payment -> Confirm -> Welcome.
     public class CheckoutTests
     {
@@ -25,7 +25,7 @@ namespace EldeVia.Tests
 
         static Account Me(AppRun app) => app.Server.State.Sessions[Settings.Token].Account;
 
-        /// <summary>What the customer put in the cart while shopping (jobs 13-16): a milk for the next delivery and a weekly loaf.</summary>
+        /// <summary>What the customer put in the cart while shopping: a milk for the next delivery and a weekly loaf.</summary>
         static void Fill(AppRun app, Account a)
         {
             lock (app.Server.State)
@@ -79,7 +79,7 @@ namespace EldeVia.Tests
             device.Type("CVVEntry", "123");
         }
 
-        // ---------------------------------------------------------------- job 19: cart
+        // ---------------------------------------------------------------- cart
 
         [Fact]
         public void Jane_changes_frequency_and_quantities_of_her_items_and_the_server_keeps_them()
@@ -209,7 +209,7 @@ namespace EldeVia.Tests
             Assert.False(Me(app).CheckoutStarted);
         }
 
-        // ---------------------------------------------------------------- job 20: delivery info
+        // ---------------------------------------------------------------- delivery info
 
         [Fact]
         public void New_customer_gives_delivery_info_with_an_address_suggestion_and_goes_on_to_payment()
@@ -249,7 +249,7 @@ namespace EldeVia.Tests
             Assert.Null(a.Addr1);
         }
 
-        // ---------------------------------------------------------------- job 21: payment and billing
+        // ---------------------------------------------------------------- payment and billing
 
         [Fact]
         public void A_declined_card_is_refused_then_a_good_one_is_stored_masked_and_checkout_goes_on()
@@ -356,7 +356,7 @@ namespace EldeVia.Tests
             Assert.Equal(("1111", "8", "2029"), (card.Last4, card.ExpMonth, card.ExpYear));
         }
 
-        // ---------------------------------------------------------------- job 22: confirm order
+        // ---------------------------------------------------------------- confirm order
 
         [Fact]
         public void Confirm_order_takes_a_coupon_and_edits_the_delivery_info()
@@ -405,7 +405,7 @@ namespace EldeVia.Tests
             Assert.Empty(a.Orders);
         }
 
-        // ---------------------------------------------------------------- job 23: order completed
+        // ---------------------------------------------------------------- order completed
 
         [Fact]
         public void New_customer_checks_out_from_the_cart_to_the_welcome_page_and_the_order_is_placed()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EldeVia.Tests
 {
-    // Job 10: an app link (App.OnAppLinkRequestReceived) and a tapped push notification (MainActivity.OnNewIntent) open
+    // An app link (App.OnAppLinkRequestReceived) and a tapped push notification (MainActivity.OnNewIntent) open
     // the page the server's GetNavigation names.
     public class LinkTests
     {
@@ -69,7 +69,7 @@ namespace EldeVia.Tests
             Assert.Contains(shows, screen);
         }
 
-        // Job 10 with job 11: a link that starts the app is kept until the guest sign-in reaches Home, which then opens it.
+        // A link that starts the app is kept until the guest sign-in reaches Home, which then opens it.
         [Fact]
         public void App_started_by_a_link_opens_its_page_once_home_is_reached()
         {

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace EldeVia.Tests
 {
-    // Job 2: a guest opens More, logs in with email and password, and reaches the account menu.
+    // A guest opens More, logs in with email and password, and reaches the account menu.
     public class LogInTests
     {
         [Fact]

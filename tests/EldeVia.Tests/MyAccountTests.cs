@@ -7,7 +7,7 @@ using Xunit;
 
 namespace EldeVia.Tests
 {
-    // Jobs 24–31: the customer's account, from the More tab's menu.
+    // The customer's account, from the More tab's menu.
     public class MyAccountTests
     {
         static readonly DateTime Today = new DateTime(2026, 12, 10);   // a Thursday, Jane's delivery day
@@ -29,7 +29,7 @@ namespace EldeVia.Tests
         static Account Jane(AppRun app) => app.Server.State.FindAccount("jane.doe@example.com");
         static Account Jane(ShopState state) => state.FindAccount("jane.doe@example.com");
 
-        // ---------------------------------------------------------------- 24 menu
+        // ---------------------------------------------------------------- menu
 
         [Fact]
         public void Account_menu_comes_from_the_server_and_a_row_opens_its_page()
@@ -79,7 +79,7 @@ namespace EldeVia.Tests
             Assert.Equal("guest@farmshop.example", app.Server.State.Sessions[Settings.Token].Account.Email);
         }
 
-        // ---------------------------------------------------------------- 25 order history
+        // ---------------------------------------------------------------- order history
 
         [Fact]
         public void Order_history_lists_the_orders_and_opens_an_invoice_with_its_lines()
@@ -116,7 +116,7 @@ namespace EldeVia.Tests
             Assert.Contains("label 12/3/2026", screen);
         }
 
-        // ---------------------------------------------------------------- 26 skips
+        // ---------------------------------------------------------------- skips
 
         [Fact]
         public void Customer_skips_two_deliveries_and_resumes_one()
@@ -168,7 +168,7 @@ namespace EldeVia.Tests
             Assert.DoesNotContain("[Resume]", screen);
         }
 
-        // ---------------------------------------------------------------- 27 contact info
+        // ---------------------------------------------------------------- contact info
 
         [Fact]
         public void Customer_edits_name_phone_and_phone_type_and_saves()
@@ -248,7 +248,7 @@ namespace EldeVia.Tests
             Assert.Equal("jane.doe@example.com", Jane(app).Email);
         }
 
-        // ---------------------------------------------------------------- 28 notifications
+        // ---------------------------------------------------------------- notifications
 
         [Fact]
         public void Each_notification_switch_saves_when_toggled()
@@ -272,7 +272,7 @@ namespace EldeVia.Tests
             Assert.Contains("label Delivery Notifications\nswitch off\nrow:\nlabel Product and Promo Notifications\nswitch off\nrow:\nlabel Account and Order Notifications\nswitch on", app.Device.Screen());
         }
 
-        // ---------------------------------------------------------------- 29 theme
+        // ---------------------------------------------------------------- theme
 
         [Fact]
         public void Dark_switch_swaps_the_theme_the_pages_resources_use()
@@ -293,7 +293,7 @@ namespace EldeVia.Tests
             Assert.Equal(0, Settings.Theme);
         }
 
-        // ---------------------------------------------------------------- 30 contact us
+        // ---------------------------------------------------------------- contact us
 
         [Fact]
         public void Contact_us_page_calls_writes_and_maps_the_shop()
@@ -335,7 +335,7 @@ namespace EldeVia.Tests
             Assert.DoesNotContain("page: ContactUsModal", app.Device.Screen());
         }
 
-        // ---------------------------------------------------------------- 31 refer a friend
+        // ---------------------------------------------------------------- refer a friend
 
         [Fact]
         public void Refer_a_friend_shares_the_customers_link()

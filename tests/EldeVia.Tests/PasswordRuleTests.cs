@@ -2,7 +2,7 @@ using Xunit;
 
 namespace EldeVia.Tests
 {
-    // The password rule that registration (jobs 6, 37) and password reset (job 4) rest on.
+    // The password rule that registration and password reset rest on.
     public class PasswordRuleTests
     {
         [Theory]

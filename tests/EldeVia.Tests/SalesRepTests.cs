@@ -4,7 +4,7 @@ using Xunit;
 
 namespace EldeVia.Tests
 {
-    // Jobs 35-37: a sales rep logs in, sets up Sales Rep Mode (source type and source), reaches the Sales tab of
+    // A sales rep logs in, sets up Sales Rep Mode (source type and source), reaches the Sales tab of
     // SRTabbedPage, edits the setup, and registers new customers whose carts get the rep's promo code.
     public class SalesRepTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EldeVia.Tests
 {
-    // Jobs 11-18: home, shop tiles, category listing, item details, quick add, the recommended-items popup, the
+    // Home, shop tiles, category listing, item details, quick add, the recommended-items popup, the
     // added-to-cart confirmation and product reviews.
     public class ShoppingTests
     {
@@ -13,7 +13,6 @@ namespace EldeVia.Tests
 
         static CartLine Line(AppRun app, int itemId, string kind) => Jane(app).Cart.SingleOrDefault(l => l.ItemId == itemId && l.Kind == kind);
 
-        // Job 11
         [Fact]
         public void Home_banner_opens_its_category_and_a_top_pick_its_details()
         {
@@ -34,7 +33,7 @@ namespace EldeVia.Tests
             Assert.Contains("button [LOGIN / REGISTER]", screen);
         }
 
-        // Job 14: a related product opens its own details, which show whether it has each feature.
+        // A related product opens its own details, which show whether it has each feature.
         [Fact]
         public void A_related_product_opens_its_details_with_each_features_value()
         {
@@ -49,7 +48,7 @@ namespace EldeVia.Tests
             Assert.Contains("label Local\nlabel False\nlabel Organic\nlabel True", screen);
         }
 
-        // Jobs 11 and 13: the search box on Home lists what matches; blank text is ignored.
+        // The search box on Home lists what matches; blank text is ignored.
         [Fact]
         public void Search_from_home_lists_the_matching_products_and_ignores_blank_text()
         {
@@ -68,7 +67,6 @@ namespace EldeVia.Tests
             Assert.DoesNotContain("Sourdough Loaf", screen);
         }
 
-        // Job 12
         [Fact]
         public void Shop_tile_opens_its_category_listing()
         {
@@ -86,7 +84,6 @@ namespace EldeVia.Tests
             Assert.DoesNotContain("Whole Milk", screen);
         }
 
-        // Job 13
         [Fact]
         public void Category_picker_and_filter_narrow_the_listing()
         {
@@ -112,7 +109,7 @@ namespace EldeVia.Tests
             Assert.DoesNotContain("Salted Butter", screen);
         }
 
-        // Jobs 14 and 17: a guest goes to log in first, then adds the item weekly and sees the confirmation.
+        // A guest goes to log in first, then adds the item weekly and sees the confirmation.
         [Fact]
         public void Guest_logs_in_from_item_details_and_adds_the_item_weekly()
         {
@@ -139,7 +136,7 @@ namespace EldeVia.Tests
             Assert.Equal(("EW", 3), (line.Frequency, line.Qty));
         }
 
-        // Job 14: changing the frequency of an item in the standing order, starting a week later.
+        // Changing the frequency of an item in the standing order, starting a week later.
         [Fact]
         public void Customer_changes_an_item_to_every_other_week()
         {
@@ -162,7 +159,7 @@ namespace EldeVia.Tests
             Assert.Equal(System.Globalization.ISOWeek.GetWeekOfYear(app.Server.NextDeliveryDate(Jane(app))) % 2 == 0, line.IsOdd);
         }
 
-        // Job 14: a new customer still getting started changes an every-other-week item (the page sends EOW).
+        // A new customer still getting started changes an every-other-week item (the page sends EOW).
         [Fact]
         public void New_customer_updates_an_every_other_week_item()
         {
@@ -185,7 +182,7 @@ namespace EldeVia.Tests
         static string Button(DeviceHost device, string start) =>
             device.Screen().Split('[', ']', '|', '\n').Select(b => b.Trim()).First(b => b.StartsWith(start));
 
-        // Job 14: the checks before the cart is updated.
+        // The checks before the cart is updated.
         [Theory]
         [InlineData("Honeycrisp Apples, 3 lb", null, "1", null, "Please select a delivery frequency.")]
         [InlineData("Honeycrisp Apples, 3 lb", "Weekly", "More", null, "Please type a quantity to be delivered.")]
@@ -211,7 +208,6 @@ namespace EldeVia.Tests
             Assert.DoesNotContain("UpdateCart jane.doe@example.com", app.Server.State.RequestLog);
         }
 
-        // Job 15
         [Fact]
         public void Quick_add_on_a_listing_puts_one_in_the_next_delivery_and_plus_adds_another()
         {
@@ -230,7 +226,7 @@ namespace EldeVia.Tests
             Assert.Equal(2, Line(app, 302, "ND").Qty);
         }
 
-        // Job 15: a skipped next delivery or a locked order stops quick add with its message.
+        // A skipped next delivery or a locked order stops quick add with its message.
         [Theory]
         [InlineData(true, "ic_quick_add_disabled", "confirm: Warning | Your next delivery is skipped. [OK | Manage Delivery Skips]")]
         [InlineData(false, "ic_quick_add", "alert: Warning | Your next delivery is being packed and can no longer be changed. [Close]")]
@@ -249,7 +245,7 @@ namespace EldeVia.Tests
             Assert.Null(Line(app, 301, "ND"));
         }
 
-        // Job 16: after logging in, the first listing offers the items viewed before; one is added from the popup.
+        // After logging in, the first listing offers the items viewed before; one is added from the popup.
         [Fact]
         public void Recommended_items_popup_adds_an_item_with_its_frequency()
         {
@@ -271,7 +267,7 @@ namespace EldeVia.Tests
             Assert.Equal(("EW", 2), (line.Frequency, line.Qty));
         }
 
-        // Job 16: an item of the standing order that is not in this week's delivery is not offered again.
+        // An item of the standing order that is not in this week's delivery is not offered again.
         [Fact]
         public void Recommended_items_popup_leaves_out_the_standing_order()
         {
@@ -287,7 +283,7 @@ namespace EldeVia.Tests
             Assert.DoesNotContain("Aged Cheddar", screen);
         }
 
-        // Job 16: the popup's checks.
+        // The popup's checks.
         [Theory]
         [InlineData(null, "Please select a delivery frequency.")]
         [InlineData("More", "Please check your quantity.")]
@@ -305,7 +301,7 @@ namespace EldeVia.Tests
             Assert.Null(Line(app, 303, "SO"));
         }
 
-        // Job 17: the confirmation leads to the cart, or back to shopping where the item was found.
+        // The confirmation leads to the cart, or back to shopping where the item was found.
         [Theory]
         [InlineData("REVIEW ORDER", "page: CartPage", "tabs: Home | Shop | Alerts | *Cart | More")]
         [InlineData("CONTINUE SHOPPING", "page: CategoryItemListing", "tabs: Home | *Shop | Alerts | Cart | More")]
@@ -331,7 +327,6 @@ namespace EldeVia.Tests
             Assert.Equal(1, Line(app, 301, "ND").Qty);
         }
 
-        // Job 18
         [Fact]
         public void Customer_writes_a_product_review()
         {
@@ -353,7 +348,7 @@ namespace EldeVia.Tests
                 (review.ProductId, review.Author, review.Title, review.Text, review.Rating));
         }
 
-        // Job 18: the review's checks.
+        // The review's checks.
         [Theory]
         [InlineData("", "Perfect for pies.", "Review title is required.")]
         [InlineData("Crisp and sweet", "", "Review text is required.")]
