@@ -2,7 +2,7 @@
 // UnderlineText and the Navigating event. Nothing is rendered; SendNavigating(url) is the device/test hook that
 // stands for tapping a link: it raises Navigating and, unless a handler cancels, opens the link in the browser
 // (recorded in Xamarin.Essentials.ExternalRequests). The namespace HtmlLabel.Forms.Plugin.Abstractions is left
-// out on purpose: declaring it would make a global namespace `HtmlLabel` that hides this type (STANDINS.md).
+// out on purpose: declaring it would make a global namespace `HtmlLabel` that hides this type.
 using System;
 using Xamarin.Forms;
 

@@ -402,7 +402,7 @@ public sealed partial class ShopServer
         if (r.S("Source").Length == 0) return Err(422, "Please select the customer source type.");
         if (!State.SalesSources.Contains(r.S("Source"))) return Err(422, $"Unknown source type {r.S("Source")}.");
         a.SalesRepName = r.S("SalesRepName"); a.SalesSource = r.S("Source"); a.SalesEvent = r.S("Event");
-        // a rep saving their own setup (job 36) sends their name: remember it on the rep's account too
+        // a rep saving their own setup sends their name: remember it on the rep's account too
         foreach (var rep in State.Accounts.Where(x => x.Role.StartsWith("Admin-SalesRep", StringComparison.Ordinal)
                      && (x.Name == a.SalesRepName || x.PromoCode == a.SalesRepName)))
         { rep.SalesSource = a.SalesSource; rep.SalesEvent = a.SalesEvent; }
