@@ -116,7 +116,7 @@ namespace Prism.Common
         /// <summary>The innermost current page: through NavigationPage.CurrentPage and TabbedPage.CurrentPage.</summary>
         public static Page Leaf(Page page) => CurrentChild(page) is Page child ? Leaf(child) : page;
 
-        static IReadOnlyList<Page> ModalStack => Application.Current?.MainPage?.Navigation.ModalStack ?? (IReadOnlyList<Page>)Array.Empty<Page>();
+        static IReadOnlyList<Page> ModalStack => Application.Current?.MainPage?.Navigation.ModalStack ?? Array.Empty<Page>();
 
         /// <summary>The page on screen: the innermost current page of the top modal page, else of MainPage.</summary>
         public static Page VisibleLeaf()

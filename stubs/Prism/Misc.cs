@@ -80,7 +80,7 @@ namespace Prism.Commands
     public class DelegateCommand : DelegateCommand<object>
     {
         public DelegateCommand(Action execute, Func<bool> canExecute = null)
-            : base(_ => execute(), canExecute == null ? (Func<object, bool>)null : _ => canExecute()) { if (execute == null) throw new ArgumentNullException(nameof(execute)); }
+            : base(_ => execute(), canExecute == null ? null : _ => canExecute()) { if (execute == null) throw new ArgumentNullException(nameof(execute)); }
         public void Execute() => Execute(null);
         public bool CanExecute() => CanExecute(null);
     }

@@ -306,7 +306,7 @@ namespace Prism.Navigation
             }
             else
             {
-                var modals = app.MainPage?.Navigation.ModalStack ?? (IReadOnlyList<Page>)Array.Empty<Page>();
+                var modals = app.MainPage?.Navigation.ModalStack ?? Array.Empty<Page>();
                 if (modals.Count == 0) throw new NavigationException("There is no modal page to go back from.");
                 target = modals.Count > 1 ? modals[modals.Count - 2] : app.MainPage;
                 popped = await PageUtilities.Own(() => app.MainPage.Navigation.PopModalAsync(animated));

@@ -536,7 +536,7 @@ namespace Xamarin.Forms.Xaml
                     case "Static":
                         var member = Arg("Member"); int dot = member.LastIndexOf('.');
                         var st = ResolveTypeName(member.Substring(0, dot), el); var mn = member.Substring(dot + 1);
-                        return (object)st.GetField(mn)?.GetValue(null) ?? st.GetProperty(mn)?.GetValue(null);
+                        return st.GetField(mn)?.GetValue(null) ?? st.GetProperty(mn)?.GetValue(null);
                 }
             }
             switch (local)
@@ -835,7 +835,7 @@ namespace Xamarin.Forms.Xaml
             if (convType == null) return null;
             var conv = Activator.CreateInstance(convType);
             var m = convType.GetMethod("ConvertFromInvariantString", new[] { typeof(string) });
-            return m == null ? null : (Func<string, object>)(s => m.Invoke(conv, new object[] { s }));
+            return m == null ? null : s => m.Invoke(conv, new object[] { s });
         }
 
         static BindableProperty ResolveBindableProperty(string s, XElement el, Ctx ctx)
