@@ -126,8 +126,7 @@ public sealed partial class ShopServer : IDisposable, IAsyncDisposable
         public JsonNode? Node(string key) => Body.FirstOrDefault(p => string.Equals(p.Key, key, StringComparison.OrdinalIgnoreCase)).Value;
         public string S(string key)
         {
-            var n = Node(key);
-            if (n is not JsonValue v) return "";
+            if (Node(key) is not JsonValue v) return "";
             return v.GetValueKind() switch
             {
                 JsonValueKind.String => v.GetValue<string>().Trim(),
