@@ -195,8 +195,7 @@ namespace EldeVia.Device
 
         Element Find(string target)
         {
-            var page = TopPage;
-            var all = Visible(page).ToList();
+            var all = Visible(TopPage).ToList();
             return all.FirstOrDefault(e => e.StyleId == target)
                 ?? all.FirstOrDefault(e => target.Contains('@') && InRow(e, target))
                 ?? all.FirstOrDefault(e => e is Button b && b.Text != null && new[] { b.Text.Replace(Environment.NewLine, " "), b.Text.Split(Environment.NewLine)[0] }
@@ -243,8 +242,7 @@ namespace EldeVia.Device
                     else tabs.CurrentPage = tab;
                     return;
                 }
-                var page = TopPage;
-                var tool = page?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, target, StringComparison.OrdinalIgnoreCase));
+                var tool = TopPage?.ToolbarItems.FirstOrDefault(t => string.Equals(t.Text, target, StringComparison.OrdinalIgnoreCase));
                 if (tool != null) { tool.Activate(); return; }
                 var e = Find(target) ?? throw new InvalidOperationException($"nothing named or showing \"{target}\"");
                 for (var cur = e; cur != null; cur = cur.Parent)
