@@ -81,8 +81,7 @@ namespace Prism.Ioc
         public object GetService(Type type)
         {
             if (type == typeof(IServiceProviderIsService)) return this;
-            var o = Provider.GetService(type);
-            return o ?? (CanConstruct(type) ? Create(type) : null);
+            return Provider.GetService(type) ?? (CanConstruct(type) ? Create(type) : null);
         }
 
         public bool IsService(Type type) =>

@@ -333,8 +333,7 @@ namespace Xamarin.Forms
         }
         void OnItemChanged(object item)
         {
-            var idx = item == null ? -1 : Source.IndexOf(item);
-            SelectedIndex = idx;
+            SelectedIndex = item == null ? -1 : Source.IndexOf(item);
         }
     }
 
