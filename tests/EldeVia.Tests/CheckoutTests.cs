@@ -259,7 +259,7 @@ namespace EldeVia.Tests
             var a = NewCustomerAt(app, "Get Started-Delivery Address Complete");
             device.Tap("Cart");
             device.Tap("CHECKOUT");
-            FillCard(device, "4000000000000002");
+            FillCard(device, ShopServer.DeclinedCard);
 
             const string declined = "Your card was declined. Please use another card.";
             Assert.Contains("label " + declined, device.TapAndSee("NEXT", declined));
