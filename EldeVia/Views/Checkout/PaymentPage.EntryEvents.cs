@@ -15,21 +15,21 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void Entry_Focused(object sender, FocusEventArgs e) => (sender == MonthEntry ? akk : sender == YearEntry ? akm : sender == CVVEntry ? akp : sender == StateEntry ? akr : (EventHandler<FocusEventArgs>)aku)(sender, e);
+        private void Entry_Focused(object sender, FocusEventArgs e) => (sender == MonthEntry ? MonthEntry_Focused : sender == YearEntry ? YearEntry_Focused : sender == CVVEntry ? CVVEntry_Focused : sender == StateEntry ? StateEntry_Focused : (EventHandler<FocusEventArgs>)ZipEntry_Focused)(sender, e);
 
         /// <summary>
         /// Returns the next.
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akf(object sender, EventArgs e) => CCEntry.Focus();
+        private void NameEntry_Completed(object sender, EventArgs e) => CCEntry.Focus();
 
         /// <summary>
         /// CCs the e xpire entry completed.
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akg(object sender, EventArgs e) => MonthEntry.Focus();
+        private void CCEntry_Completed(object sender, EventArgs e) => MonthEntry.Focus();
 
         /// <summary>
         /// Names the entry unfocused.
@@ -55,7 +55,7 @@ namespace EldeVia.Views.Checkout
         /// <param name="e">E.</param>
         private void CardNoEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            ako(sender, e);
+            CardNoEntry_ClearMasked(sender, e);
             if (string.IsNullOrWhiteSpace(CCEntry.Text))
             {
                 CTypeEntry.Source = "blankcc";
@@ -109,7 +109,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akk(object sender, FocusEventArgs e) => MonthEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
+        private void MonthEntry_Focused(object sender, FocusEventArgs e) => MonthEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
 
         /// <summary>
         /// Ccs the month entry unfocused.
@@ -133,7 +133,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akm(object sender, FocusEventArgs e) => YearEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
+        private void YearEntry_Focused(object sender, FocusEventArgs e) => YearEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
 
         /// <summary>
         /// Years the entry unfocused.
@@ -157,7 +157,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void ako(object sender, TextChangedEventArgs e)
+        private void CardNoEntry_ClearMasked(object sender, TextChangedEventArgs e)
         {
             if (!string.IsNullOrWhiteSpace(CCEntry.Text))
             {
@@ -178,7 +178,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akp(object sender, FocusEventArgs e) => CVVLbl.TextColor = CVVEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
+        private void CVVEntry_Focused(object sender, FocusEventArgs e) => CVVLbl.TextColor = CVVEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
 
         /// <summary>
         /// CVVs the entry unfocused.
@@ -202,7 +202,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void akr(object sender, FocusEventArgs e) => StateEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
+        private void StateEntry_Focused(object sender, FocusEventArgs e) => StateEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
 
         /// <summary>
         /// Citis the entry unfocused.
@@ -243,7 +243,7 @@ namespace EldeVia.Views.Checkout
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">E.</param>
-        private void aku(object sender, FocusEventArgs e) => ZipEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
+        private void ZipEntry_Focused(object sender, FocusEventArgs e) => ZipEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
 
         /// <summary>
         /// Zips the entry unfocused.
