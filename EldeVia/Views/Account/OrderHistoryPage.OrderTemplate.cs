@@ -4,7 +4,7 @@ namespace EldeVia.Views.Account
 {
     public partial class OrderHistoryPage : ContentPage
     {
-        private sealed partial class ci
+        private sealed partial class OrderItemTemplate
         {
             internal object[] parentValues;
 

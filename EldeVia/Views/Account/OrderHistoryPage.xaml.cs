@@ -18,7 +18,7 @@ namespace EldeVia.Views.Account
     {
         ExtendedHtmlLabel htmlLabel;
 
-        object LoadOrderTemplate() => new ci { parentValues = new object[] { this } }.LoadDataTemplate();
+        object LoadOrderTemplate() => new OrderItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 
         public OrderHistoryPage()
         {

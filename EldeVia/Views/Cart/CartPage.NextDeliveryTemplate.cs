@@ -12,7 +12,7 @@ namespace EldeVia.Views.Cart {
     
     public partial class CartPage : ContentPage {
         
-        private sealed partial class br {
+        private sealed partial class NextDeliveryItemTemplate {
             internal CartPage root;
 
             internal object LoadDataTemplate() {

@@ -9,7 +9,7 @@ namespace EldeVia.Views.Cart
 {
 	public partial class CartPage : ContentPage
 	{
-		private sealed partial class bt
+		private sealed partial class StandingOrderItemTemplate
 		{
 			internal CartPage root;
 

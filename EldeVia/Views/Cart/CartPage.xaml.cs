@@ -19,8 +19,8 @@ namespace EldeVia.Views.Cart
         public CartPage()
         {
             InitializeComponent();
-            BindableLayout.SetItemTemplate(nextDeliveryList, new DataTemplate(() => new br { root = this }.LoadDataTemplate()));
-            BindableLayout.SetItemTemplate(standingOrderList, new DataTemplate(() => new bt { root = this }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(nextDeliveryList, new DataTemplate(() => new NextDeliveryItemTemplate { root = this }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(standingOrderList, new DataTemplate(() => new StandingOrderItemTemplate { root = this }.LoadDataTemplate()));
             BindableLayout.SetItemTemplate(PreOrderList, new DataTemplate(() => new CartItemTemplate { root = this }.LoadDataTemplate()));
             exp.SecondaryViewTemplate = CreateCouponTemplate();
 

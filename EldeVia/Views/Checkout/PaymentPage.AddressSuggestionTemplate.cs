@@ -5,7 +5,7 @@ namespace EldeVia.Views.Checkout
 {
     public partial class PaymentPage : ContentPage
     {
-        private sealed partial class bk
+        private sealed partial class AddressSuggestionTemplate
         {
             internal object[] parentValues;
             internal object LoadDataTemplate()

@@ -12,7 +12,7 @@ namespace EldeVia.Views.Checkout
         public PaymentPage()
         {
             InitializeComponent();
-            BindableLayout.SetItemTemplate(list, new DataTemplate(new bk { parentValues = new object[] { this } }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(list, new DataTemplate(new AddressSuggestionTemplate { parentValues = new object[] { this } }.LoadDataTemplate));
 
               ZipEntry.Focused += Entry_Focused;
 
