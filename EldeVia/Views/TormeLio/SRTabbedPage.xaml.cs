@@ -18,7 +18,7 @@ namespace EldeVia.Views.TormeLio
     public partial class SRTabbedPage : TabbedPage
     {
         
-        Stack<Page> ahh = new Stack<Page>();
+        Stack<Page> _tabStack = new Stack<Page>();
         public SRTabbedPage()
         {
             InitializeComponent();
@@ -55,12 +55,12 @@ namespace EldeVia.Views.TormeLio
 
         protected Stack<Page> TabStack
         {
-            get { return ahh; }
+            get { return _tabStack; }
             private set
             {
                 if (Equals(TabStack, value))
                     return;
-                ahh = value;
+                _tabStack = value;
                 OnPropertyChanged("TabStack");
             }
         }
