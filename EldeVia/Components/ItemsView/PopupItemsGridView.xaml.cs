@@ -42,17 +42,17 @@ namespace EldeVia.Components.ItemsView
                 if (e != null)
                 {
                     {
-                        Grid a = e.Element.FindByName("productView") as Grid;
-                        if (a != null)
+                        Grid productView = e.Element.FindByName("productView") as Grid;
+                        if (productView != null)
                         {
-                            a.WidthRequest = Application.Current.MainPage.Width - 8;
+                            productView.WidthRequest = Application.Current.MainPage.Width - 8;
                         }
 
-                        PRINORAPicker.PRINORAPicker b = e.Element.FindByName("qty") as PRINORAPicker.PRINORAPicker;
-                        if (b != null)
+                        PRINORAPicker.PRINORAPicker qtyPicker = e.Element.FindByName("qty") as PRINORAPicker.PRINORAPicker;
+                        if (qtyPicker != null)
                         {
-                            b.DoneCommandParameter = b;
-                            b.DoneCommand = DoneCommand;
+                            qtyPicker.DoneCommandParameter = qtyPicker;
+                            qtyPicker.DoneCommand = DoneCommand;
                         }
 
                         Entry qtyEntry = e.Element.FindByName("qtyEntry") as Entry;

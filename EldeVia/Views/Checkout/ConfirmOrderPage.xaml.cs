@@ -98,7 +98,7 @@ namespace EldeVia.Views.Checkout
                         {
                             await scroll.ScrollToAsync(0, totalSection.Y, false);
                             if (Device.RuntimePlatform.Equals(Device.Android) &&
-                                int.TryParse(CrossDeviceInfo.Current.Version, out int a1) && a1 >= 9)
+                                int.TryParse(CrossDeviceInfo.Current.Version, out int osVersion) && osVersion >= 9)
                             {
                                 await Task.Delay(100);
                             }
@@ -158,7 +158,7 @@ namespace EldeVia.Views.Checkout
                         {
                             var t = scroll.ScrollToAsync(0, totalSection.Y, false);
                             if (Device.RuntimePlatform.Equals(Device.Android) &&
-                                int.TryParse(CrossDeviceInfo.Current.Version, out int a1) && a1 >= 9)
+                                int.TryParse(CrossDeviceInfo.Current.Version, out int osVersion) && osVersion >= 9)
                             {
                                 await Task.Delay(100);
                             }
