@@ -93,7 +93,7 @@ namespace EldeVia.Views.SalesRep
             (sender as View).ExecuteNavigation(e.Url);
         }
 
-        void TapGestureRecognizer_Tapped_1(System.Object sender, System.EventArgs e)
+        void ComboEvents_Tapped(System.Object sender, System.EventArgs e)
         {
             events.Unfocus();
             events.Text = string.Empty;
