@@ -5,7 +5,7 @@ namespace EldeVia.Views.Registration
 {
     public partial class RegisterPage : ContentPage
     {
-        private void EmailChangedEvent(object sender, FocusEventArgs e)
+        private void EmailFocusedEvent(object sender, FocusEventArgs e)
         {
             EmailValidationLbl.Text = string.Empty;
             EmailEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
@@ -26,7 +26,7 @@ namespace EldeVia.Views.Registration
             PasswordEntry.Focus();
         }
 
-        private void PasswordChangedEvent(object sender, FocusEventArgs e)
+        private void PasswordFocusedEvent(object sender, FocusEventArgs e)
         {
             PasswordEntry.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
             if (string.IsNullOrWhiteSpace(PasswordEntry.Text))
