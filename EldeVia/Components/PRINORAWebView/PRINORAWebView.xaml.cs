@@ -61,6 +61,6 @@ namespace EldeVia.Components.PRINORAWebView
     public class NavigatedEvent
     {
         public object sender { get; set; }
-        public WebNavigatedEventArgs e { get; set; }
+        public WebNavigatedEventArgs args { get; set; }
     }
 }
