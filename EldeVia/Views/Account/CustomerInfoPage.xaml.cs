@@ -52,10 +52,7 @@ namespace EldeVia.Views.Account
             }
             else
             {
-                var label = Phone2TypeLbl;
-                var entry = Phone2TypeEntry;
-                var color = (Color)Application.Current.Resources["primaryTextColor"];
-                entry.TextColor = label.TextColor = color;
+                Phone2TypeEntry.TextColor = Phone2TypeLbl.TextColor = (Color)Application.Current.Resources["primaryTextColor"];
                
             }
                 

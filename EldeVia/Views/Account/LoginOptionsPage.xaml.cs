@@ -89,9 +89,7 @@ namespace EldeVia.Views.Account
         {
             var reg = new Regex(@"^[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
-            var result = reg.IsMatch(NewEmailEntry.Text?.Trim() ?? string.Empty);
-
-            return result;
+            return reg.IsMatch(NewEmailEntry.Text?.Trim() ?? string.Empty);
         }
     }
 }

@@ -224,8 +224,7 @@ namespace EldeVia.Views.Cart
                     var s = prinoraPicker.Parent as StackLayout;
                     if (s != null)
                     {
-                        var c = s.Children[1];
-                        var qtyEntry = c as Entry;
+                        var qtyEntry = s.Children[1] as Entry;
                         if (qtyEntry != null)
                         {
                             if (Xamarin.Forms.Device.RuntimePlatform == "Android")

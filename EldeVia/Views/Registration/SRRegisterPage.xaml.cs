@@ -74,9 +74,7 @@ namespace EldeVia.Views.Registration
             {
                 Regex validateEmail = new Regex(@"^[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
-                string inputEmail = EmailEntry.Text?.Trim();
-
-                if (validateEmail.IsMatch(inputEmail))
+                if (validateEmail.IsMatch(EmailEntry.Text?.Trim()))
                 {
                     return true;
                 }
