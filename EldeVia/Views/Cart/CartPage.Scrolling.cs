@@ -34,8 +34,8 @@ namespace EldeVia.Views.Cart
             }
             catch (Exception ex)
             {
-                var errors = new CrashesService();
-                errors.LogError(ex, Settings.Username ?? string.Empty, "CartPage", "ScrollTopCartPage");
+                var crashes = new CrashesService();
+                crashes.LogError(ex, Settings.Username ?? string.Empty, "CartPage", "ScrollTopCartPage");
 
                 if (Settings.VerboseEnabled)
                 {
