@@ -19,8 +19,8 @@ namespace EldeVia.Views.Cart
         public CartPage()
         {
             InitializeComponent();
-            BindableLayout.SetItemTemplate(nextDeliveryList, new DataTemplate(() => new br { root = this }.LoadDataTemplate()));
-            BindableLayout.SetItemTemplate(standingOrderList, new DataTemplate(() => new bt { root = this }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(nextDeliveryList, new DataTemplate(() => new NextDeliveryItemTemplate { root = this }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(standingOrderList, new DataTemplate(() => new StandingOrderItemTemplate { root = this }.LoadDataTemplate()));
             BindableLayout.SetItemTemplate(PreOrderList, new DataTemplate(() => new CartItemTemplate { root = this }.LoadDataTemplate()));
             exp.SecondaryViewTemplate = CreateCouponTemplate();
 
@@ -224,8 +224,7 @@ namespace EldeVia.Views.Cart
                     var s = prinoraPicker.Parent as StackLayout;
                     if (s != null)
                     {
-                        var c = s.Children[1];
-                        var qtyEntry = c as Entry;
+                        var qtyEntry = s.Children[1] as Entry;
                         if (qtyEntry != null)
                         {
                             if (Xamarin.Forms.Device.RuntimePlatform == "Android")
