@@ -348,7 +348,7 @@ namespace EldeVia.Droid
         {
             //For Notifications
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26) //FYI: Android version O (Oreo) corresponds to api level 26
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O) //FYI: Android version O (Oreo) corresponds to api level 26
             {
                 var channelNav = new NotificationChannel(Settings.NOTIFICATION_CANNEL_ID, Settings.NOTIFICATION_CANNEL_Title, NotificationImportance.Max)
                 {

@@ -45,7 +45,7 @@ namespace EldeVia.Droid.Renderers
                     setup = true;
 
                     ColorStateList navTextColors = null;
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
                         navTextColors = Resources.GetColorStateList(Resource.Color.tab_text_selector_light, _context.Theme);
                     }
