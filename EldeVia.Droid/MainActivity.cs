@@ -119,7 +119,7 @@ namespace EldeVia.Droid
             Settings.Model = GetDroidModel.DeviceHardware.GetModel("Unknown");
 
             Xamarin.Forms.PlatformConfiguration.AndroidSpecific.Application.UseWindowSoftInputModeAdjust(
-                ((Xamarin.Forms.Application)Prism.PrismApplicationBase.Current).On<Xamarin.Forms.PlatformConfiguration.Android>(), Xamarin.Forms.PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Pan);
+                Prism.PrismApplicationBase.Current.On<Xamarin.Forms.PlatformConfiguration.Android>(), Xamarin.Forms.PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Pan);
 
         }
 
@@ -159,7 +159,7 @@ namespace EldeVia.Droid
                 {
                     if (AppExtensions.CheckModalStak(PrismApplicationBase.Current))
                     {
-                        if (((Xamarin.Forms.Application)PrismApplicationBase.Current).MainPage.Navigation.ModalStack[0] is TormeLio baseNavPage)
+                        if (PrismApplicationBase.Current.MainPage.Navigation.ModalStack[0] is TormeLio baseNavPage)
                         {
                             if (baseNavPage.CurrentPage is PaymentPage ||
                                 baseNavPage.CurrentPage is ContactUsModal ||

@@ -55,12 +55,12 @@ namespace EldeVia.Droid.Renderers
                     }
 
                     var barLayout = (global::Android.Widget.RelativeLayout)ViewGroup.GetChildAt(0);
-                    _bottomNavigationView = (Google.Android.Material.BottomNavigation.BottomNavigationView)(((ViewGroup)barLayout).GetChildAt(1));
+                    _bottomNavigationView = (Google.Android.Material.BottomNavigation.BottomNavigationView)barLayout.GetChildAt(1);
                     _bottomNavigationView.ItemIconTintList = navTextColors;
                     _bottomNavigationView.SetBackground(background);
                     _bottomNavigationView.SetOnNavigationItemReselectedListener(this);
                     _bottomNavigationView.SetOnNavigationItemSelectedListener(this);
-                    var viewPagerLayout = (AndroidX.ViewPager.Widget.ViewPager)(((ViewGroup)barLayout).GetChildAt(0));
+                    var viewPagerLayout = (AndroidX.ViewPager.Widget.ViewPager)barLayout.GetChildAt(0);
                     viewPagerLayout.OffscreenPageLimit = 5;
                 }
                 catch (Exception Apiex)

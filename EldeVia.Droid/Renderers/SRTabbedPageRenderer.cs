@@ -59,12 +59,12 @@ namespace EldeVia.Droid.Renderers
                     }
 
                     var barLayout = (global::Android.Widget.RelativeLayout)ViewGroup.GetChildAt(0);
-                    _bottomNavigationView = (BottomNavigationView)(((ViewGroup)barLayout).GetChildAt(1));
+                    _bottomNavigationView = (BottomNavigationView)barLayout.GetChildAt(1);
                     _bottomNavigationView.ItemIconTintList = navTextColors;
                     _bottomNavigationView.SetBackground(background);
                     _bottomNavigationView.SetOnNavigationItemReselectedListener(this);
                     _bottomNavigationView.SetOnNavigationItemSelectedListener(this);
-                    var viewPagerLayout = (global::AndroidX.ViewPager.Widget.ViewPager)(((ViewGroup)barLayout).GetChildAt(0));
+                    var viewPagerLayout = (global::AndroidX.ViewPager.Widget.ViewPager)barLayout.GetChildAt(0);
                     viewPagerLayout.OffscreenPageLimit = 5;
                 }
                 catch (Exception Apiex)

@@ -11,7 +11,7 @@ namespace EldeVia.Droid.Services
         public const string ActionAppNotificationSettings = "android.settings.APP_NOTIFICATION_SETTINGS";
         public const string ExtraAppPackage = "android.provider.extra.APP_PACKAGE";
 
-        static Context Context => (Context)MainActivity.Instance ?? Application.Context;
+        static Context Context => MainActivity.Instance ?? Application.Context;
 
         public Task<bool> IsNotificationPermissionGranted()
         {
