@@ -62,7 +62,7 @@ namespace EldeVia.Extensions
             {
                 List<Dictionary<string, object>> listItems = GetList(item);
 
-                double itemValue = Decimal.ToDouble(item.Price.GetValueOrDefault()) * (double)item.QtyAnalytics;
+                double itemValue = Decimal.ToDouble(item.Price.GetValueOrDefault()) * item.QtyAnalytics;
 
                 analyticsService.LogEvent("add_to_cart", new Dictionary<string, object>
                 {
@@ -88,7 +88,7 @@ namespace EldeVia.Extensions
 
                 List<Dictionary<string, object>> listItems = GetList(item);
 
-                double itemValue = Decimal.ToDouble(item.Price.GetValueOrDefault()) * (double)item.QtyAnalytics;
+                double itemValue = Decimal.ToDouble(item.Price.GetValueOrDefault()) * item.QtyAnalytics;
 
                 analyticsService.LogEvent("remove_from_cart", new Dictionary<string, object>
                 {

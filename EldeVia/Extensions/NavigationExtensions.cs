@@ -410,7 +410,7 @@ namespace EldeVia.Extensions
             {
                 if (PrismApplicationBase.Current.CheckModalStak())
                 {
-                    if ((PrismApplicationBase.Current.MainPage.Navigation.ModalStack[0] as TormeLio) is TormeLio navigationPage)
+                    if (PrismApplicationBase.Current.MainPage.Navigation.ModalStack[0] is TormeLio navigationPage)
                     {
                         if (navigationPage.CurrentPage is PaymentPage || navigationPage.CurrentPage is ContactUsModal || navigationPage.CurrentPage is LockPage)
                             return;
@@ -536,7 +536,7 @@ namespace EldeVia.Extensions
             {
                 if (PrismApplicationBase.Current.CheckModalStak())
                 {
-                    if ((PrismApplicationBase.Current.MainPage.Navigation.ModalStack[0] as TormeLio) is TormeLio navigationPage)
+                    if (PrismApplicationBase.Current.MainPage.Navigation.ModalStack[0] is TormeLio navigationPage)
                     {
                         if (navigationPage.CurrentPage is PaymentPage || navigationPage.CurrentPage is ContactUsModal || navigationPage.CurrentPage is LockPage)
                             return;
