@@ -42,8 +42,7 @@ namespace EldeVia.Services {
             });
 
           if (response != null && response.IsSuccessStatusCode) {
-            var model = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-            var json = model;
+            var json = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             if (!string.IsNullOrWhiteSpace(json) && json != "ERROR")
               results = await Task.Run(() => {
                 //Perform deserialization logic on a background thread
