@@ -17,9 +17,9 @@ namespace EldeVia.Models
 		{
 			get
 			{
-				var fullP = Price;
-				var discountedP = FullPrice;
-				return fullP < discountedP && fullP != null && discountedP != null;
+				var price = Price;
+				var fullPrice = FullPrice;
+				return price < fullPrice && price != null && fullPrice != null;
 			}
 		}
 
