@@ -10,12 +10,12 @@ using EldeVia.Utils;
 
 namespace EldeVia.Services {
   public class GoogleMapsApiService : IGoogleMapsApiService {
-    IGoogleMapsApiService _listingService;
+    IGoogleMapsApiService _placesApi;
     readonly ICrashesService _crashesService;
 
     public GoogleMapsApiService()
     {
-      _listingService = RestService.For<IGoogleMapsApiService>(Settings.PlacesAPI);
+      _placesApi = RestService.For<IGoogleMapsApiService>(Settings.PlacesAPI);
       _crashesService = new CrashesService();
     }
 
@@ -66,7 +66,7 @@ namespace EldeVia.Services {
       try {
         result = await PollyPolicy.GetGoogleDetailsPolicy<GooglePlaceResponse>()
           .ExecuteAsync(async () => {
-            return await _listingService.GetPlaceDetails(placeId, ApiKey, ct);
+            return await _placesApi.GetPlaceDetails(placeId, ApiKey, ct);
           });
       }
       catch (ApiException apiException) {

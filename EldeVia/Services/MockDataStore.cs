@@ -636,14 +636,14 @@ namespace EldeVia.Services
         }
 
 
-        public async Task<ReturnItem<CustomerInfo>> GetCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, CancellationTokenSource ca)
+        public async Task<ReturnItem<CustomerInfo>> GetCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, CancellationTokenSource cancellationToken)
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(token) && !string.IsNullOrWhiteSpace(nst))
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<CustomerInfo>().ExecuteAsync(async cat => await _listingService.GetCustomerInfo(nst, token, null), ca.Token);
+                    return await PollyPolicy.GetDefaultPolicy<CustomerInfo>().ExecuteAsync(async cat => await _listingService.GetCustomerInfo(nst, token, null), cancellationToken.Token);
 #pragma warning restore 1998
                 }
                 return null;
@@ -657,14 +657,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<CustomerInfo>> UpdateCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource ca)
+        public async Task<ReturnItem<CustomerInfo>> UpdateCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken)
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(token) && !string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<CustomerInfo>().ExecuteAsync(async cat => await _listingService.UpdateCustomerInfo(nst, token, data, null), ca.Token);
+                    return await PollyPolicy.GetDefaultPolicy<CustomerInfo>().ExecuteAsync(async cat => await _listingService.UpdateCustomerInfo(nst, token, data, null), cancellationToken.Token);
 #pragma warning restore 1998
                 }
                 return null;
