@@ -17,7 +17,7 @@ namespace EldeVia.Extensions
 {
     public static class ApiExtensions
     {
-        static bool locks = true;
+        static bool isIdle = true;
         public static async Task<bool> TryShowRecentItems(this IDataServices dataService, IPopupNavigation popupNavigation, ICrashesService crashesService, IUserDialogs userDialogs)
         {
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
@@ -27,9 +27,9 @@ namespace EldeVia.Extensions
             }
             try
             {
-                if (locks)
+                if (isIdle)
                 {
-                    locks = false;
+                    isIdle = false;
                     var ret = await dataService.GetRecentItems(Settings.NST, Settings.Token, new RequestItems { ListType = "ProductSuggestions" });
                     if (PrismApplicationBase.Current.DataIsNotNull(ret))
                     {
@@ -38,43 +38,43 @@ namespace EldeVia.Extensions
                             Device.BeginInvokeOnMainThread(async () =>
                             {
                                 await popupNavigation.PushAsync(new ItemsPopupPage(ret));
-                                locks = true;
+                                isIdle = true;
                             });
                             return true;
                         }
                     }
-                    locks = true;
+                    isIdle = true;
                 }
             }
             catch (NoConnectivityException ex)
             {
                 crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(ApiExtensions), nameof(TryShowRecentItems));
                 await userDialogs.AlertAsync("Please check your internet connection and try again.", "Conectivity Issues");
-                locks = true;
+                isIdle = true;
             }
             catch (EmptyResultException ex)
             {
                 crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(ApiExtensions), nameof(TryShowRecentItems));
                 await userDialogs.AlertAsync("Could not complete the request, please try again.");
-                locks = true;
+                isIdle = true;
             }
             catch (TaskCanceledException ex)
             {
                 crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(ApiExtensions), nameof(TryShowRecentItems));
                 await userDialogs.AlertAsync("Could not complete the request, please try again.");
-                locks = true;
+                isIdle = true;
             }
             catch (TimeoutRejectedException ex)
             {
                 crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(ApiExtensions), nameof(TryShowRecentItems));
                 await userDialogs.AlertAsync("There was a communication error, request timed out, please try to submit again.", "Communication Error");
-                locks = true;
+                isIdle = true;
             }
             catch (Exception ex)
             {
                 crashesService.LogError(ex, Settings.Username ?? string.Empty, nameof(ApiExtensions), nameof(TryShowRecentItems));
                 await userDialogs.AlertAsync(ex.Message);
-                locks = true;
+                isIdle = true;
             }
             return false;
         }

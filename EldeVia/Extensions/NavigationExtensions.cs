@@ -72,11 +72,11 @@ namespace EldeVia.Extensions
         }
 
         #region navigate
-        public static async Task Navigate(this NavigationParam n, bool external = true, string status = "", INavigationService navigationService = null)
+        public static async Task Navigate(this NavigationParam navigationParam, bool external = true, string status = "", INavigationService navigationService = null)
         {
-            var page = n?.Page;
-            var _id = n?.Ref;
-            var Url = n?.Url;
+            var page = navigationParam?.Page;
+            var _id = navigationParam?.Ref;
+            var Url = navigationParam?.Url;
             try
             {
                 switch (page)
@@ -260,7 +260,7 @@ namespace EldeVia.Extensions
                         break;
 
                     case PageKeys.ResetPasswordPage:
-                        await OpenResetPassModalPage(PageKeys.ResetPasswordPage, ScreensNavigationParameters.NavigationParameters, n);
+                        await OpenResetPassModalPage(PageKeys.ResetPasswordPage, ScreensNavigationParameters.NavigationParameters, navigationParam);
                         break;
 
                     case PageKeys.SalesSignupEditPage:
@@ -367,14 +367,14 @@ namespace EldeVia.Extensions
                         {
                             if (currentTab.Navigation?.NavigationStack != null && currentTab.Navigation.NavigationStack.Count > 0)
                             {
-                                var basePage = currentTab.Navigation.NavigationStack[0].BindingContext as ShoppingPageViewModel;
+                                var basePageViewModel = currentTab.Navigation.NavigationStack[0].BindingContext as ShoppingPageViewModel;
 
                                 // task navigation
                                 if (string.IsNullOrWhiteSpace(np.TokenExpiredMessage))
                                 {
                                     await currentTab.Navigation.PopToRootAsync(false).ContinueWith(t => {
                                         Device.BeginInvokeOnMainThread(async () => {
-                                            await basePage?._navigationService?.NavigateAsync("TormeLio/" + page, new NavigationParameters
+                                            await basePageViewModel?._navigationService?.NavigateAsync("TormeLio/" + page, new NavigationParameters
                                     {
                                         { paramType, np },
                                     }, true, true);
@@ -385,7 +385,7 @@ namespace EldeVia.Extensions
                                 {
                                     await currentTab.Navigation.PopToRootAsync(false).ContinueWith(t => {
                                         Device.BeginInvokeOnMainThread(async () => {
-                                            await basePage?._navigationService?.NavigateAsync("TormeLio/" + PageKeys.ForgotPasswordPage, new NavigationParameters
+                                            await basePageViewModel?._navigationService?.NavigateAsync("TormeLio/" + PageKeys.ForgotPasswordPage, new NavigationParameters
                                     {
                                         { paramType, np },
                                     }, true, true);
@@ -426,7 +426,7 @@ namespace EldeVia.Extensions
                 {
                     if (currentTab.Navigation?.NavigationStack != null && currentTab.Navigation.NavigationStack.Count > 0)
                     {
-                        var basePage = currentTab.Navigation.NavigationStack[0].BindingContext as BaseViewModel;
+                        var basePageViewModel = currentTab.Navigation.NavigationStack[0].BindingContext as BaseViewModel;
 
                         // task navigation
                         if (string.IsNullOrWhiteSpace(paramType))
@@ -436,13 +436,13 @@ namespace EldeVia.Extensions
                                 if (PrismApplicationBase.Current.CheckModalStak() && PrismApplicationBase.Current.MainPage.Navigation.ModalStack[0] is TormeLio shown &&
                                     (shown.CurrentPage is PaymentPage || shown.CurrentPage is ContactUsModal || shown.CurrentPage is LockPage))
                                     return;
-                                await basePage?._navigationService?.NavigateAsync("TormeLio/" + page, null, true, true);
+                                await basePageViewModel?._navigationService?.NavigateAsync("TormeLio/" + page, null, true, true);
                             });
                         }
                         else
                         {
                             Device.BeginInvokeOnMainThread(async () => {
-                                await basePage?._navigationService?.NavigateAsync("TormeLio/" + page, new NavigationParameters
+                                await basePageViewModel?._navigationService?.NavigateAsync("TormeLio/" + page, new NavigationParameters
                                 {
                                     { paramType, param },
                                 }, true, true);
@@ -469,21 +469,21 @@ namespace EldeVia.Extensions
                     // task navigation
                     if (currentTab?.Navigation?.NavigationStack != null && currentTab?.Navigation.NavigationStack.Count > 0)
                     {
-                        var basePage = currentTab.Navigation.NavigationStack[currentTab.Navigation.NavigationStack.Count - 1].BindingContext as AlertsDetailsPageViewModel;
+                        var basePageViewModel = currentTab.Navigation.NavigationStack[currentTab.Navigation.NavigationStack.Count - 1].BindingContext as AlertsDetailsPageViewModel;
 
                         // task navigation
-                        if (basePage != null)
+                        if (basePageViewModel != null)
                         {
                             if (string.IsNullOrWhiteSpace(paramType))
                             {
                                 Device.BeginInvokeOnMainThread(async () => {
-                                    await basePage?._navigationService?.NavigateAsync(page, null, true, true);
+                                    await basePageViewModel?._navigationService?.NavigateAsync(page, null, true, true);
                                 });
                             }
                             else
                             {
                                 Device.BeginInvokeOnMainThread(() => {
-                                    basePage.WebNavigate(param);
+                                    basePageViewModel.WebNavigate(param);
                                 });
                             }
                         }
@@ -552,19 +552,19 @@ namespace EldeVia.Extensions
                 {
                     if (currentTab.Navigation?.NavigationStack != null && currentTab.Navigation.NavigationStack.Count > 0)
                     {
-                        var basePage = currentTab.Navigation.NavigationStack[0].BindingContext as BaseViewModel;
+                        var basePageViewModel = currentTab.Navigation.NavigationStack[0].BindingContext as BaseViewModel;
 
                         // task navigation
                         if (string.IsNullOrWhiteSpace(paramType))
                         {
                             Device.BeginInvokeOnMainThread(async () => {
-                                await basePage?._navigationService?.NavigateAsync("TormeLio/" + page, null, true, true);
+                                await basePageViewModel?._navigationService?.NavigateAsync("TormeLio/" + page, null, true, true);
                             });
                         }
                         else
                         {
                             Device.BeginInvokeOnMainThread(async () => {
-                                await basePage?._navigationService?.NavigateAsync("TormeLio/" + page, new NavigationParameters
+                                await basePageViewModel?._navigationService?.NavigateAsync("TormeLio/" + page, new NavigationParameters
                                 {
                                     { paramType, param },
                                 }, true, true);

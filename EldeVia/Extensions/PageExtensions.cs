@@ -288,7 +288,7 @@ namespace EldeVia.Extensions
         /// <summary>
         /// Sends the app id, device info and notification token of the customer; generates a new app id if none is set;
         /// </summary>
-        public static async Task UpdateCustomerDevice(IDataServices _listingService = null, bool prod = false)
+        public static async Task UpdateCustomerDevice(IDataServices dataService = null, bool prod = false)
         {
             if (!Settings.IsGuest)
             {
@@ -310,7 +310,7 @@ namespace EldeVia.Extensions
                         };
 
                         if (prod)
-                            await _listingService.UpdateCustomerDevice(Settings.NST, Settings.Token, info);
+                            await dataService.UpdateCustomerDevice(Settings.NST, Settings.Token, info);
                         else
                         {
                             var mds = new Services.MockDataStore();
@@ -343,7 +343,7 @@ namespace EldeVia.Extensions
         /// <summary>
         /// Sends device info and checks the response for an app lock, a forced update or an optional update, showing the lock page when needed;
         /// </summary>
-        public static async Task ChkForUpdates(IDataServices _listingService = null, bool prod = false)
+        public static async Task ChkForUpdates(IDataServices dataService = null, bool prod = false)
         {
             try
             {
@@ -361,7 +361,7 @@ namespace EldeVia.Extensions
                 ReturnItem<Update> resp;
 
                 if (prod)
-                    resp = await _listingService.CheckForUpdates(Settings.NST, Settings.Token, info);
+                    resp = await dataService.CheckForUpdates(Settings.NST, Settings.Token, info);
                 else
                 {
                     var mds = new Services.MockDataStore();
