@@ -19,7 +19,7 @@ namespace EldeVia.Extensions
             {
                 if (page is PRINORATabbedPage prinoraTabbedPage)
                 {
-                    if ((int)tab > -1)
+                    if (tab > PRINORATabs.CurrentTab)
                         return prinoraTabbedPage.Children?[(int)tab] is NavigationPage navigationPage ? navigationPage.RootPage : null;
 
                     return prinoraTabbedPage.CurrentPage is NavigationPage navigationPage1 ? navigationPage1.RootPage : null;
@@ -27,7 +27,7 @@ namespace EldeVia.Extensions
 
                 if (page is SRTabbedPage srTabbedPage)
                 {
-                    if ((int)tab > -1)
+                    if (tab > PRINORATabs.CurrentTab)
                         return srTabbedPage.Children?[(int)tab] is NavigationPage navigationPage ? navigationPage.RootPage : null;
 
                     return ((NavigationPage)srTabbedPage.CurrentPage).RootPage;
@@ -48,12 +48,12 @@ namespace EldeVia.Extensions
             {
                 if (page is PRINORATabbedPage prinoraTabbedPage)
                 {
-                    return (int)tab > -1 ? prinoraTabbedPage.SetSelectedTab((int)tab) as NavigationPage : prinoraTabbedPage.CurrentPage as NavigationPage;
+                    return tab > PRINORATabs.CurrentTab ? prinoraTabbedPage.SetSelectedTab((int)tab) as NavigationPage : prinoraTabbedPage.CurrentPage as NavigationPage;
                 }
 
                 if (page is SRTabbedPage srTabbedPage)
                 {
-                    return (int)tab > -1 ? srTabbedPage.SetSelectedTab((int)tab) as NavigationPage : srTabbedPage.CurrentPage as NavigationPage;
+                    return tab > PRINORATabs.CurrentTab ? srTabbedPage.SetSelectedTab((int)tab) as NavigationPage : srTabbedPage.CurrentPage as NavigationPage;
                 }
             }
             catch (Exception e)
