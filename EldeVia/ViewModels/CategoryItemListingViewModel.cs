@@ -24,10 +24,10 @@ namespace EldeVia.ViewModels
     public class CategoryItemListingViewModel : BaseItemListingViewModel, IActiveAware
     {
         #region Property
-        ReturnItem<DataListing> boh;
+        ReturnItem<DataListing> _response;
         public ReturnItem<DataListing> Response
         {
-            get => boh;
+            get => _response;
             set
             {
                 if (Equals(Response, value))
@@ -35,15 +35,15 @@ namespace EldeVia.ViewModels
                     return;
                 }
 
-                boh = value;
+                _response = value;
                 OnPropertyChanged(nameof(Response));
             }
         }
 
-        ReturnItem<DataCategory> boi;
+        ReturnItem<DataCategory> _catResponse;
         public ReturnItem<DataCategory> CatResponse
         {
-            get => boi;
+            get => _catResponse;
             set
             {
                 if (Equals(CatResponse, value))
@@ -51,279 +51,279 @@ namespace EldeVia.ViewModels
                     return;
                 }
 
-                boi = value;
+                _catResponse = value;
                 OnPropertyChanged(nameof(CatResponse));
             }
         }
 
-        TileItem boj;
+        TileItem _category;
         TileItem Category
         {
-            get => boj;
+            get => _category;
             set
             {
-                if (Equals(boj, value))
+                if (Equals(_category, value))
                 {
                     return;
                 }
 
-                boj = value;
+                _category = value;
                 OnPropertyChanged(nameof(Category));
             }
         }
 
-        Instructions bok;
+        Instructions _instructions;
         public Instructions Instructions
         {
-            get => bok;
+            get => _instructions;
             set
             {
-                if (Equals(bok, value))
+                if (Equals(_instructions, value))
                 {
                     return;
                 }
 
-                bok = value;
+                _instructions = value;
                 OnPropertyChanged(nameof(Instructions));
             }
         }
 
-        ICommand bol;
+        ICommand _refreshListingCommand;
         public ICommand RefreshListingCommand
         {
-            get => bol;
+            get => _refreshListingCommand;
             set
             {
-                if (Equals(bol, value))
+                if (Equals(_refreshListingCommand, value))
                 {
                     return;
                 }
 
-                bol = value;
+                _refreshListingCommand = value;
                 OnPropertyChanged(nameof(RefreshListingCommand));
             }
         }
 
-        ICommand bom;
+        ICommand _filterCommand;
         public ICommand FilterCommand
         {
-            get => bom;
+            get => _filterCommand;
             set
             {
-                if (Equals(bom, value))
+                if (Equals(_filterCommand, value))
                 {
                     return;
                 }
 
-                bom = value;
+                _filterCommand = value;
                 OnPropertyChanged(nameof(FilterCommand));
             }
         }
 
-        ICommand bon;
+        ICommand _categoryCommand;
         public ICommand CategoryCommand
         {
-            get => bon;
+            get => _categoryCommand;
             set
             {
-                if (Equals(bon, value))
+                if (Equals(_categoryCommand, value))
                 {
                     return;
                 }
 
-                bon = value;
+                _categoryCommand = value;
                 OnPropertyChanged(nameof(CategoryCommand));
             }
         }
 
-        ICommand boo;
+        ICommand _instructionsViewControl;
         public ICommand InstructionsViewControl
         {
-            get => boo;
+            get => _instructionsViewControl;
             set
             {
-                if (Equals(boo, value))
+                if (Equals(_instructionsViewControl, value))
                 {
                     return;
                 }
 
-                boo = value;
+                _instructionsViewControl = value;
                 OnPropertyChanged(nameof(InstructionsViewControl));
             }
         }
 
-        bool bop;
+        bool _instructionsViewExpanded;
         public bool InstructionsViewExpanded
         {
-            get => bop;
+            get => _instructionsViewExpanded;
             set
             {
-                if (bop == value)
+                if (_instructionsViewExpanded == value)
                 {
                     return;
                 }
 
-                bop = value;
+                _instructionsViewExpanded = value;
                 OnPropertyChanged(nameof(InstructionsViewExpanded));
             }
         }
 
-        string boq;
+        string _instrBtnTxt;
         public string InstrBtnTxt
         {
-            get => boq;
+            get => _instrBtnTxt;
             set
             {
-                if (string.Equals(boq, value, StringComparison.Ordinal))
+                if (string.Equals(_instrBtnTxt, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                boq = value;
+                _instrBtnTxt = value;
                 OnPropertyChanged(nameof(InstrBtnTxt));
             }
         }
 
-        bool bor;
+        bool _instructionsViewIsVisible;
         public bool InstructionsViewIsVisible
         {
-            get => bor;
+            get => _instructionsViewIsVisible;
             set
             {
-                if (bor == value)
+                if (_instructionsViewIsVisible == value)
                 {
                     return;
                 }
 
-                bor = value;
+                _instructionsViewIsVisible = value;
                 OnPropertyChanged(nameof(InstructionsViewIsVisible));
             }
         }
 
-        string bos = string.Empty;
+        string _selectedFilter = string.Empty;
         public string SelectedFilter
         {
-            get => bos;
+            get => _selectedFilter;
             set
             {
-                if (string.Equals(bos, value, StringComparison.Ordinal))
+                if (string.Equals(_selectedFilter, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bos = value;
+                _selectedFilter = value;
                 OnPropertyChanged(nameof(SelectedFilter));
             }
         }
 
-        string bot = string.Empty;
+        string _displaySelectedFilter = string.Empty;
         public string DisplaySelectedFilter
         {
-            get => bot;
+            get => _displaySelectedFilter;
             set
             {
-                if (string.Equals(bot, value, StringComparison.Ordinal))
+                if (string.Equals(_displaySelectedFilter, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bot = value;
+                _displaySelectedFilter = value;
                 OnPropertyChanged(nameof(DisplaySelectedFilter));
             }
         }
 
-        bool bou;
+        bool _hasFilter;
         public bool HasFilter
         {
-            get => bou;
+            get => _hasFilter;
             set
             {
-                if (bou == value)
+                if (_hasFilter == value)
                 {
                     return;
                 }
 
-                bou = value;
+                _hasFilter = value;
                 OnPropertyChanged(nameof(HasFilter));
             }
         }
 
-        string bov;
+        string _categoryTitle;
         public string CategoryTitle
         {
-            get => bov;
+            get => _categoryTitle;
             set
             {
-                if (string.Equals(bov, value, StringComparison.Ordinal))
+                if (string.Equals(_categoryTitle, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bov = value;
+                _categoryTitle = value;
                 OnPropertyChanged(nameof(CategoryTitle));
             }
         }
 
-        string bow;
+        string _categoryDescription;
         public string CategoryDescription
         {
-            get => bow;
+            get => _categoryDescription;
             set
             {
-                if (string.Equals(bow, value, StringComparison.Ordinal))
+                if (string.Equals(_categoryDescription, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                bow = value;
+                _categoryDescription = value;
                 OnPropertyChanged(nameof(CategoryDescription));
             }
         }
 
-        bool box;
+        bool _isRefreshingListing;
         public bool IsRefreshingListing
         {
-            get => box;
+            get => _isRefreshingListing;
             set
             {
-                if (box == value)
+                if (_isRefreshingListing == value)
                 {
                     return;
                 }
 
-                box = value;
+                _isRefreshingListing = value;
                 OnPropertyChanged(nameof(IsRefreshingListing));
             }
         }
 
-        bool boy;
+        bool _catAndFiltDisabled;
         public bool CatAndFiltDisabled
         {
-            get => boy;
+            get => _catAndFiltDisabled;
             set
             {
-                if (boy == value)
+                if (_catAndFiltDisabled == value)
                 {
                     return;
                 }
 
-                boy = value;
+                _catAndFiltDisabled = value;
                 OnPropertyChanged(nameof(CatAndFiltDisabled));
             }
         }
 
-        bool boz = true;
+        bool _viewIsVisible = true;
         public bool ViewIsVisible
         {
-            get => boz;
+            get => _viewIsVisible;
             set
             {
-                if (boz == value)
+                if (_viewIsVisible == value)
                 {
                     return;
                 }
 
-                boz = value;
+                _viewIsVisible = value;
                 OnPropertyChanged(nameof(ViewIsVisible));
             }
         }
@@ -332,18 +332,18 @@ namespace EldeVia.ViewModels
 
         bool _viaNavigating = true;
 
-        bool bpa;
+        bool _theresNothingToShow;
         public bool TheresNothingToShow
         {
-            get => bpa;
+            get => _theresNothingToShow;
             set
             {
-                if (bpa == value)
+                if (_theresNothingToShow == value)
                 {
                     return;
                 }
 
-                bpa = value;
+                _theresNothingToShow = value;
                 OnPropertyChanged(nameof(TheresNothingToShow));
             }
         }
