@@ -228,13 +228,13 @@ namespace EldeVia.ViewModels
 
         #region methods
 
-        public async Task PopulateAddressFields(GooglePlaceAutoCompletePrediction _placeId)
+        public async Task PopulateAddressFields(GooglePlaceAutoCompletePrediction prediction)
         {
-            if (_placeId != null)
+            if (prediction != null)
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    _placeId.BkCellColor = Color.Gray;
+                    prediction.BkCellColor = Color.Gray;
                     if (FocusAddr2Command != null)
                         FocusAddr2Command.Execute(null);
                     SpinnerIsRunning = selected = true;
@@ -252,14 +252,14 @@ namespace EldeVia.ViewModels
 
                 try
                 {
-                    GooglePlaceResponse _response = await _googleMapsApi.GetPlaceDetails(_placeId.PlaceId, MapAPIKey);
+                    GooglePlaceResponse _response = await _googleMapsApi.GetPlaceDetails(prediction.PlaceId, MapAPIKey);
                     if (_response != null)
                     {
                         if (string.IsNullOrWhiteSpace(_response.Result?.StreetNumber))
                         {
-                            if (!string.IsNullOrWhiteSpace(_placeId.StructuredFormatting.MainText))
+                            if (!string.IsNullOrWhiteSpace(prediction.StructuredFormatting.MainText))
                             {
-                                Addr1 = _placeId.StructuredFormatting.MainText.Split(' ')[0] + " " + _response.Result?.StreetName;
+                                Addr1 = prediction.StructuredFormatting.MainText.Split(' ')[0] + " " + _response.Result?.StreetName;
                             }
                         }
                         else
@@ -274,7 +274,7 @@ namespace EldeVia.ViewModels
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         SpinnerIsRunning = false;
-                        _placeId.BkCellColor = Color.White;
+                        prediction.BkCellColor = Color.White;
                     });
                 }
                 catch (EldeVia.Exceptions.NoConnectivityException e)

@@ -433,14 +433,14 @@ namespace EldeVia.ViewModels {
                 Device.BeginInvokeOnMainThread(() => { _deleteCoupon = false; });
             }
 
-            Dictionary<string, string> studentsTypes =
+            Dictionary<string, string> couponParameters =
                     new Dictionary<string, string> {
                         { "CouponCode", CouponCode },
                         { "UpdateType", action },
                     };
 
             try {
-                var response = await _dataService.UpdateCartCoupon(Settings.NST, Settings.Token, studentsTypes);
+                var response = await _dataService.UpdateCartCoupon(Settings.NST, Settings.Token, couponParameters);
 
                 if (response is not null) {
                     if (response.StatusCode == 200) {

@@ -30,7 +30,7 @@ namespace EldeVia.ViewModels
         ICommand _logOutCommand;
         ICommand _closeCommand;
         bool _isVisibleLogOutBtn;
-        bool NavigatedFrom;
+        bool Navigated;
         bool _isRefreshingListing = true;
         bool _isActive;
         #endregion
@@ -340,12 +340,12 @@ namespace EldeVia.ViewModels
         #region Prism Navigation
         public override void OnNavigatedFrom(INavigationParameters parameters)
         {
-            NavigatedFrom = false;
+            Navigated = false;
         }
 
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
-            NavigatedFrom = true;
+            Navigated = true;
         }
 
         public override async void OnNavigatingTo(INavigationParameters parameters)
@@ -385,7 +385,7 @@ namespace EldeVia.ViewModels
         {
             IsActiveChanged?.Invoke(this, EventArgs.Empty);
 
-            if(IsActive && NavigatedFrom)
+            if(IsActive && Navigated)
                 await OnRefreshListing();
         }
         #endregion

@@ -1056,49 +1056,49 @@ namespace EldeVia.ViewModels
 
         public async Task<bool> ValidateInput()
         {
-            bool valid = false;
+            bool invalid = false;
 
             if (string.IsNullOrWhiteSpace(CustomerName))
             {
-                valid = true;
+                invalid = true;
                 CustomerNamePHColor = Color.Red;
             }
 
             if (string.IsNullOrWhiteSpace(Addr1))
             {
-                valid = true;
+                invalid = true;
                 AddrPHColor = Color.Red;
             }
 
             if (string.IsNullOrWhiteSpace(City))
             {
-                valid = true;
+                invalid = true;
                 CityPHColor = Color.Red;
             }
 
             if (string.IsNullOrWhiteSpace(State))
             {
-                valid = true;
+                invalid = true;
                 StatePHColor = Color.Red;
             }
 
             if (string.IsNullOrWhiteSpace(Zip) || Zip?.Length < 5)
             {
-                valid = true;
+                invalid = true;
 
                 ZipColor = ZipPHColor = Color.Red;
             }
 
             if (string.IsNullOrWhiteSpace(Phone1) || Phone1?.Length < 14)
             {
-                valid = true;
+                invalid = true;
 
                 Phone1Color = Phone1PHColor = Color.Red;
             }
 
             if (string.IsNullOrWhiteSpace(Phone1Type))
             {
-                valid = true;
+                invalid = true;
 
                 Phone1TypePHColor = Color.Red;
             }
@@ -1107,13 +1107,13 @@ namespace EldeVia.ViewModels
             {
                 if (Phone2?.Length < 14)
                 {
-                    valid = true;
+                    invalid = true;
 
                     Phone2Color = Color.Red;
 
                     if (string.IsNullOrWhiteSpace(Phone2Type))
                     {
-                        valid = true;
+                        invalid = true;
 
                         Phone2TypePHColor = Color.Red;
                     }
@@ -1122,19 +1122,19 @@ namespace EldeVia.ViewModels
 
             if (!string.IsNullOrWhiteSpace(Phone2) && string.IsNullOrWhiteSpace(Phone2Type))
             {
-                valid = true;
+                invalid = true;
 
                 Phone2TypePHColor = Color.Red;
             }
 
             if (string.IsNullOrWhiteSpace(ResidenceType))
             {
-                valid = true;
+                invalid = true;
 
                 ResidenceTypePHColor = Color.Red;
             }
 
-            if (valid)
+            if (invalid)
             {
                 MessageColor = Color.Red;
                 SuccesMsg = "Provide required fields.";

@@ -2497,11 +2497,11 @@ namespace EldeVia.ViewModels
                                         {
                                             if (cart.Data?[0]?.NextDelivery != null)
                                             {
-                                                foreach (NextDelivery day in cart.Data[0].NextDelivery)
+                                                foreach (NextDelivery ndItem in cart.Data[0].NextDelivery)
                                                 {
-                                                    if (int.TryParse(day.Qty, out int i))
+                                                    if (int.TryParse(ndItem.Qty, out int i))
                                                     {
-                                                        day.QtyAnalytics = i;
+                                                        ndItem.QtyAnalytics = i;
                                                     }
                                                 }
 

@@ -581,9 +581,9 @@ namespace EldeVia.ViewModels
                             ListOfSources = listOfSources;
 
                             List<string> listOfEvents = new List<string>();
-                            foreach (var courseEvent in Response.Data[0].EventValues)
+                            foreach (var eventValue in Response.Data[0].EventValues)
                             {
-                                listOfEvents.Add(courseEvent.Name);
+                                listOfEvents.Add(eventValue.Name);
                             }
                             ListOfEvents = listOfEvents;
                             Device.BeginInvokeOnMainThread(() =>
