@@ -620,7 +620,7 @@ namespace EldeVia.ViewModels
 
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
-            if (parameters.TryGetValue("fromLogin", out bool nn))
+            if (parameters.TryGetValue("fromLogin", out bool fromLogin))
             {
                 RefreshPages();
 

@@ -1589,7 +1589,7 @@ namespace EldeVia.ViewModels
 
         public async override void OnNavigatedTo(INavigationParameters parameters)
         {
-            if (parameters.TryGetValue("fromLogin", out bool w))
+            if (parameters.TryGetValue("fromLogin", out bool fromLogin))
             {
                 RefreshPages();
 
@@ -1723,12 +1723,12 @@ namespace EldeVia.ViewModels
             }
         }
 
-        private async Task OnModelSlectedAndRemoveND(bool? w, string frq, CartItem model)
+        private async Task OnModelSlectedAndRemoveND(bool? isOdd, string frq, CartItem model)
         {
             try
             {
                 model.IsND = false;
-                await OnModelSelected(w, frq, model);
+                await OnModelSelected(isOdd, frq, model);
             }
             catch (Exception ex)
             {
@@ -1833,7 +1833,7 @@ namespace EldeVia.ViewModels
             }
         }
 
-        private async Task OnModelSelected(bool? w, string frq, CartItem model)
+        private async Task OnModelSelected(bool? isOdd, string frq, CartItem model)
         {
             if (model == null || string.IsNullOrWhiteSpace(frq))
                 return;
@@ -1842,7 +1842,7 @@ namespace EldeVia.ViewModels
 
             model.Frequency = frq;
             if (model is NextDelivery nd) nd.SOFrequency = frq;
-            model.IsOdd = w;
+            model.IsOdd = isOdd;
 
             UpdateBkColor(model);
             await UpdateCart(model);

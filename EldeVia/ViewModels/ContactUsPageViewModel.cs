@@ -190,8 +190,8 @@ namespace EldeVia.ViewModels
             }
             catch (Exception e)
             {
-                var csp = new CrashesService();
-                csp.LogError(e, Settings.Username ?? string.Empty, "ContactUsPageViewModel", "LogOut");
+                var crashesService = new CrashesService();
+                crashesService.LogError(e, Settings.Username ?? string.Empty, "ContactUsPageViewModel", "LogOut");
             }
 
             Device.BeginInvokeOnMainThread(() => { IsRefreshingListing = false; });

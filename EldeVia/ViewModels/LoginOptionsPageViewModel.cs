@@ -884,15 +884,15 @@ namespace EldeVia.ViewModels
                     }
                     else if (Confirmation?.StatusCode == 422)
                     {
-                        string x = string.Empty;
+                        string errors = string.Empty;
                         SetPassErrMsg = string.Empty;
                         foreach (var s in Confirmation.ErrorList)
                         {
-                            x += s + Environment.NewLine;
+                            errors += s + Environment.NewLine;
                         }
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            SetPassErrMsg = x;
+                            SetPassErrMsg = errors;
                             SetPassErrMsgIsVisible = true;
                             SetPassSpinnerIsRunning = false;
                         });

@@ -348,11 +348,11 @@ namespace EldeVia.ViewModels
 		{
 			if (order.Type == "Invoice")
 			{
-				NavigationParameters goToBL = new NavigationParameters
+				NavigationParameters navParams = new NavigationParameters
 				{
 					{ "OrderHistory", order }
 				};
-				await _navigationService.NavigateAsync("OrderDetailsPage", goToBL);
+				await _navigationService.NavigateAsync("OrderDetailsPage", navParams);
 			}
 		}
 		#endregion

@@ -197,13 +197,13 @@ namespace EldeVia.ViewModels
             return encoder.Encode(payload, API.NST_SECRET_Value);
         }
 
-        private async Task UpdateCustomerStatus(string t)
+        private async Task UpdateCustomerStatus(string token)
         {
             try
             {
-                if (!string.IsNullOrWhiteSpace(t))
+                if (!string.IsNullOrWhiteSpace(token))
                 {
-                    var response = await _listingService.GetCustomerStatus(Settings.NST, t);
+                    var response = await _listingService.GetCustomerStatus(Settings.NST, token);
                     if (response != null)
                     {
                         if (response.StatusCode == 200)

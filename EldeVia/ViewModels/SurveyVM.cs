@@ -530,9 +530,9 @@ namespace EldeVia.ViewModels
 
             try
             {
-                var m = await _dataService.UpdateSurveyResults(Settings.NST, Settings.Token, SurveyResult);
+                var response = await _dataService.UpdateSurveyResults(Settings.NST, Settings.Token, SurveyResult);
 
-                if (m != null && m.StatusCode == 200)
+                if (response != null && response.StatusCode == 200)
                 {
                     return true;
                 }
@@ -584,12 +584,12 @@ namespace EldeVia.ViewModels
 
             try
             {
-                var l = await _dataService.GetSurvey(Settings.NST, Settings.Token, new SurveyRequest() { Type = SurveyType });
-                if (EldeVia.Extensions.ResponseExtensions.DataIsNotNull(Prism.PrismApplicationBase.Current, l))
+                var response = await _dataService.GetSurvey(Settings.NST, Settings.Token, new SurveyRequest() { Type = SurveyType });
+                if (EldeVia.Extensions.ResponseExtensions.DataIsNotNull(Prism.PrismApplicationBase.Current, response))
                 {
-                    if (l.StatusCode == 200 && l.Data.Count > 0)
+                    if (response.StatusCode == 200 && response.Data.Count > 0)
                     {
-                        await PopulateQuestions(l.Data[0]);
+                        await PopulateQuestions(response.Data[0]);
                     }
                 }
             }
