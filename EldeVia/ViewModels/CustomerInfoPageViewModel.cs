@@ -996,14 +996,12 @@ namespace EldeVia.ViewModels
                         formData.Add("Phone2", Phone2?.Trim());
                         formData.Add("Phone2Type", Phone2Type);
 
-                        var response = await _dataService.UpdateCustomerInfo(
+                        UpdateResponse = await _dataService.UpdateCustomerInfo(
                             Settings.NST,
                             Settings.Token,
                             formData,
                             cancellationTokenSource1
                             );
-
-                        UpdateResponse = response;
 
                         if (UpdateResponse != null)
                         {
@@ -1136,12 +1134,10 @@ namespace EldeVia.ViewModels
             {
                 cancellationTokenSource2 = new CancellationTokenSource();
 
-                var response = await _dataService.GetCustomerInfo(
+                Response = await _dataService.GetCustomerInfo(
                     Settings.NST,
                     Settings.Token,
                     cancellationTokenSource2);
-
-                Response = response;
 
                 if (Prism.PrismApplicationBase.Current.DataIsNotNull(Response))
                 {

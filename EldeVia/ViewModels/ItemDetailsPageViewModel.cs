@@ -2011,8 +2011,7 @@ namespace EldeVia.ViewModels
         public static Dictionary<string, TValue> ToDictionary<TValue>(object obj)
         {
             var json = JsonConvert.SerializeObject(obj);
-            var dictionary = JsonConvert.DeserializeObject<Dictionary<string, TValue>>(json);
-            return dictionary;
+            return JsonConvert.DeserializeObject<Dictionary<string, TValue>>(json);
         }
 
         #endregion

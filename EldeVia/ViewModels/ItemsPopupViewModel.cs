@@ -385,7 +385,7 @@ namespace EldeVia.ViewModels
             {
                 if (list != null && ri != null)
                 {
-                    IList<RecentItems> temp = await Task.Run(() =>
+                    return await Task.Run(() =>
                     {
                         for (int i = 0; i < list.Count; i++)
                         {
@@ -396,7 +396,6 @@ namespace EldeVia.ViewModels
                         }
                         return list;
                     });
-                    return temp;
                 }
                 return null;
             }

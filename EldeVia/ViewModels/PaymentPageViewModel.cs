@@ -2526,13 +2526,11 @@ namespace EldeVia.ViewModels
                                 else
                                 {
                                     CartPageViewModel basePageViewModel = null;
-                                    NavigationPage nav = ((Application)PrismApplicationBase.Current).MainPage.GetNavigationPage(PRINORATabs.CartTab);
+                                    NavigationPage nav = PrismApplicationBase.Current.MainPage.GetNavigationPage(PRINORATabs.CartTab);
 
                                     if (nav?.Navigation?.NavigationStack != null)
                                     {
-                                        object obj = nav.Navigation.NavigationStack[0].BindingContext;
-
-                                        basePageViewModel = obj as CartPageViewModel;
+                                        basePageViewModel = nav.Navigation.NavigationStack[0].BindingContext as CartPageViewModel;
 
                                         if (basePageViewModel != null)
                                         {

@@ -293,9 +293,8 @@ namespace EldeVia.ViewModels
                 return;
             }
 
-            var go = "CategoryItemListing";
             var navParams = new NavigationParameters { { ScreensNavigationParameters.Category, category } };
-            await _navigationService.NavigateAsync(go, navParams, null, false);
+            await _navigationService.NavigateAsync("CategoryItemListing", navParams, null, false);
         }
 
         public override void OnNavigatedFrom(INavigationParameters parameters)

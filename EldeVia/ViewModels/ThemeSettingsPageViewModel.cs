@@ -78,13 +78,11 @@ namespace EldeVia.ViewModels
         {
             if (Device.RuntimePlatform == Device.iOS)
             {
-                var c = _themeService.GetCurrentTheme();
-                IsDarKMode = c == Theme.Dark;
+                IsDarKMode = _themeService.GetCurrentTheme() == Theme.Dark;
             }
             else
             {
-              var c = _themeService.GetCurrentTheme();
-            IsDarKMode = c == Theme.Dark;
+            IsDarKMode = _themeService.GetCurrentTheme() == Theme.Dark;
             }
         }
 
