@@ -1633,11 +1633,11 @@ namespace EldeVia.ViewModels
                     {
                         if (PrismApplicationBase.Current.MainPage is SRTabbedPage tabroot)
                         {
-                            tabroot.SetSelectedTab(2);
+                            tabroot.SetSelectedTab((int)PRINORATabs.SalesTab);
                         }
                         else if (PrismApplicationBase.Current.MainPage is PRINORATabbedPage root)
                         {
-                            root.SetSelectedTab(2);
+                            root.SetSelectedTab((int)PRINORATabs.AlertTab);
                         }
                     }
                     catch (Exception) { }

@@ -1438,11 +1438,11 @@ namespace EldeVia.ViewModels
                     {
                         if (Application.Current.MainPage is SRTabbedPage tabbedPage)
                         {
-                            tabbedPage.SetSelectedTab(2);
+                            tabbedPage.SetSelectedTab((int)PRINORATabs.SalesTab);
                         }
                         else if (Application.Current.MainPage is PRINORATabbedPage prinoraTabbedPage)
                         {
-                            prinoraTabbedPage.SetSelectedTab(2);
+                            prinoraTabbedPage.SetSelectedTab((int)PRINORATabs.AlertTab);
                         }
                     }
                     catch (Exception)

@@ -631,11 +631,11 @@ namespace EldeVia.ViewModels
                         {
                             if (Application.Current.MainPage is Views.TormeLio.SRTabbedPage)
                             {
-                                (Application.Current.MainPage as Views.TormeLio.SRTabbedPage)?.SetSelectedTab(2);
+                                (Application.Current.MainPage as Views.TormeLio.SRTabbedPage)?.SetSelectedTab((int)PRINORATabs.SalesTab);
                             }
                             else if (Application.Current.MainPage is Views.TormeLio.PRINORATabbedPage)
                             {
-                                (Application.Current.MainPage as Views.TormeLio.PRINORATabbedPage)?.SetSelectedTab(2);
+                                (Application.Current.MainPage as Views.TormeLio.PRINORATabbedPage)?.SetSelectedTab((int)PRINORATabs.AlertTab);
                             }
                         }
                         catch (Exception) { }

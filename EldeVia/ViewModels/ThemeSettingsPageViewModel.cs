@@ -36,13 +36,13 @@ namespace EldeVia.ViewModels
                 {
                     if (_isDarkMode)
                     {
-                        Settings.Theme = 1;
+                        Settings.Theme = (int)Theme.Dark;
                         ThemeManager.LoadTheme(Theme.Dark);
                         _themeService.ForceTheme(Theme.Dark, false);
                     }
                     else
                     {
-                        Settings.Theme = 0;
+                        Settings.Theme = (int)Theme.Light;
                         ThemeManager.LoadTheme(Theme.Light);
                         _themeService.ForceTheme(Theme.Light, false);
                     }
