@@ -30,7 +30,7 @@ namespace EldeVia.ViewModels
         ICommand _logOutCommand;
         ICommand _closeCommand;
         bool _isVisibleLogOutBtn;
-        bool NavigatedFrom;
+        bool Navigated;
         bool _isRefreshingListing = true;
         bool _isActive;
         #endregion
@@ -190,8 +190,8 @@ namespace EldeVia.ViewModels
             }
             catch (Exception e)
             {
-                var csp = new CrashesService();
-                csp.LogError(e, Settings.Username ?? string.Empty, "ContactUsPageViewModel", "LogOut");
+                var crashesService = new CrashesService();
+                crashesService.LogError(e, Settings.Username ?? string.Empty, "ContactUsPageViewModel", "LogOut");
             }
 
             Device.BeginInvokeOnMainThread(() => { IsRefreshingListing = false; });
@@ -340,12 +340,12 @@ namespace EldeVia.ViewModels
         #region Prism Navigation
         public override void OnNavigatedFrom(INavigationParameters parameters)
         {
-            NavigatedFrom = false;
+            Navigated = false;
         }
 
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
-            NavigatedFrom = true;
+            Navigated = true;
         }
 
         public override async void OnNavigatingTo(INavigationParameters parameters)
@@ -385,7 +385,7 @@ namespace EldeVia.ViewModels
         {
             IsActiveChanged?.Invoke(this, EventArgs.Empty);
 
-            if(IsActive && NavigatedFrom)
+            if(IsActive && Navigated)
                 await OnRefreshListing();
         }
         #endregion

@@ -1438,11 +1438,11 @@ namespace EldeVia.ViewModels
                     {
                         if (Application.Current.MainPage is SRTabbedPage tabbedPage)
                         {
-                            tabbedPage.SetSelectedTab(2);
+                            tabbedPage.SetSelectedTab((int)PRINORATabs.SalesTab);
                         }
                         else if (Application.Current.MainPage is PRINORATabbedPage prinoraTabbedPage)
                         {
-                            prinoraTabbedPage.SetSelectedTab(2);
+                            prinoraTabbedPage.SetSelectedTab((int)PRINORATabs.AlertTab);
                         }
                     }
                     catch (Exception)
@@ -2011,8 +2011,7 @@ namespace EldeVia.ViewModels
         public static Dictionary<string, TValue> ToDictionary<TValue>(object obj)
         {
             var json = JsonConvert.SerializeObject(obj);
-            var dictionary = JsonConvert.DeserializeObject<Dictionary<string, TValue>>(json);
-            return dictionary;
+            return JsonConvert.DeserializeObject<Dictionary<string, TValue>>(json);
         }
 
         #endregion

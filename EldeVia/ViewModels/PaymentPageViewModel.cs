@@ -2497,11 +2497,11 @@ namespace EldeVia.ViewModels
                                         {
                                             if (cart.Data?[0]?.NextDelivery != null)
                                             {
-                                                foreach (NextDelivery day in cart.Data[0].NextDelivery)
+                                                foreach (NextDelivery ndItem in cart.Data[0].NextDelivery)
                                                 {
-                                                    if (int.TryParse(day.Qty, out int i))
+                                                    if (int.TryParse(ndItem.Qty, out int i))
                                                     {
-                                                        day.QtyAnalytics = i;
+                                                        ndItem.QtyAnalytics = i;
                                                     }
                                                 }
 
@@ -2526,13 +2526,11 @@ namespace EldeVia.ViewModels
                                 else
                                 {
                                     CartPageViewModel basePageViewModel = null;
-                                    NavigationPage nav = ((Application)PrismApplicationBase.Current).MainPage.GetNavigationPage(PRINORATabs.CartTab);
+                                    NavigationPage nav = PrismApplicationBase.Current.MainPage.GetNavigationPage(PRINORATabs.CartTab);
 
                                     if (nav?.Navigation?.NavigationStack != null)
                                     {
-                                        object obj = nav.Navigation.NavigationStack[0].BindingContext;
-
-                                        basePageViewModel = obj as CartPageViewModel;
+                                        basePageViewModel = nav.Navigation.NavigationStack[0].BindingContext as CartPageViewModel;
 
                                         if (basePageViewModel != null)
                                         {
