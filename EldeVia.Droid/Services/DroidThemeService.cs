@@ -4,7 +4,7 @@ using EldeVia.Utils;
 namespace EldeVia.Droid.Services
 {
     /// <summary>
-    /// The app's day/night mode. A forced theme wins over the saved setting (Settings.Theme: 1 is dark);
+    /// The app's day/night mode. A forced theme wins over the saved setting;
     /// with reload the theme's resources are loaded again, as recreating the activity would.
     /// </summary>
     public class DroidThemeService : IThemeService
@@ -15,7 +15,7 @@ namespace EldeVia.Droid.Services
         {
             if (_forced != Theme.SystemDefault)
                 return _forced;
-            return Settings.Theme == 1 ? Theme.Dark : Theme.Light;
+            return Settings.Theme == (int)Theme.Dark ? Theme.Dark : Theme.Light;
         }
 
         public void ForceTheme(Theme theme, bool reload = false)
