@@ -11,8 +11,6 @@ namespace EldeVia.Components.PRINORAPicker
         public static BindableProperty DoneCommandParameterProperty = BindableProperty.Create(nameof(DoneCommandParameter), typeof(object), typeof(PRINORAPicker), default(object), BindingMode.TwoWay);
         public static readonly BindableProperty EnterTextProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(PRINORADatePicker), default(string), BindingMode.TwoWay);
 
-        private string placeholder;
-
         public ICommand DoneCommand
         {
             get { return (ICommand)GetValue(DoneCommandProperty); }
