@@ -148,6 +148,11 @@ namespace EldeVia.Tests
             device.Answer("Yes");
 
             Assert.Contains("page: SRRegisterPage", device.Screen());
+            device.Type("EmailEntry", "next.neighbor@example.com");
+            device.Type("ZipCodeEntry", "98032");
+            device.Tap("CONTINUE");
+            var state = app.Server.State;   // each customer registered in sales-rep mode gets a password of their own
+            Assert.NotEqual(state.FindAccount("new.neighbor@example.com").Password, state.FindAccount("next.neighbor@example.com").Password);
         }
 
         [Theory]
