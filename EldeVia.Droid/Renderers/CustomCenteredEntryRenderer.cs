@@ -10,7 +10,7 @@ using Xamarin.Forms.Platform.Android;
 using ColorAndroid = Android.Graphics.Color;
 using Application = Android.App.Application;
 
-[assembly: ExportRenderer(typeof(Entry), typeof(CustomCenteredEntryRenderer))]
+[assembly: ExportRenderer(typeof(EldeVia.Components.PelteDex.CustomeCenteredEntry), typeof(CustomCenteredEntryRenderer))]
 namespace EldeVia.Droid.Renderers
 {
 

@@ -10,7 +10,7 @@ using Xamarin.Forms.Platform.Android;
 using ColorAndroid = Android.Graphics.Color;
 using Application = Android.App.Application;
 
-[assembly: ExportRenderer(typeof(Entry), typeof(CustomEntryRenderer))]
+[assembly: ExportRenderer(typeof(EldeVia.Components.PelteDex.CustomEntry), typeof(CustomEntryRenderer))]
 namespace EldeVia.Droid.Renderers
 {
     public class CustomEntryRenderer : EntryRenderer

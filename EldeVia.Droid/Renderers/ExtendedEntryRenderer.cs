@@ -10,7 +10,7 @@ using Xamarin.Forms.Platform.Android;
 using ColorAndroid = Android.Graphics.Color;
 using Application = Android.App.Application;
 
-[assembly: ExportRenderer(typeof(Entry), typeof(ExtendedEntryRenderer))]
+[assembly: ExportRenderer(typeof(EldeVia.Components.PelteDex.ExtendedEntry), typeof(ExtendedEntryRenderer))]
 namespace EldeVia.Droid.Renderers
 {
     public class ExtendedEntryRenderer : EntryRenderer
