@@ -191,8 +191,6 @@ namespace EldeVia.Views.Cart
                         var stack = entry.Parent as StackLayout;
                         if (stack != null)
                         {
-                            entry.Text = string.Empty;
-
                             var p = stack.Children[0] as Picker;
 
                             if (entry != null && !string.IsNullOrWhiteSpace(entry.Text))
@@ -201,6 +199,8 @@ namespace EldeVia.Views.Cart
                                 CancelAllPickers(standingOrderList, sender, p);
                                 CancelAllPickers(PreOrderList, sender, p);
                             }
+
+                            entry.Text = string.Empty;
                         }
                     }
                 }
