@@ -19,14 +19,14 @@ namespace EldeVia.Services
             _listingService = RestService.For<IDataServices>(Settings.API);
             _crashesService = new CrashesService();
         }
-        public async Task<ReturnItem<SalesResponse>> GetSalesRepInfo_GS([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Serialized)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<SalesResponse>> GetSalesRepInfo_GS([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Serialized)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(token) && !string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<SalesResponse>().ExecuteAsync(async cat => await _listingService.GetSalesRepInfo_GS(nst, token, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<SalesResponse>().ExecuteAsync(async cat => await _listingService.GetSalesRepInfo_GS(nst, token, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -40,14 +40,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<Confirmation>> GetConfirmation_GS([Header("NST")] string nst, [Header("Token")] string token, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<Confirmation>> GetConfirmation_GS([Header("NST")] string nst, [Header("Token")] string token, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(token) && !string.IsNullOrWhiteSpace(nst))
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<Confirmation>().ExecuteAsync(async cat => await _listingService.GetConfirmation_GS(nst, token), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<Confirmation>().ExecuteAsync(async cat => await _listingService.GetConfirmation_GS(nst, token, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -234,7 +234,7 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<LoginOptions>> GetLoginOptions([Header("NST")] string nst, [Header("Token")] string token, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<LoginOptions>> GetLoginOptions([Header("NST")] string nst, [Header("Token")] string token, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
@@ -242,7 +242,7 @@ namespace EldeVia.Services
                 {
                     return await PollyPolicy.GetDefaultPolicy<LoginOptions>().ExecuteAsync(async cat =>
 #pragma warning disable 1998
-                        await _listingService.GetLoginOptions(nst, token, null), cancellationToken?.Token ?? CancellationToken.None);
+                        await _listingService.GetLoginOptions(nst, token, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -408,14 +408,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<User>> ForgotPassword([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<User>> ForgotPassword([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.ForgotPassword(nst, ct, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.ForgotPassword(nst, ct, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -429,14 +429,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<User>> UpdateEmail([Header("NST")] string nst, [Header("Token")] string token, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<User>> UpdateEmail([Header("NST")] string nst, [Header("Token")] string token, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(nst) && !string.IsNullOrWhiteSpace(token) &&  data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.UpdateEmail(nst, token, ct, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.UpdateEmail(nst, token, ct, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -450,14 +450,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<User>> ResetPassword([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<User>> ResetPassword([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.ResetPassword(nst, ct, di, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.ResetPassword(nst, ct, di, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -471,14 +471,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<User>> LogIn([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<User>> LogIn([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.LogIn(nst, ct, di, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.LogIn(nst, ct, di, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -492,14 +492,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<User>> SocialLogIn([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<User>> SocialLogIn([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.SocialLogIn(nst, ct, di, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.SocialLogIn(nst, ct, di, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -513,14 +513,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<User>> Register([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<User>> Register([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.Register(nst, ct, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.Register(nst, ct, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -534,14 +534,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<User>> SocialRegister([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<User>> SocialRegister([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.SocialRegister(nst, ct, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.SocialRegister(nst, ct, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -555,14 +555,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<User>> CheckZipcode([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<User>> CheckZipcode([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.CheckZipcode(nst, ct, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.CheckZipcode(nst, ct, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -576,14 +576,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<User>> UpdatePaymentInfo([Header("NST")] string nst, [Header("Token")] string token, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<User>> UpdatePaymentInfo([Header("NST")] string nst, [Header("Token")] string token, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(token) && !string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.UpdatePaymentInfo(nst, token, ct, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<User>().ExecuteAsync(async cat => await _listingService.UpdatePaymentInfo(nst, token, ct, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -636,14 +636,14 @@ namespace EldeVia.Services
         }
 
 
-        public async Task<ReturnItem<CustomerInfo>> GetCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, CancellationTokenSource cancellationToken)
+        public async Task<ReturnItem<CustomerInfo>> GetCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, CancellationToken cancellationToken)
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(token) && !string.IsNullOrWhiteSpace(nst))
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<CustomerInfo>().ExecuteAsync(async cat => await _listingService.GetCustomerInfo(nst, token, null), cancellationToken.Token);
+                    return await PollyPolicy.GetDefaultPolicy<CustomerInfo>().ExecuteAsync(async cat => await _listingService.GetCustomerInfo(nst, token, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -657,14 +657,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<CustomerInfo>> UpdateCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken)
+        public async Task<ReturnItem<CustomerInfo>> UpdateCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken)
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(token) && !string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<CustomerInfo>().ExecuteAsync(async cat => await _listingService.UpdateCustomerInfo(nst, token, data, null), cancellationToken.Token);
+                    return await PollyPolicy.GetDefaultPolicy<CustomerInfo>().ExecuteAsync(async cat => await _listingService.UpdateCustomerInfo(nst, token, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -773,14 +773,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<Dummy>> UpdateDeliveryInfo_GS([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<Dummy>> UpdateDeliveryInfo_GS([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(token) && !string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<Dummy>().ExecuteAsync(async cat => await _listingService.UpdateDeliveryInfo_GS(nst, token, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<Dummy>().ExecuteAsync(async cat => await _listingService.UpdateDeliveryInfo_GS(nst, token, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;
@@ -1003,14 +1003,14 @@ namespace EldeVia.Services
             }
         }
 
-        public async Task<ReturnItem<Dummy>> UnlinkSocialAccounts([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationTokenSource cancellationToken = null)
+        public async Task<ReturnItem<Dummy>> UnlinkSocialAccounts([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Serialized)]Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken))
         {
             try
             {
                 if (!string.IsNullOrWhiteSpace(token) && !string.IsNullOrWhiteSpace(nst) && data != null)
                 {
 #pragma warning disable 1998
-                    return await PollyPolicy.GetDefaultPolicy<Dummy>().ExecuteAsync(async cat => await _listingService.UnlinkSocialAccounts(nst, token, data), cancellationToken?.Token ?? CancellationToken.None);
+                    return await PollyPolicy.GetDefaultPolicy<Dummy>().ExecuteAsync(async cat => await _listingService.UnlinkSocialAccounts(nst, token, data, cat), cancellationToken);
 #pragma warning restore 1998
                 }
                 return null;

@@ -311,7 +311,7 @@ namespace EldeVia.ViewModels {
 
             try {
                 this.userCancellationSource = new CancellationTokenSource();
-                this.Response = await _dataService.GetConfirmation_GS(Settings.NST, Settings.Token, this.userCancellationSource);
+                this.Response = await _dataService.GetConfirmation_GS(Settings.NST, Settings.Token, this.userCancellationSource.Token);
 
                 this.TopContentIsVisible = ResponseExtensions.DataIsNotNull(PrismApplicationBase.Current, this.Response);
 

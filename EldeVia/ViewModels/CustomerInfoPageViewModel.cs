@@ -1000,7 +1000,7 @@ namespace EldeVia.ViewModels
                             Settings.NST,
                             Settings.Token,
                             formData,
-                            cancellationTokenSource1
+                            cancellationTokenSource1.Token
                             );
 
                         if (UpdateResponse != null)
@@ -1137,7 +1137,7 @@ namespace EldeVia.ViewModels
                 Response = await _dataService.GetCustomerInfo(
                     Settings.NST,
                     Settings.Token,
-                    cancellationTokenSource2);
+                    cancellationTokenSource2.Token);
 
                 if (Prism.PrismApplicationBase.Current.DataIsNotNull(Response))
                 {

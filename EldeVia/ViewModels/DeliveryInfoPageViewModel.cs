@@ -962,7 +962,7 @@ namespace EldeVia.ViewModels
                         { "HowDidYouHear", HearAboutUs?.Trim() }
                     };
 
-                    Response = await _dataService.UpdateDeliveryInfo_GS(Settings.NST, Settings.Token, param, userCancellationSource);
+                    Response = await _dataService.UpdateDeliveryInfo_GS(Settings.NST, Settings.Token, param, userCancellationSource.Token);
 
                     if (Response != null && Response.StatusCode.Equals(200))
                     {

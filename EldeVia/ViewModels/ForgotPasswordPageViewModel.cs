@@ -194,7 +194,7 @@ namespace EldeVia.ViewModels
 
                     userCancellationSource = new CancellationTokenSource();
 
-                    Confirmation = await _dataService.ForgotPassword(Settings.NST, "application/json", forgotLostPasswordParams, userCancellationSource).ConfigureAwait(true);
+                    Confirmation = await _dataService.ForgotPassword(Settings.NST, "application/json", forgotLostPasswordParams, userCancellationSource.Token).ConfigureAwait(true);
 
                     if (Confirmation == null) return;
 

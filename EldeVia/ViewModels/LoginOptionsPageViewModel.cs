@@ -610,7 +610,7 @@ namespace EldeVia.ViewModels
                         };
 
                 userCancellationSource = new CancellationTokenSource();
-                var myReturn = await _dataService.UnlinkSocialAccounts(Settings.NST, Settings.Token, values, userCancellationSource);
+                var myReturn = await _dataService.UnlinkSocialAccounts(Settings.NST, Settings.Token, values, userCancellationSource.Token);
 
                 if (myReturn != null)
                 {
@@ -727,7 +727,7 @@ namespace EldeVia.ViewModels
                     };
 
                 userCancellationSource = new CancellationTokenSource();
-                Confirmation = await _dataService.UpdateEmail(Settings.NST, Settings.Token, "application/json", values, userCancellationSource);
+                Confirmation = await _dataService.UpdateEmail(Settings.NST, Settings.Token, "application/json", values, userCancellationSource.Token);
 
                 if (Confirmation != null)
                 {
@@ -870,7 +870,7 @@ namespace EldeVia.ViewModels
                     };
                     userCancellationSource = new CancellationTokenSource();
                     Confirmation = await _dataService.ForgotPassword(Settings.NST,
-                                            "application/json", values, userCancellationSource);
+                                            "application/json", values, userCancellationSource.Token);
 
                     if (Confirmation?.StatusCode == 200)
                     {
@@ -952,7 +952,7 @@ namespace EldeVia.ViewModels
             try
             {
                 userCancellationSource = new CancellationTokenSource();
-                var myReturn = await _dataService.GetLoginOptions(Settings.NST, Settings.Token, userCancellationSource);
+                var myReturn = await _dataService.GetLoginOptions(Settings.NST, Settings.Token, userCancellationSource.Token);
 
                 if (PrismApplicationBase.Current.DataIsNotNull(myReturn))
                 {

@@ -506,7 +506,7 @@ namespace EldeVia.ViewModels
 
                 if (prod)
                 {
-                    _user = await _dataService.LogIn(Settings.NST, "application/json", "", userInfo, userCancellationSource);
+                    _user = await _dataService.LogIn(Settings.NST, "application/json", "", userInfo, userCancellationSource.Token);
 
                     if (_user == null)
                     {
@@ -627,7 +627,7 @@ namespace EldeVia.ViewModels
                     try
                     {
                         IDataServices mockStore = new MockDataStore();
-                        ReturnItem<User> mockUser = await mockStore.LogIn(Settings.NST, "application/json", "", userInfo, userCancellationSource);
+                        ReturnItem<User> mockUser = await mockStore.LogIn(Settings.NST, "application/json", "", userInfo, userCancellationSource.Token);
 
                         if (mockUser != null && mockUser.StatusCode != null && mockUser.StatusCode == 200)
                         {
@@ -738,7 +738,7 @@ namespace EldeVia.ViewModels
 
                 userCancellationSource = new CancellationTokenSource();
 
-                _user = await _dataService.SocialLogIn(Settings.NST, "application/json", "", userInfo, userCancellationSource);
+                _user = await _dataService.SocialLogIn(Settings.NST, "application/json", "", userInfo, userCancellationSource.Token);
 
                 if (_user == null)
                 {

@@ -2433,7 +2433,7 @@ namespace EldeVia.ViewModels
                                         Settings.Token,
                                         "application/json",
                                         keyValues,
-                                        this.userCancellationSource);
+                                        this.userCancellationSource.Token);
 
                     if (user != null && user.StatusCode == 200)
                     {

@@ -760,7 +760,7 @@ namespace EldeVia.ViewModels
                 };
 
 
-                _user = await _dataService.Register(Settings.NST, "application/json", payLoad, userCancellationSource);
+                _user = await _dataService.Register(Settings.NST, "application/json", payLoad, userCancellationSource.Token);
 
 
                 if (_user != null &&
@@ -950,7 +950,7 @@ namespace EldeVia.ViewModels
                         { "provider", ProviderData.Provider },
                     };
 
-                _user = await _dataService.SocialRegister(Settings.NST, "application/json", payLoad, userCancellationSource);
+                _user = await _dataService.SocialRegister(Settings.NST, "application/json", payLoad, userCancellationSource.Token);
 
 
                 if (Xamarin.Forms.Application.Current.DataIsNotNull(_user))

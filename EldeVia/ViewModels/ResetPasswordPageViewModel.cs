@@ -337,7 +337,7 @@ namespace EldeVia.ViewModels
                     { "ConfirmNewPassword", ConfirmNewPass.Trim() }
                 };
 
-                Confirmation = await _dataService.ResetPassword(Settings.NST, "application/json", "", input, cancellationTokenSource);
+                Confirmation = await _dataService.ResetPassword(Settings.NST, "application/json", "", input, cancellationTokenSource.Token);
 
                 if (Confirmation?.StatusCode == 200 && Confirmation.Data != null && Confirmation.Data.Count > 0)
                 {

@@ -339,7 +339,7 @@ namespace EldeVia.ViewModels
                     {"Email", UserEmail.Trim()}, {"ZipCode", ZipCode.Trim()}, { "Password", Pass.Trim() }
                 };
 
-                this._user = await this._dataService.Register(Settings.NST, "application/json", dataForm, userCancellationSource);
+                this._user = await this._dataService.Register(Settings.NST, "application/json", dataForm, userCancellationSource.Token);
 
                 if (ResponseExtensions.DataIsNotNull(PrismApplicationBase.Current, this._user))
                 {

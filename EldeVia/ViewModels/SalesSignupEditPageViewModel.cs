@@ -521,7 +521,7 @@ namespace EldeVia.ViewModels
                 {
                     Dictionary<string, string> parms = new Dictionary<string, string>();
                     parms.Add("SalesRepEmail", Settings.SaleRepEmail);
-                    Response = await _dataService.GetSalesRepInfo_GS(Settings.NST, Settings.Token, parms, _userCancellationSource);
+                    Response = await _dataService.GetSalesRepInfo_GS(Settings.NST, Settings.Token, parms, _userCancellationSource.Token);
 
                     if (PrismApplicationBase.Current.DataIsNotNull(Response))
                     {

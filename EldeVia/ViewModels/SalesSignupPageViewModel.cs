@@ -281,7 +281,7 @@ namespace EldeVia.ViewModels
                     { "SalesRepEmail", Settings.SaleRepEmail },
                 };
 
-                    Response = await _dataService.GetSalesRepInfo_GS(Settings.NST, Settings.Token, parameters, userCancellationSource);
+                    Response = await _dataService.GetSalesRepInfo_GS(Settings.NST, Settings.Token, parameters, userCancellationSource.Token);
 
                     if (!Xamarin.Forms.Application.Current.DataIsNotNull(Response))
                     {

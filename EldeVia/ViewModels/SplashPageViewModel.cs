@@ -148,7 +148,7 @@ namespace EldeVia.ViewModels
                         { "password", Settings.signature },
                     };
                     var userCancellationSource = new CancellationTokenSource();
-                    Response = await _listingService.LogIn(Settings.NST, "application/json", "", postBody, userCancellationSource);
+                    Response = await _listingService.LogIn(Settings.NST, "application/json", "", postBody, userCancellationSource.Token);
                     try
                     {
                         userCancellationSource.Dispose();

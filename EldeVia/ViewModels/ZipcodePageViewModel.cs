@@ -218,7 +218,7 @@ namespace EldeVia.ViewModels
                 };
 
                 userCancellationSource = new CancellationTokenSource();
-                var _user = await _dataService.CheckZipcode(Settings.NST, "application/json", data, userCancellationSource);
+                var _user = await _dataService.CheckZipcode(Settings.NST, "application/json", data, userCancellationSource.Token);
                 if (_user == null)
                 {
                     Device.BeginInvokeOnMainThread(() => { SpinnerIsRunning = false; });

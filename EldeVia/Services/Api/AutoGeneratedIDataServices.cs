@@ -26,7 +26,7 @@ namespace EldeVia.Services.Api {
             this.requestBuilder = requestBuilder;
         }
         
-        Task<ReturnItem<SalesResponse>> EldeVia.Services.Api.IDataServices.GetSalesRepInfo_GS(string nst, string token, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<SalesResponse>> EldeVia.Services.Api.IDataServices.GetSalesRepInfo_GS(string nst, string token, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     token,
@@ -36,10 +36,10 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<Confirmation>> EldeVia.Services.Api.IDataServices.GetConfirmation_GS(string nst, string token, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<Confirmation>> EldeVia.Services.Api.IDataServices.GetConfirmation_GS(string nst, string token, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     token,
@@ -47,7 +47,7 @@ namespace EldeVia.Services.Api {
             return ((Task<ReturnItem<Confirmation>>)(this.requestBuilder.BuildRestResultFuncForMethod("GetConfirmation_GS", new System.Type[] {
                             typeof(string),
                             typeof(string),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
         Task<ReturnItem<NavigationParam>> EldeVia.Services.Api.IDataServices.GetNavigation(string nst, string token, Dictionary<string, string> data) {
@@ -83,7 +83,7 @@ namespace EldeVia.Services.Api {
                             typeof(System.Collections.Generic.Dictionary<string, string>)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.ForgotPassword(string nst, string ct, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.ForgotPassword(string nst, string ct, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     ct,
@@ -93,10 +93,10 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.ResetPassword(string nst, string ct, string di, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.ResetPassword(string nst, string ct, string di, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     ct,
@@ -108,10 +108,10 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.LogIn(string nst, string ct, string di, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.LogIn(string nst, string ct, string di, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     ct,
@@ -123,10 +123,10 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.SocialLogIn(string nst, string ct, string di, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.SocialLogIn(string nst, string ct, string di, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     ct,
@@ -138,10 +138,10 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.Register(string nst, string ct, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.Register(string nst, string ct, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     ct,
@@ -151,10 +151,10 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.SocialRegister(string nst, string ct, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.SocialRegister(string nst, string ct, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     ct,
@@ -164,10 +164,10 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.UpdateEmail(string nst, string token, string ct, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.UpdateEmail(string nst, string token, string ct, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     token,
@@ -179,10 +179,10 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.CheckZipcode(string nst, string ct, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.CheckZipcode(string nst, string ct, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     ct,
@@ -192,7 +192,7 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
         Task<ReturnItem<DataListing>> EldeVia.Services.Api.IDataServices.GetItems(string nst, string token, RequestItems data) {
@@ -261,7 +261,7 @@ namespace EldeVia.Services.Api {
                             typeof(System.Collections.Generic.Dictionary<string, string>)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<LoginOptions>> EldeVia.Services.Api.IDataServices.GetLoginOptions(string nst, string token, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<LoginOptions>> EldeVia.Services.Api.IDataServices.GetLoginOptions(string nst, string token, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     token,
@@ -269,7 +269,7 @@ namespace EldeVia.Services.Api {
             return ((Task<ReturnItem<LoginOptions>>)(this.requestBuilder.BuildRestResultFuncForMethod("GetLoginOptions", new System.Type[] {
                             typeof(string),
                             typeof(string),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
         Task<ReturnItem<TileItem>> EldeVia.Services.Api.IDataServices.GetTiles(string nst, string token, Dictionary<string, string> data) {
@@ -352,7 +352,7 @@ namespace EldeVia.Services.Api {
                             typeof(EldeVia.Models.RPNotification)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.UpdatePaymentInfo(string nst, string token, string ct, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<User>> EldeVia.Services.Api.IDataServices.UpdatePaymentInfo(string nst, string token, string ct, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     token,
@@ -364,7 +364,7 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
         Task<ReturnItem<PaymentInfo>> EldeVia.Services.Api.IDataServices.GetPaymentInfo(string nst, string token) {
@@ -385,7 +385,7 @@ namespace EldeVia.Services.Api {
                             typeof(string)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<CustomerInfo>> EldeVia.Services.Api.IDataServices.GetCustomerInfo(string nst, string token, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<CustomerInfo>> EldeVia.Services.Api.IDataServices.GetCustomerInfo(string nst, string token, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     token,
@@ -393,7 +393,7 @@ namespace EldeVia.Services.Api {
             return ((Task<ReturnItem<CustomerInfo>>)(this.requestBuilder.BuildRestResultFuncForMethod("GetCustomerInfo", new System.Type[] {
                             typeof(string),
                             typeof(string),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
         Task<ReturnItem<Dummy>> EldeVia.Services.Api.IDataServices.GetCustomerStatus(string nst, string token) {
@@ -405,7 +405,7 @@ namespace EldeVia.Services.Api {
                             typeof(string)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<CustomerInfo>> EldeVia.Services.Api.IDataServices.UpdateCustomerInfo(string nst, string token, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<CustomerInfo>> EldeVia.Services.Api.IDataServices.UpdateCustomerInfo(string nst, string token, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     token,
@@ -415,7 +415,7 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
         Task<ReturnItem<OrderHistory>> EldeVia.Services.Api.IDataServices.GetOrderHistory(string nst, string token, Dictionary<string, string> data) {
@@ -460,7 +460,7 @@ namespace EldeVia.Services.Api {
                             typeof(System.Collections.Generic.Dictionary<string, string>)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<Dummy>> EldeVia.Services.Api.IDataServices.UpdateDeliveryInfo_GS(string nst, string token, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<Dummy>> EldeVia.Services.Api.IDataServices.UpdateDeliveryInfo_GS(string nst, string token, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     token,
@@ -470,7 +470,7 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
         Task<ReturnItem<CustomerInfo>> EldeVia.Services.Api.IDataServices.GetDeliveryInfo_GS(string nst, string token) {
@@ -580,7 +580,7 @@ namespace EldeVia.Services.Api {
                             typeof(System.Collections.Generic.Dictionary<string, string>)}, null)(this.Client, arguments)));
         }
         
-        Task<ReturnItem<Dummy>> EldeVia.Services.Api.IDataServices.UnlinkSocialAccounts(string nst, string token, Dictionary<string, string> data, CancellationTokenSource cancellationToken) {
+        Task<ReturnItem<Dummy>> EldeVia.Services.Api.IDataServices.UnlinkSocialAccounts(string nst, string token, Dictionary<string, string> data, CancellationToken cancellationToken) {
             object[] arguments = new object[] {
                     nst,
                     token,
@@ -590,7 +590,7 @@ namespace EldeVia.Services.Api {
                             typeof(string),
                             typeof(string),
                             typeof(System.Collections.Generic.Dictionary<string, string>),
-                            typeof(System.Threading.CancellationTokenSource)}, null)(this.Client, arguments)));
+                            typeof(System.Threading.CancellationToken)}, null)(this.Client, arguments)));
         }
         
         Task<ReturnItem<Survey>> EldeVia.Services.Api.IDataServices.GetSurvey(string nst, string token, SurveyRequest data) {

@@ -22,7 +22,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/appmainl?Method=GetSalesRepInfo")]
-    Task<ReturnItem<SalesResponse>> GetSalesRepInfo_GS([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<SalesResponse>> GetSalesRepInfo_GS([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
 
 
     /// <summary>
@@ -33,7 +33,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/appmainl?Method=GetConfirmationPage_GS")]
-    Task<ReturnItem<Confirmation>> GetConfirmation_GS([Header("NST")] string nst, [Header("Token")] string token, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<Confirmation>> GetConfirmation_GS([Header("NST")] string nst, [Header("Token")] string token, CancellationToken cancellationToken = default(CancellationToken));
 
     /// <summary>
     /// Returns the navigation to be displayed after log in
@@ -76,7 +76,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/passwordrecovery")]
-    Task<ReturnItem<User>> ForgotPassword([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<User>> ForgotPassword([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
 
     /// <summary>
     /// Resets the password of the user
@@ -88,7 +88,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/passwordreset")]
-    Task<ReturnItem<User>> ResetPassword([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<User>> ResetPassword([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
     
     
     /// <summary>
@@ -101,7 +101,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/login")]
-    Task<ReturnItem<User>> LogIn([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<User>> LogIn([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
 
     
     /// <summary>
@@ -114,7 +114,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/sociallogin")]
-    Task<ReturnItem<User>> SocialLogIn([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<User>> SocialLogIn([Header("NST")] string nst, [Header("Content-Type")] string ct, [Header("DeviceId")] string di, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
     
     /// <summary>
     /// Registers a new user
@@ -125,7 +125,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/createcustomer")]
-    Task<ReturnItem<User>> Register([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<User>> Register([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
     
     /// <summary>
     /// Registers a social user
@@ -136,7 +136,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/createsocialcustomer")]
-    Task<ReturnItem<User>> SocialRegister([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<User>> SocialRegister([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
     
     /// <summary>
     /// Updates an existing email for an existing user
@@ -148,7 +148,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/changeemail")]
-    Task<ReturnItem<User>> UpdateEmail([Header("NST")] string nst, [Header("Token")] string token, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<User>> UpdateEmail([Header("NST")] string nst, [Header("Token")] string token, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
     
     /// <summary>
     /// Checks for valid zipcode in registration
@@ -159,7 +159,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/checkzipcode")]
-    Task<ReturnItem<User>> CheckZipcode([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<User>> CheckZipcode([Header("NST")] string nst, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
 
     /// <summary>
     /// Retrieves the listing of items
@@ -222,7 +222,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/appmainl?Method=GetLoginOptions")]
-    Task<ReturnItem<LoginOptions>> GetLoginOptions([Header("NST")] string nst, [Header("Token")] string token, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<LoginOptions>> GetLoginOptions([Header("NST")] string nst, [Header("Token")] string token, CancellationToken cancellationToken = default(CancellationToken));
 
     /// <summary>
     /// Returns home tiles
@@ -312,7 +312,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/updatepaymentinfo")]
-    Task<ReturnItem<User>> UpdatePaymentInfo([Header("NST")] string nst, [Header("Token")] string token, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<User>> UpdatePaymentInfo([Header("NST")] string nst, [Header("Token")] string token, [Header("Content-Type")] string ct, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
     
     /// <summary>
     /// Retrieves customer payment info
@@ -341,7 +341,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/appmainl?Method=GetCustomerInfo")]
-    Task<ReturnItem<CustomerInfo>> GetCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<CustomerInfo>> GetCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, CancellationToken cancellationToken = default(CancellationToken));
 
     /// <summary>
     /// Retrieves customer status
@@ -361,7 +361,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/appmainl?Method=UpdateCustomerInfo")]
-    Task<ReturnItem<CustomerInfo>> UpdateCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<CustomerInfo>> UpdateCustomerInfo([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
 
     /// <summary>
     /// Retrieves customer order history
@@ -411,7 +411,7 @@ namespace EldeVia.Services.Api
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [Post("/appmainl?Method=UpdateDeliveryInfo_GS")]
-    Task<ReturnItem<Dummy>> UpdateDeliveryInfo_GS([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<Dummy>> UpdateDeliveryInfo_GS([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
 
     /// <summary>
     /// Returns the customer's delivery info
@@ -477,7 +477,7 @@ namespace EldeVia.Services.Api
 
     #region Social Login Boundaries
     [Post("/appmainl?Method=UpdateUnlinkSocialLogin")]
-    Task<ReturnItem<Dummy>> UnlinkSocialAccounts([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationTokenSource cancellationToken = default(CancellationTokenSource));
+    Task<ReturnItem<Dummy>> UnlinkSocialAccounts([Header("NST")] string nst, [Header("Token")] string token, [Body(BodySerializationMethod.Json)] Dictionary<string, string> data, CancellationToken cancellationToken = default(CancellationToken));
     #endregion
 
     #region Survey
