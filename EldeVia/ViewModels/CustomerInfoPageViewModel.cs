@@ -1293,9 +1293,12 @@ namespace EldeVia.ViewModels
             }
         }
 
-        public override void OnNavigatedTo(INavigationParameters parameters)
+        public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             Navigated = true;
+
+            if (parameters.GetNavigationMode() == NavigationMode.Back && Response == null) // a load that leaving the page cancelled starts again on the way back
+                await GetCustomerInfo();
         }
 
         public async override void OnNavigatingTo(INavigationParameters parameters)
