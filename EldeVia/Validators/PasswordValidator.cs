@@ -21,4 +21,7 @@ public static class PasswordValidator
 
         return msg;
     }
+
+    // A random password that meets CheckStrength, for customers a sales rep registers; they set their own with Forgot Password.
+    public static string RandomPassword() => System.Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(12)) + "A1";
 }

@@ -1087,7 +1087,7 @@ namespace EldeVia.ViewModels
             if (Settings.IsSalesRep)
             {
                 SocialsAreVisible = ShowPassword = false;
-                Pass = Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(12)) + "A1"; // a random password to the strength rules; the customer sets their own with Forgot Password
+                Pass = PasswordValidator.RandomPassword();
             }
             else
             {

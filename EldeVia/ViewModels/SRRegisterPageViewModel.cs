@@ -556,7 +556,7 @@ namespace EldeVia.ViewModels
             if (Settings.IsSalesRep)
             {
                 this.ShowPassword = false;
-                this.Pass = Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(12)) + "A1"; // a random password to the strength rules; the customer sets their own with Forgot Password
+                this.Pass = PasswordValidator.RandomPassword();
             }
             else
             {
